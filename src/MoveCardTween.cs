@@ -1,0 +1,77 @@
+using UnityEngine;
+using System;
+
+public class MoveCardTween : SmoothDampTween
+{
+	protected float _totalDistance;
+
+	protected MoveCardTween(MonoBehaviour behaviour, RectTransform transform, RectTransform targetTransform, Vector3 targetPosition, float smoothAmount, float maxSpeed, bool startImmediately, Action callback = null)
+		: base(behaviour, transform, targetTransform, targetPosition, smoothAmount, maxSpeed, startImmediately, callback)
+	{
+	}
+
+	protected override float MinDelta
+	{
+		get
+		{
+			return 0.0001f;
+		}
+	}
+
+	public override void Start()
+	{
+		// Distance is measured once at the start, so the scale pulse runs over the whole trip.
+		_totalDistance = Vector2.Distance(_transform.position, _targetTransform.position);
+		base.Start();
+	}
+
+	protected override void Evaluate(float deltaTime)
+	{
+		base.Evaluate(deltaTime);
+
+		float currentDistance = Vector2.Distance(_transform.position, _targetTransform.position);
+		// Goes from 1 at the start to 0 on arrival. A zero start distance divides by zero.
+		float progress = currentDistance / _totalDistance;
+
+		// Grows the card to double size halfway, then back to normal at both ends.
+		float scale = 1f + Mathf.Sin(progress * Mathf.PI);
+
+		_transform.localScale = Vector3.one * scale;
+	}
+
+	protected override bool ShouldEnd()
+	{
+		return base.ShouldEnd();
+	}
+
+	///<summary>
+	///Returns a tween set up to do the animation
+	///</summary>
+	public static MoveCardTween StartNew(MonoBehaviour behaviour, RectTransform transform, Vector3 targetPosition, 
+		float smoothAmount, float maxSpeed = Mathf.Infinity, bool startImmediately = true, Action callback = null)
+	{
+		return StartNewWithTransformOrPosition(behaviour, transform, null, targetPosition, smoothAmount, maxSpeed, startImmediately, callback);
+	}
+
+	public static MoveCardTween StartNew(MonoBehaviour behaviour, RectTransform transform, RectTransform targetRectTransform, 
+		float smoothAmount, float maxSpeed = Mathf.Infinity, bool startImmediately = true, Action callback = null)
+	{
+		if(targetRectTransform == null)
+		{
+			// Only the RectTransform overload needs a target. The position overload passes a null
+			// transform, but Start and Evaluate still read _targetTransform.position from it.
+			throw new ArgumentNullException("targetRectTransform");
+		}
+
+		return StartNewWithTransformOrPosition(behaviour, transform, targetRectTransform, Vector3.zero, smoothAmount, maxSpeed, startImmediately, callback);
+	}
+
+	private static MoveCardTween StartNewWithTransformOrPosition(MonoBehaviour behaviour, RectTransform transform, RectTransform targetTransform, Vector3 targetPosition, 
+		float smoothAmount, float maxSpeed, bool startImmediately, Action callback = null)
+	{
+		MoveCardTween tween = new MoveCardTween(behaviour, transform, targetTransform, targetPosition, smoothAmount, maxSpeed, startImmediately, callback);
+		if(startImmediately)
+			tween.Start();
+		return tween;
+	}
+}

@@ -1,0 +1,13 @@
+using Os;
+using Tools;
+
+
+namespace WelriTra.Data
+{
+  public enum NotificationType
+  {
+    Message,
+    LeaderboardEnd,
+  }
+
+}

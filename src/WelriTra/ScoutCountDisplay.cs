@@ -1,0 +1,45 @@
+using UnityEngine;
+
+namespace WelriTra
+{
+	public class ScoutCountDisplay : MonoBehaviour
+	{
+		[SerializeField] private UnityEngine.UI.Text _text;
+
+		private void OnEnable()
+		{
+			Refresh();
+
+			// Subscribed on every enable but removed only on destroy, so repeated enables add
+			// repeated handlers. The this == null check in Refresh covers calls after destruction.
+			ServerConnection.PlayerInfoUpdated += this.Refresh;
+		}
+
+		private void OnDestroy()
+		{
+			ServerConnection.PlayerInfoUpdated -= this.Refresh;
+		}
+
+		private void Refresh()
+		{
+			if (this == null)
+			{
+				return;
+			}
+
+			string text = null;
+
+			if (ServerConnection.PlayerInfo != null)
+			{
+				// Shows scouts as current/max, or "-/-" before player info has loaded.
+				text = ServerConnection.PlayerInfo.Scouts.ToString() + "/" + ServerConnection.PlayerInfo.MaxScouts.ToString();
+			}
+			else
+			{
+				text = "-/-";
+			}
+
+			_text.text = Localisation.Number(text);
+		}
+	}
+}

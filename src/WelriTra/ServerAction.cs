@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System;
+
+namespace WelriTra
+{
+	public class ServerAction : IServerAction
+	{
+		#region IServerAction implementation
+	
+		private string _actionName;
+		public string ActionName {
+			get { return _actionName; }
+			private set { _actionName = value; }
+		}
+
+		private bool _requiredSignIn;
+
+		private string _actionURL;
+		public string ApiEndpoint {
+			get { return _actionURL; }
+			private set { _actionURL = value; }
+		}
+		
+		private Dictionary<string, object> _parameters;
+		public Dictionary<string, object> Parameters {
+			get { return _parameters; }
+			private set { _parameters = value; }
+		}
+
+		private Action<Dictionary<string, object>> _successCallback;
+		public Action<Dictionary<string, object>> SuccessCallback {
+			get { return _successCallback; }
+			private set { _successCallback = value; }
+		}
+
+		private Action<ErrorResponse> _errorCallback;
+
+		public Action<ErrorResponse> ErrorCallback 
+		{
+			get { return _errorCallback; } 
+			private set { _errorCallback = value; }
+		}
+
+		public ServerAction (string actionName, string apiEndpoint, Dictionary<string, object> parameters = null, Action<Dictionary<string, object>> successCallback = null, Action<ErrorResponse> errorCallback = null)
+		{
+			ActionName = actionName;
+			ApiEndpoint = apiEndpoint;
+			SuccessCallback = successCallback;
+			ErrorCallback = errorCallback;
+
+			if (parameters == null) {
+				parameters = new Dictionary <string, object> ();	
+			}
+			
+			if (!parameters.ContainsKey ("username")) {
+				parameters.Add ("username", ServerConnection.EmailOrUsername);
+				parameters.Add ("password", ServerConnection.Password);
+			}
+
+			Parameters = parameters;
+		}
+		
+		#endregion
+	}
+}

@@ -1,0 +1,13 @@
+namespace WelriTra.Tutorial
+{
+  public enum FingerAnim
+  {
+    Idle,
+    Swipe,
+    Click,
+    BattleClick,
+    Point,
+    BattleSwipeRTL,
+    BattleSwipeLTR
+  }
+}

@@ -1,0 +1,8 @@
+namespace WelriTra.Tutorial
+{
+  public enum StepCompleteConditions
+  {
+    DefaultClick,
+    AllEnemiesDead
+  }
+}
