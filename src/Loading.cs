@@ -111,10 +111,10 @@ public class Loading : MonoBehaviour
 		if (!Login.initialized)
 		{
 			Waiter loginWaiter = new Waiter("Login");
-			Login.AutoLogin(onSuccess:() =>
+			Login.AutoLogin(successCallback:() =>
 			{ /* this is because SceneActivation will be recreated */
 				loginWaiter.Complete();
-			}, onError:(errorMessage) =>
+			}, failureCallback:(errorMessage) =>
 			{ /* this is because SceneActivation will be recreated */
 				loginWaiter.Complete();
 				Debug.LogError(errorMessage);
@@ -125,7 +125,7 @@ public class Loading : MonoBehaviour
 		if (ServerConnection.GameConstantsData == null)
 		{
 			Waiter gameConstantsWaiter = new Waiter("Game constants");
-			ServerConnection.RefreshGameConstants(onSuccess:()=>
+			ServerConnection.RefreshGameConstants(optionnalCallback:()=>
 			{ /* this is because SceneActivation will be recreated */
 				gameConstantsWaiter.Complete();
 			});

@@ -1,4 +1,4 @@
-using WelriTra.GameSettings;
+using static WelriTra.GameSettings;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

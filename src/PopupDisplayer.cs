@@ -378,7 +378,7 @@ public class PopupDisplayer : MonoBehaviour
 
     bool _checkingConnexionIssue = false;
     
-    public PopupInfo NewInfoPopup(string message, Action callback, bool isError = false)
+    public PopupInfo NewInfoPopup(string message, Action callback = null, bool isError = false)
     {
         PopupInfo popup = DisplayNewPopup(isError? _errorPopup : _messagePopup);
         popup.Message = message;

@@ -97,7 +97,7 @@ public class ShopOffer
         if (offerType == ShopOfferType.Standard)
             inAppPurchaseIdentifierSuffix = null;
 
-        if (offerType == ShopOfferType.IAP)
+        if (offerType == ShopOfferType.AppPurchase)
         {
             standardOfferCurrency = Currency.None;
             standardOfferCost = 0;

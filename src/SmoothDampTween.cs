@@ -41,7 +41,7 @@ public class SmoothDampTween : TweenAnimation
 
         _smoothAmount = smoothAmount;
         _maxSpeed = maxSpeed;
-        OnComplete = callback;
+        _callback = callback;
     }
 
     protected SmoothDampTween()

@@ -50,9 +50,10 @@ public class SmoothDampWithRotationTween : SmoothDampTween
         return Vector3.Distance(_transform.anchoredPosition3D, _targetAnchoredPos);
     }
 
-    public static new SmoothDampWithRotationTween StartNew(MonoBehaviour behaviour, RectTransform transform, Vector3 targetPosition, float smoothAmount, Quaternion targetRotation,  float maxSpeed = Single.PositiveInfinity, bool startImmediately = true, Action callback = null)
+    public static new SmoothDampWithRotationTween StartNew(MonoBehaviour behaviour, RectTransform transform, Vector3 targetPosition, float smoothAmount, Quaternion targetRotation,  float maxSpeed = Single.PositiveInfinity, bool startImmediately = true, Action callback = null, bool realTime = false)
     {
         var tween = new SmoothDampWithRotationTween(behaviour, transform, targetPosition, smoothAmount, maxSpeed, startImmediately, targetRotation, callback);
+        tween._realTime = realTime;
 
         if(startImmediately == true)
         {

@@ -46,9 +46,10 @@ public class SummonCardTween : SmoothDampTween
 		return Vector3.Distance(_transform.anchoredPosition3D, _targetAnchoredPos);
 	}
 
-	public static SummonCardTween StartNew(MonoBehaviour behaviour, RectTransform transform, Vector3 targetPosition, float smoothAmount, AnimationCurve highlightCurve, float maxSpeed = float.PositiveInfinity, bool startImmediately = true, Action callback = null)
+	public static SummonCardTween StartNew(MonoBehaviour behaviour, RectTransform transform, Vector3 targetPosition, float smoothAmount, AnimationCurve highlightCurve, float maxSpeed = float.PositiveInfinity, bool startImmediately = true, Action callback = null, bool realTime = false)
 	{
 		var tween = new SummonCardTween(behaviour, transform, targetPosition, smoothAmount, maxSpeed, startImmediately, highlightCurve, callback);
+		tween._realTime = realTime;
 		if (startImmediately)
 		{
 			tween.Start();

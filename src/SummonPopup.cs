@@ -278,7 +278,7 @@ public class SummonPopup : Popup,
         // Clear any tutorial popups
         if (FindObjectOfType<WelriTra.Tutorial.TutorialPlayer>() != null)
         {
-            FindObjectOfType<WelriTra.Tutorial.TutorialPlayer>().Clear(immediate: true);
+            FindObjectOfType<WelriTra.Tutorial.TutorialPlayer>().Clear(true);
         }
     }
 

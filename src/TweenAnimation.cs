@@ -13,9 +13,13 @@ public abstract class TweenAnimation
 	/// <summary>
 	/// Invoked from Finish when the animation ends normally.
 	/// </summary>
-	protected Action _finishCallback;
+	protected Action _callback;
 
 	protected MonoBehaviour _behaviour;
+	/// <summary>
+	/// Runs on unscaled time, so the tween goes on while the game is paused.
+	/// </summary>
+	protected bool _realTime;
 	private CoroutineHandler _routine;
 
 	protected TweenAnimation(MonoBehaviour behaviour)
@@ -65,16 +69,16 @@ public abstract class TweenAnimation
 		while (!ShouldEnd())
 		{
 			// Evaluate receives the debug-scaled delta time.
-			Evaluate(Time.deltaTime * DebugOptions.AnimationTimeScale);
+			Evaluate((_realTime ? Time.unscaledDeltaTime : Time.deltaTime) * DebugOptions.AnimationTimeScale);
 			yield return null;
 		}
 	}
 
 	protected virtual void Finish()
 	{
-		if (_finishCallback != null)
+		if (_callback != null)
 		{
-			_finishCallback();
+			_callback();
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Tools
   /// </summary>
   public static class JsonHelper
   {
-    public static T GetTypedValue<T>(Dictionary<string, object> jsonDict, string keyName) where T : class
+    public static T GetTypedValue<T>(this Dictionary<string, object> jsonDict, string keyName) where T : class
 		{
 			T result = null;
 			object obj;
@@ -24,12 +24,12 @@ namespace Tools
 			return result;
 		}
 
-		public static Dictionary<string, object> GetDictionnaryValue(Dictionary<string, object> jsonDict, string keyName)
+		public static Dictionary<string, object> GetDictionnaryValue(this Dictionary<string, object> jsonDict, string keyName)
 		{			
 			return GetTypedValue<Dictionary<string, object>>(jsonDict, keyName);
 		}
 
-		public static List<object> GetArrayValue(Dictionary<string, object> jsonDict, string keyName)
+		public static List<object> GetArrayValue(this Dictionary<string, object> jsonDict, string keyName)
 		{			
 			return GetTypedValue<List<object>>(jsonDict, keyName);
 		}
@@ -38,7 +38,7 @@ namespace Tools
     /// MiniJSON yields integers as long, so only long values count; a double such as 3.0 gives
     /// null. The cast is unchecked, so longs outside int range wrap.
     /// </summary>
-    public static int? GetIntValue(Dictionary<string, object> jsonDict, string keyName)
+    public static int? GetIntValue(this Dictionary<string, object> jsonDict, string keyName)
 		{
 			int? result = null;
 			object obj;
@@ -112,7 +112,7 @@ namespace Tools
       return wrapper.array;
     }
 
-    public static string SerializeToJson(object obj)
+    public static string SerializeToJson(this object obj)
     {
       return MiniJSON.Json.Serialize(obj);
     }
@@ -152,7 +152,7 @@ namespace Tools
       else return ReadVector3NoThrow(jsonSubDict, defaultValue);
     }
     
-    public static UnityEngine.Vector2 ReadVector3NoThrow(Dictionary<string, object> jsonDict, UnityEngine.Vector3 defaultValue = new UnityEngine.Vector3())
+    public static UnityEngine.Vector3 ReadVector3NoThrow(Dictionary<string, object> jsonDict, UnityEngine.Vector3 defaultValue = new UnityEngine.Vector3())
     {
       float x = ReadValueNoThrow(jsonDict, "x", defaultValue.x);
       float y = ReadValueNoThrow(jsonDict, "y", defaultValue.y);
@@ -232,7 +232,12 @@ namespace Tools
       }
     }
     
-    public static T[] DeserializeFlaggedPropertiesToArray<T>(IList<object> jsonArr, bool pruneNulls = true, bool verbose = true) where T : new()
+    public static void DeserializeFlaggedProperties<T>(T obj, Dictionary<string, object> jsonDict, bool verbose = true)
+    {
+      DeserializeFlaggedProperties((object)obj, jsonDict, verbose);
+    }
+
+    public static T[] DeserializeFlaggedPropertiesToArray<T>(this IList<object> jsonArr, bool pruneNulls = true, bool verbose = true) where T : new()
     {
       if(jsonArr == null)
       {
@@ -259,7 +264,7 @@ namespace Tools
     /// Only public fields and properties are written, while reading also fills non-public ones.
     /// Vectors become x/y(/z) objects, the shape the vector readers expect.
     /// </summary>
-    public static Dictionary<string, object> SerializeFlaggedProperties(object obj)
+    public static Dictionary<string, object> SerializeFlaggedProperties(this object obj)
     {
       if(obj is UnityEngine.Vector2)
       {

@@ -12,7 +12,7 @@ namespace Tools
 		 */
 		// To add binding flags, match the patterns from http://msdn.microsoft.com/en-us/library/fw5y3ts8(v=vs.110).aspx
 
-		public static void MemberwiseCopyTo(object src, object dst)
+		public static void MemberwiseCopyTo(this object src, object dst)
 		{
 			// Members are matched by name only. If a same-named destination member has an
 			// incompatible type, SetValue throws; names missing on the destination are skipped.

@@ -8,7 +8,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using WelriTra;
-using WelriTra.Tools;
+using Tools;
 using WelriTra.Data;
 
 namespace WelriTra

@@ -4,7 +4,7 @@ namespace WelriTra
 	using UnityEngine.UI;
 	using System.Collections;
 	using WelriTra.Data;
-	using Fyber;
+	
 
 	public class AutoLogin : MonoBehaviour
 	{

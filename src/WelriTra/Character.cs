@@ -361,7 +361,7 @@ namespace WelriTra
             if (!Game.LevelToPlay.IsValid)
                 return;
 
-            Level.Rule[] rules = Game.LevelToPlay.GetRulesForLevel();
+            Level.Rule[] rules = MapUtility.GetRulesForLevel(Game.LevelToPlay);
 
             foreach (var modRule in rules)
             {

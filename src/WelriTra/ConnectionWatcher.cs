@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections;
-using WelriTra.Tools;
+using Tools;
 
 namespace WelriTra
 {

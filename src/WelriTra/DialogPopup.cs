@@ -106,7 +106,7 @@ namespace WelriTra
 			// tutorial's last state.
 			if (FindObjectOfType<WelriTra.Tutorial.TutorialPlayer>() != null)
 			{
-				FindObjectOfType<WelriTra.Tutorial.TutorialPlayer>().Clear( closePopups:true );
+				FindObjectOfType<WelriTra.Tutorial.TutorialPlayer>().Clear(true);
 			}
 		}
 

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Localisation;
-using WelriTra.AtlasExtension;
 using WelriTra.Data;
-using WelriTra.Tools;
 using WelriTra.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,7 +10,6 @@ using Random = UnityEngine.Random;
 using UnityEngine.Events;
 using Object=UnityEngine.Object;
 using Tools;
-using UI;
 
 
 namespace WelriTra {

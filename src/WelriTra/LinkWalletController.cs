@@ -56,7 +56,7 @@ namespace WelriTra
 			ClearCurrentPopup();
 
 			string msg = Localisation.GetFormattedText("link_wallet_connecting_to_server_message");
-			_currentPopup = PopupMessageManager.ShowPopupMessage(msg, persistenceDueToScene:false);
+			_currentPopup = PopupMessageManager.ShowPopupMessage(msg);
 
 			ServerConnection.GetWalletMessage(messageToSign =>
 			{
@@ -113,7 +113,7 @@ namespace WelriTra
 			ClearCurrentPopup();
 
 			string msg = Localisation.GetFormattedText(app == App.BookOfOrbs ? "book_of_orbs_wait_connecting_message" : "indiesquare_wait_connecting_message");
-			_currentPopup = PopupMessageManager.ShowPopupMessage(msg, persistenceDueToScene:false);
+			_currentPopup = PopupMessageManager.ShowPopupMessage(msg);
 
 			_onAppUnpause = successCallback;
 			CallUrlScheme(app == App.BookOfOrbs ? "orbbook" : "indiewallet", app == App.BookOfOrbs ? "inc.indiesquare.orbbook" : "inc.lireneosoft.counterparty", messageToSign, failCallback);
@@ -224,7 +224,7 @@ namespace WelriTra
 		{
 			ClearCurrentPopup();
 			string msg = Localisation.GetFormattedText("link_wallet_link_success");
-			_currentPopup = PopupMessageManager.NewInfoPopup(msg, showCloseButton: false);
+			_currentPopup = PopupMessageManager.NewInfoPopup(msg);
 			_currentPopup.OnCloseCallback.AddListener(() =>
 			{
 				ServerConnection.Logout();
@@ -235,7 +235,7 @@ namespace WelriTra
 		{
 			ClearCurrentPopup();
 			string msg = Localisation.GetFormattedText("link_wallet_link_error");
-			_currentPopup = PopupMessageManager.NewInfoPopup(msg + "\n" + error, showCloseButton: false);
+			_currentPopup = PopupMessageManager.NewInfoPopup(msg + "\n" + error);
 		}
 
 		ParsedResponse ParseResponse(string url)

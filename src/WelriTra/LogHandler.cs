@@ -77,7 +77,7 @@ namespace WelriTra {
 			_logEntries.Add(new LogEntry(LogType.Exception, exception.ToString()));
 		}
 
-		public static void LogCustom(string message, CustomLogType customLogType, UnityEngine.Object context) {
+		public static void LogCustom(string message, CustomLogType customLogType, UnityEngine.Object context = null) {
 			// In the case where we need to do static calls a bit early, we initialize the class.
 			if (_instance == null) { Setup(); }
 

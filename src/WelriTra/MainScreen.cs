@@ -701,7 +701,7 @@ namespace WelriTra
 
         private void OnUsersAddChoice(DialogPopup.Response response)
         {
-            if (response == DialogPopup.Response.Accept)
+            if (response == DialogPopup.Response.Ok)
             {
                 // Each path reports exactly one ViewedAd: "CLOSE_FINISHED" counts as Viewed,
                 // "CLOSE_ABORTED" as Canceled, and any other message as Failure.

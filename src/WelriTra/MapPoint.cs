@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using RalroVik.TemplateAtHome;
 using UnityEngine.UI;
-using WelriTra.GameSettings;
 
 namespace WelriTra
 {
@@ -59,11 +57,11 @@ namespace WelriTra
             // A pin with no stars uses the "new" sprite and shows no stars.
             if (state == State.New)
             {
-                _mainImage.sprite = boss ? CampaignPinsGuiData.GetSprite(State.NewBoss) : CampaignPinsGuiData.GetSprite(State.New);
+                _mainImage.sprite = boss ? GameSettings.CampaignPinsGuiData.GetSprite(State.NewBoss) : GameSettings.CampaignPinsGuiData.GetSprite(State.New);
             }
             else
 			{
-				_mainImage.sprite = boss ? CampaignPinsGuiData.GetSprite(State.Boss) : CampaignPinsGuiData.GetSprite(State.Normal);
+				_mainImage.sprite = boss ? GameSettings.CampaignPinsGuiData.GetSprite(State.Boss) : GameSettings.CampaignPinsGuiData.GetSprite(State.Normal);
 				EnableFinishedStars(state);
 			}
 

@@ -1,7 +1,5 @@
 using System;
-using DG.Tweening;
 using WelriTra.Data;
-using WelriTra.Modding;
 using Tools;
 using UnityEngine;
 using UnityEngine.UI;

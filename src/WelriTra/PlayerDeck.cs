@@ -163,7 +163,7 @@ namespace WelriTra
                     // Without a login, the level-editor deck is built from the first level of each
                     // listed card.
                     teamCards = GameConstants.LevelEditorDeck
-                        .Select(id => ServerConnection.GameCards.First(c => c.MoongaId == id).Levels[0].Unid)
+                        .Select(id => ServerConnection.GameCards.First(c => c.WeltalioId == id).Levels[0].Unid)
                         .Select(unid => PlayerCardLevel.CreateTemporary(unid, false))
                         .ToArray();
                 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WelriTra.Data.Level;
+using static WelriTra.Data.Level;
 using Tools;
 
 namespace WelriTra

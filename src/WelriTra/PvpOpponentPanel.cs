@@ -1,5 +1,5 @@
 using WelriTra.Data;
-using WelriTra.Data.Level;
+using static WelriTra.Data.Level;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using System.Linq;
 using WelriTra.Data;
-using WelriTra.Data.Level;
+using static WelriTra.Data.Level;
 using UnityEngine;
 
 namespace WelriTra

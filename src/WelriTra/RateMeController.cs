@@ -66,7 +66,7 @@ namespace WelriTra {
 			// Only the first response triggers the positive handler. Any other response just
 			// closes.
 			rateMePopup.Callback = (DialogPopup.Response response) => {
-				if (response == DialogPopup.Response.First) {
+				if (response == DialogPopup.Response.Ok) {
 					alert.PositiveButton.Handler.Invoke ();
 				}
 			};

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using WelriTra;
 using UnityEngine;
-using WelriTra.Tools;
+using Tools;
 
 namespace WelriTra
 {

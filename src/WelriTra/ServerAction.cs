@@ -41,12 +41,12 @@ namespace WelriTra
 			private set { _errorCallback = value; }
 		}
 
-		public ServerAction (string actionName, string apiEndpoint, Dictionary<string, object> parameters = null, Action<Dictionary<string, object>> successCallback = null, Action<ErrorResponse> errorCallback = null)
+		public ServerAction (string actionName, string scriptUrl, Dictionary<string, object> parameters = null, Action<Dictionary<string, object>> successCallback = null, Action<ErrorResponse> failureCallback = null)
 		{
 			ActionName = actionName;
-			ApiEndpoint = apiEndpoint;
+			ApiEndpoint = scriptUrl;
 			SuccessCallback = successCallback;
-			ErrorCallback = errorCallback;
+			ErrorCallback = failureCallback;
 
 			if (parameters == null) {
 				parameters = new Dictionary <string, object> ();	

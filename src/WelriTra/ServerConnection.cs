@@ -10,7 +10,6 @@ namespace WelriTra
     using System.Linq;
     using System.Text;
     using UnityEngine;
-    using Utils;
     using Tools;
     using Data;
     using Debug = UnityEngine.Debug;
@@ -1660,7 +1659,7 @@ namespace WelriTra
             };
 
             //Additionnal info for verifying IAPs
-            if (offer.offerType == ShopOffer.OfferType.InAppPurchase)
+            if (offer.offerType == ShopOfferType.AppPurchase)
             {
                 if (string.IsNullOrEmpty(iapReciept))
                     throw new ArgumentNullException("Reciept needed to buy shop offer \"{0}\" of type InAppPurchase ", offer.name);
@@ -1978,7 +1977,7 @@ namespace WelriTra
             }
         }
 
-        private static WWW CreateRequest(RequestArguments requestArgs)
+        internal static WWW CreateRequest(RequestArguments requestArgs)
         {
             var metaValues = new Dictionary<string, string>();
             if (requestArgs.Parameters != null && requestArgs.Parameters.Count > 0)

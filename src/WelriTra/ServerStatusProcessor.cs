@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WelriTra.Tools;
+using Tools;
 using WelriTra.Data;
 
 namespace WelriTra

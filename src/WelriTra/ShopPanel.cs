@@ -271,7 +271,7 @@ namespace WelriTra
 
 						switch (failureReason)
 						{
-						case ServerConnection.ShopPurchaseFailureReason.NotEnoughCurrency:
+						case ServerConnection.ShopPurchaseFailureReason.NotEnoughResource:
 							waitMessage.Message = Localisation.GetFormattedText ("shop_notEnough", Localisation.GetRawText ("currency_" + offer.standardOfferCurrency));
 							if (offer.standardOfferCurrency == Currency.Gems)
 							{

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
 using IAP;
+using WelriTra.Data;
 
 namespace WelriTra
 {

@@ -9,8 +9,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using WelriTra.UI;
-using WelriTra.UI.AssetsProvider;
 
 using Debug = UnityEngine.Debug;
 
@@ -263,7 +261,7 @@ namespace WelriTra {
             // The preset selects only cards not in the team, not blockchain-owned, with evolution
             // rank 1, Common rarity and level 1.
             _cardsToCrystallize.UnionWith(ServerConnection.PlayerCollection.CardsNotInTeam.Where(c => c != null && c.CardLevel != null && !c.IsBlockchainOwned && c.CardLevel.Card.EvolutionRank == 1 &&
-                c.CardLevel.Rarity == Rarity.Common && c.CardLevel.LevelNumber == 1));
+                c.CardLevel.Rarity == CardRarity.Common && c.CardLevel.LevelNumber == 1));
             UpdateCrystallizeImages();
             ShowPage();
         }

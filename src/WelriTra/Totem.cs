@@ -52,7 +52,7 @@ namespace WelriTra
 
         void Update()
         {
-            if (Game.Instance != null && Game.Instance.CurrentPhase != Game.Phase.None)
+            if (Game.Instance != null && Game.Instance.CurrentPhase != Game.Phase.NotPlaying)
             {
                 if (_action == Action.IncreaseEnemiesAttack)
                 {

@@ -1,5 +1,4 @@
 using System;
-using WelriTra.Md;
 using Tools;
 using UnityEngine;
 

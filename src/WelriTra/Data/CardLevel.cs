@@ -1,7 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using WelriTra.Md;
-using WelriTra.Skills;
 using Tools;
 using UnityEngine;
 

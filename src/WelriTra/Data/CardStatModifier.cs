@@ -1,4 +1,3 @@
-using WelriTra.Skills;
 
 namespace WelriTra.Data {
    /// <summary>
@@ -36,6 +35,9 @@ namespace WelriTra.Data {
 
          Drain,
          Poison,
+
+         FreezeEnemy,
+         FreezeHero,
       }
 
       /// <summary>

@@ -1,4 +1,3 @@
-using Os;
 using Tools;
 
 

@@ -1,4 +1,3 @@
-using WelriTra.Effects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +37,11 @@ namespace WelriTra.Data
             FlameAll       = 0x0E,
             PoisonAll      = 0x0F,
             DrainAll       = 0x10,
-            RecoilAll      = 0x11
+            RecoilAll      = 0x11,
+
+            // Icon of a lowered shield, shown for a negative net shield
+            ShieldLower    = 0x12,
+            Spread         = ShieldLower
         }
 
         /// <summary>

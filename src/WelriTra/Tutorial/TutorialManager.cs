@@ -103,7 +103,7 @@ namespace WelriTra.Tutorial {
             if (TutorialPlayer != null && !fromOldPlayer) {
                 // Every button that OnMapPageOpened can grey out is restored here, so none stays
                 // locked after exit.
-                TutorialPlayer.Clear(hideSelector: true);
+                TutorialPlayer.Clear(true);
                 UnGreyOutButton(ButtonName.MapPage);
                 UnGreyOutButton(ButtonName.TeamPage);
                 UnGreyOutButton(ButtonName.ShopPage);

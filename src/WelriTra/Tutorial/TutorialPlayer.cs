@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using WelriTra.Tools;
+using Tools;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// The pages of the shop an offer belongs to.
+/// </summary>
+public enum ShopFrame
+{
+    BuyGems,
+    BuyCards
+}

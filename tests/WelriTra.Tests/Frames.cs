@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelriTra.Tests
+{
+	/// <summary>Drives the Unity stand-in's loop for a test, on a fresh world and data folder.</summary>
+	public abstract class Frames : IDisposable
+	{
+		protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "welritra-tests", Guid.NewGuid().ToString("N"));
+
+		protected Frames()
+		{
+			Engine.Reset(DataPath);
+		}
+
+		public virtual void Dispose()
+		{
+			Engine.Reset();
+		}
+
+		/// <summary>Runs frames until the condition holds; fails after the timeout.</summary>
+		protected static void RunUntil(Func<bool> condition, double timeoutSeconds = 10)
+		{
+			var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < deadline, "timed out");
+				Engine.RunFrame();
+				Thread.Sleep(1);
+			}
+		}
+
+		protected static void Run(int frames)
+		{
+			for (int i = 0; i < frames; i++)
+				Engine.RunFrame();
+		}
+
+		/// <summary>A loopback address where nothing listens.</summary>
+		protected static string ClosedServer()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return "http://127.0.0.1:" + port + "/";
+		}
+	}
+}
