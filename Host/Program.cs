@@ -53,6 +53,7 @@ namespace Host
 				server += "/";
 			ServerConnection.ApiPath = server;
 			Scenes.Register();
+			SceneManager.sceneLoaded += (scene, mode) => UnityEngine.Debug.Log("[Host] Scene loaded: " + scene.name);
 			SceneManager.LoadScene("Start");
 		}
 	}

@@ -23,7 +23,7 @@ public class SceneActivation : MonoBehaviour
 			if (g.activeSelf)
 				_rootsToTarget.Add(g);
 
-		if (Loading.ShouldDesactivateScene(_requirePlayerInfo, _requirePlayerInfo))
+		if (Loading.ShouldDesactivateScene(_requirePlayerInfo, _requireMap))
 			Desactivate();
 	}
 

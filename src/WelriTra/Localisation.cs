@@ -357,7 +357,7 @@ namespace WelriTra
                             tagStack.Push(s.Substring(tagStart, i - tagStart + 1));
                         }
                         // add what remains if needed
-                        else if (i == chars.Length - 1 && i != textStart)
+                        else if (i == chars.Length - 1 && i >= textStart)
                         {
                             textStack.Push(ArabicSupport.ArabicFixer.Fix(s.Substring(textStart, i - textStart + 1)));
                         }

@@ -44,14 +44,19 @@ namespace WelriTra.Tests
 				Engine.RunFrame();
 		}
 
-		/// <summary>A loopback address where nothing listens.</summary>
-		protected static string ClosedServer()
+		protected static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			return "http://127.0.0.1:" + port + "/";
+			return port;
+		}
+
+		/// <summary>A loopback address where nothing listens.</summary>
+		protected static string ClosedServer()
+		{
+			return "http://127.0.0.1:" + FreePort() + "/";
 		}
 	}
 }

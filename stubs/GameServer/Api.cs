@@ -1,0 +1,1082 @@
+// Stand-in for the game's API server: the methods it answers. Not the real server. Static game data
+// (cards, map, constants, shop, texts...) comes from Data/; each account's state is kept in memory.
+// Answers are computed from the request: a summon adds a card and spends gold, a battle needs a token
+// from start_battle, a wrong password is refused...
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public sealed class Api
+	{
+		/// <summary>The salt the client hashes passwords with (ServerConnection.HashPassword).</summary>
+		const string PasswordSalt = "PASSWORD_SALT_PLACEHOLDER";
+
+		readonly Dictionary<string, Func<Dictionary<string, string>, Account, JsonObject>> _methods;
+		readonly HashSet<string> _withoutCredentials = new HashSet<string>
+		{
+			"register_lazy", "get_all_cards", "new_get_map_min", "new_get_map", "new_get_level", "get_game_constants", "get_all_localised_text", "get_shop"
+		};
+
+		readonly JsonObject _cards = Load("cards.json");
+		readonly JsonObject _map = Load("map.json");
+		readonly JsonObject _constants = Load("constants.json");
+		readonly JsonObject _shop = Load("shop.json");
+		readonly JsonObject _texts = Load("texts.json");
+		readonly JsonObject _world = Load("world.json");
+		readonly Dictionary<int, JsonObject> _cardByUnid = new Dictionary<int, JsonObject>();
+		readonly Dictionary<int, Tuple<JsonObject, int>> _cardLevelByUnid = new Dictionary<int, Tuple<JsonObject, int>>();
+		readonly Dictionary<int, JsonObject> _levelById = new Dictionary<int, JsonObject>();
+		readonly Random _random = new Random();
+		int _nextPlayerId = 1;
+		int _nextOwnedCardId = 1;
+
+		public Api()
+		{
+			foreach (JsonObject card in _cards["cards"].AsArray())
+			{
+				_cardByUnid[Int(card, "unid")] = card;
+				var levels = card["levels"].AsArray();
+				for (int i = 0; i < levels.Count; i++)
+					_cardLevelByUnid[Int(levels[i], "unid")] = Tuple.Create(card, i + 1);
+			}
+			foreach (var level in MapLevels())
+				_levelById[Int(level, "id")] = level;
+
+			_methods = new Dictionary<string, Func<Dictionary<string, string>, Account, JsonObject>>
+			{
+				{ "register_lazy", RegisterLazy },
+				{ "register_account", RegisterAccount },
+				{ "get_user_info", (f, a) => WithPlayer(new JsonObject(), a) },
+				{ "get_collection_and_deck", (f, a) => Collection(a) },
+				{ "get_all_cards", (f, a) => (JsonObject)_cards.DeepClone() },
+				{ "new_get_map", (f, a) => (JsonObject)_map.DeepClone() },
+				{ "new_get_map_min", (f, a) => MinifiedMap() },
+				{ "new_get_level", GetLevel },
+				{ "get_game_constants", (f, a) => (JsonObject)_constants.DeepClone() },
+				{ "get_all_localised_text", GetTexts },
+				{ "get_shop", (f, a) => (JsonObject)_shop.DeepClone() },
+				{ "summon_card", Summon },
+				{ "level_up_card", LevelUp },
+				{ "fuse_card", Fuse },
+				{ "crystallize_cards", Crystallize },
+				{ "set_deck", SetDeck },
+				{ "set_tutorial_progression", SetTutorialProgression },
+				{ "start_battle", StartBattle },
+				{ "complete_wave", CompleteWave },
+				{ "end_battle", EndBattle },
+				{ "get_pvp_opponents", (f, a) => new JsonObject { ["opponents"] = PvpOpponents() } },
+				{ "get_pvp_level", GetPvpLevel },
+				{ "get_multiplayer_opponents", (f, a) => MultiplayerOpponents() },
+				{ "get_custom_level", (f, a) => new JsonObject { ["level"] = _world["customLevel"].ToJsonString() } },
+				{ "get_infinity_settings", (f, a) => new JsonObject { ["levelGenParams"] = _world["infinity"].DeepClone() } },
+				{ "get_achievements_status", (f, a) => AchievementsStatus(a) },
+				{ "claim_achievement_rewards", ClaimAchievement },
+				{ "claim_quest_rewards", ClaimQuest },
+				{ "shop_purchase", ShopPurchase },
+				{ "validate_gems_purchase", ValidateGemsPurchase },
+				{ "viewed_ad", ViewedAd },
+				{ "get_wallet_message", GetWalletMessage },
+				{ "link_wallet", LinkWallet },
+				{ "list_notifications", (f, a) => new JsonObject { ["notifications"] = new JsonArray(a.Notifications.Select(n => n.DeepClone()).ToArray()) } },
+				{ "consume_notification", ConsumeNotification },
+				{ "list_scheduled_notifications", (f, a) => new JsonObject { ["scheduledNotifications"] = _world["scheduledNotifications"].DeepClone() } },
+				{ "blockchainize_card", Blockchainize },
+				{ "adjust_attribution_changed", AttributionChanged },
+			};
+		}
+
+		#region State
+
+		public sealed class OwnedCard
+		{
+			public int Id;
+			public int LevelUnid;
+			public bool Blockchain;
+		}
+
+		public sealed class Battle
+		{
+			public int LevelId;
+			public int Waves;
+			public int WavesCompleted;
+			public int Gold;
+		}
+
+		public sealed class Account
+		{
+			public int PlayerId;
+			public string Username;
+			public string PasswordHash;
+			public string Email;
+			public bool Lazy;
+			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts;
+			public int SummonGoldCost, SummonGemsCost, MpVictoryGoldReward;
+			public DateTime StaminaTime = DateTime.UtcNow;
+			public readonly List<int> CompletedLevels = new List<int>();
+			public readonly List<OwnedCard> Collection = new List<OwnedCard>();
+			public int[] Deck = new int[4];
+			public JsonObject TutorialProgression;
+			public readonly Dictionary<int, Battle> Battles = new Dictionary<int, Battle>();
+			public readonly List<JsonObject> Notifications = new List<JsonObject>();
+			public readonly Dictionary<string, int> Counters = new Dictionary<string, int>();
+			public readonly Dictionary<string, int> ClaimedLevels = new Dictionary<string, int>();
+			public bool WalletLinked;
+			public string WalletMessage;
+			public JsonObject Attribution;
+
+			public int Count(string counter) { int v; return Counters.TryGetValue(counter, out v) ? v : 0; }
+			public void Add(string counter, int amount) { Counters[counter] = Count(counter) + amount; }
+		}
+
+		/// <summary>The accounts, by user name.</summary>
+		public Dictionary<string, Account> Accounts { get; } = new Dictionary<string, Account>();
+
+		/// <summary>When set, every answer tells the client to use this API address instead.</summary>
+		public string RedirectTo { get; set; }
+
+		#endregion
+
+		#region Dispatch
+
+		public static JsonObject Error(string message) { return new JsonObject { ["error"] = message }; }
+
+		public JsonObject Handle(string method, Dictionary<string, string> form)
+		{
+			Func<Dictionary<string, string>, Account, JsonObject> handler;
+			if (!_methods.TryGetValue(method, out handler))
+				return Error("Unknown method " + method);
+
+			Account account = null;
+			string username = Param(form, "username");
+			if (!string.IsNullOrEmpty(username) && Accounts.TryGetValue(username, out account))
+			{
+				if (account.PasswordHash != Param(form, "password"))
+				{
+					if (!_withoutCredentials.Contains(method))
+						return Error("Invalid credentials");
+					account = null;
+				}
+			}
+			else if (!_withoutCredentials.Contains(method))
+			{
+				return Error("Invalid username");
+			}
+
+			JsonObject answer = handler(form, account);
+			if (!answer.ContainsKey("error"))
+			{
+				var data = new JsonObject { ["serverStatus"] = _world["serverStatus"].DeepClone() };
+				if (RedirectTo != null)
+					data["apiEndpointRedirection"] = RedirectTo;
+				answer["data"] = data;
+			}
+			return answer;
+		}
+
+		static string Param(Dictionary<string, string> form, string name)
+		{
+			string value;
+			return form.TryGetValue(name, out value) ? value : null;
+		}
+
+		static int IntParam(Dictionary<string, string> form, string name)
+		{
+			int value;
+			return int.TryParse(Param(form, name), out value) ? value : 0;
+		}
+
+		static int[] IdList(string text)
+		{
+			return (text ?? string.Empty).Trim('[', ']').Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => int.Parse(s.Trim())).ToArray();
+		}
+
+		static JsonObject Load(string file)
+		{
+			return JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", file))).AsObject();
+		}
+
+		static int Int(JsonNode node, string name)
+		{
+			var value = node[name];
+			return value == null ? 0 : value.GetValue<int>();
+		}
+
+		public static string HashPassword(string password)
+		{
+			byte[] hash = SHA1.HashData(Encoding.ASCII.GetBytes(PasswordSalt + password));
+			return Convert.ToHexString(hash).ToLowerInvariant();
+		}
+
+		#endregion
+
+		#region Accounts and player info
+
+		JsonObject RegisterLazy(Dictionary<string, string> form, Account unused)
+		{
+			string username;
+			do
+			{
+				username = "lazy" + _random.Next(0x100000, 0xFFFFFF).ToString("x");
+			}
+			while (Accounts.ContainsKey(username));
+			string password = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant();
+			NewAccount(username, password, true);
+			return new JsonObject { ["credentials"] = new JsonObject { ["username"] = username, ["password"] = password } };
+		}
+
+		/// <summary>A new account with the starting resources, cards and team of the data set.</summary>
+		public Account NewAccount(string username, string password, bool lazy)
+		{
+			var start = _world["newPlayer"];
+			var account = new Account
+			{
+				PlayerId = _nextPlayerId++,
+				Username = username,
+				PasswordHash = HashPassword(password),
+				Lazy = lazy,
+				Gold = Int(start, "gold"),
+				Gems = Int(start, "gems"),
+				Crystals = Int(start, "crystals"),
+				MaxStamina = Int(start, "maxStamina"),
+				MaxScouts = Int(start, "maxScouts"),
+				SummonGoldCost = Int(start, "summonGoldCost"),
+				SummonGemsCost = Int(start, "summonGemsCost"),
+				MpVictoryGoldReward = Int(start, "mpVictoryGoldReward"),
+			};
+			account.Stamina = account.MaxStamina;
+			account.Scouts = account.MaxScouts;
+			var cards = start["cards"].AsArray().Select(n => n.GetValue<int>()).ToArray();
+			for (int i = 0; i < cards.Length; i++)
+			{
+				var card = GiveCard(account, cards[i]);
+				if (i < account.Deck.Length)
+					account.Deck[i] = card.Id;
+			}
+			var welcome = (JsonObject)_world["welcomeNotification"].DeepClone();
+			welcome["id"] = account.PlayerId * 1000 + 1;
+			account.Notifications.Add(welcome);
+			Accounts[username] = account;
+			return account;
+		}
+
+		JsonObject RegisterAccount(Dictionary<string, string> form, Account account)
+		{
+			string username = Param(form, "new_username");
+			string email = Param(form, "new_email");
+			string password = Param(form, "new_password");
+			if (!account.Lazy)
+				return Error("Account already registered");
+			if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
+				return Error("Missing field");
+			if (Accounts.ContainsKey(username))
+				return Error("Username already taken");
+			Accounts.Remove(account.Username);
+			account.Username = username;
+			account.Email = email;
+			account.PasswordHash = HashPassword(password);
+			account.Lazy = false;
+			Accounts[username] = account;
+			return new JsonObject { ["message"] = "success" };
+		}
+
+		/// <summary>Stamina comes back one point per refill period, up to the maximum.</summary>
+		void RefillStamina(Account account)
+		{
+			int rate = Int(_constants, "staminaRefillRate");
+			if (account.Stamina >= account.MaxStamina)
+			{
+				account.StaminaTime = DateTime.UtcNow;
+				return;
+			}
+			int gained = (int)((DateTime.UtcNow - account.StaminaTime).TotalSeconds / rate);
+			account.Stamina = Math.Min(account.MaxStamina, account.Stamina + gained);
+			account.StaminaTime = account.StaminaTime.AddSeconds(gained * rate);
+		}
+
+		JsonObject PlayerInfo(Account account)
+		{
+			RefillStamina(account);
+			int rate = Int(_constants, "staminaRefillRate");
+			var info = new JsonObject
+			{
+				["playerId"] = account.PlayerId,
+				["gold"] = account.Gold,
+				["gems"] = account.Gems,
+				["crystals"] = account.Crystals,
+				["completedLevels"] = new JsonArray(account.CompletedLevels.Select(l => (JsonNode)l).ToArray()),
+				["stamina"] = account.Stamina,
+				["staminaNextGain"] = account.Stamina >= account.MaxStamina ? 0 : rate - (int)(DateTime.UtcNow - account.StaminaTime).TotalSeconds,
+				["maxStamina"] = account.MaxStamina,
+				["displayAd"] = false,
+				["scouts"] = account.Scouts,
+				["scoutsNextGain"] = 0,
+				["maxScouts"] = account.MaxScouts,
+				["summonGoldCost"] = account.SummonGoldCost,
+				["summonGemsCost"] = account.SummonGemsCost,
+				["gameCardsVersion"] = Int(_cards, "version"),
+				["mpVictoryGoldReward"] = account.MpVictoryGoldReward,
+				["walletLinked"] = account.WalletLinked,
+				["blockchainizationEnabled"] = account.WalletLinked,
+				["cardBlockchainizeMax"] = 3,
+				["cardBlockchainizedCount"] = account.Count("blockchainized"),
+				["pendingAchievementClaims"] = 0,
+				["pendingQuestClaims"] = 0,
+			};
+			if (account.TutorialProgression != null)
+				info["tutorialProgression"] = account.TutorialProgression.DeepClone();
+			return info;
+		}
+
+		JsonObject WithPlayer(JsonObject answer, Account account)
+		{
+			answer["playerInfo"] = PlayerInfo(account);
+			return answer;
+		}
+
+		#endregion
+
+		#region Cards
+
+		static JsonObject OwnedCardJson(OwnedCard card)
+		{
+			return new JsonObject { ["id"] = card.Id, ["cardLevel"] = card.LevelUnid, ["blockchain"] = card.Blockchain };
+		}
+
+		JsonObject Collection(Account account)
+		{
+			return new JsonObject
+			{
+				["collection"] = new JsonArray(account.Collection.Select(c => (JsonNode)OwnedCardJson(c)).ToArray()),
+				["deck"] = new JsonArray(account.Deck.Select(id => account.Collection.FirstOrDefault(c => c.Id == id)).Where(c => c != null)
+				                                    .Select(c => (JsonNode)OwnedCardJson(c)).ToArray())
+			};
+		}
+
+		OwnedCard GiveCard(Account account, int levelUnid)
+		{
+			var card = new OwnedCard { Id = _nextOwnedCardId++, LevelUnid = levelUnid };
+			account.Collection.Add(card);
+			return card;
+		}
+
+		/// <summary>A card of the first evolution rank, at level 1, rarer ones less often.</summary>
+		int RandomCardLevel()
+		{
+			var pool = _cardByUnid.Values.Where(c => Int(c, "evolutionRank") == 1).ToList();
+			var weighted = pool.SelectMany(c => Enumerable.Repeat(c, 8 >> RarityIndex(c))).ToList();
+			var card = weighted[_random.Next(weighted.Count)];
+			return Int(card["levels"][0], "unid");
+		}
+
+		static readonly string[] Rarities = { "COMMON", "RARE", "EPIC", "LEGENDARY" };
+
+		static int RarityIndex(JsonNode card) { return Array.IndexOf(Rarities, (string)card["rarity"]); }
+
+		JsonObject Summon(Dictionary<string, string> form, Account account)
+		{
+			if (account.Gold < account.SummonGoldCost)
+				return Error("Not enough gold");
+			account.Gold -= account.SummonGoldCost;
+			var card = GiveCard(account, RandomCardLevel());
+			return WithPlayer(new JsonObject { ["ownedCard"] = OwnedCardJson(card) }, account);
+		}
+
+		OwnedCard Owned(Account account, int id)
+		{
+			return account.Collection.FirstOrDefault(c => c.Id == id);
+		}
+
+		int LevelUpCost(OwnedCard card, int levelNumber)
+		{
+			var costs = _constants[card.Blockchain ? "levelUpBlockchainCardCrystalsCost" : "levelUpCrystalsCost"].AsArray();
+			return costs[Math.Min(levelNumber, costs.Count - 1)].GetValue<int>();
+		}
+
+		JsonObject LevelUp(Dictionary<string, string> form, Account account)
+		{
+			var owned = Owned(account, IntParam(form, "owned_card_id"));
+			if (owned == null)
+				return Error("Unknown card");
+			var level = _cardLevelByUnid[owned.LevelUnid];
+			var levels = level.Item1["levels"].AsArray();
+			if (level.Item2 >= levels.Count)
+				return Error("The card is at its maximum level");
+			int cost = LevelUpCost(owned, level.Item2);
+			if (account.Crystals < cost)
+				return Error("Not enough crystals");
+			account.Crystals -= cost;
+			owned.LevelUnid = Int(levels[level.Item2], "unid");
+			account.Add("upgrades", 1);
+			return WithPlayer(new JsonObject { ["ownedCard"] = OwnedCardJson(owned) }, account);
+		}
+
+		/// <summary>
+		/// Two copies of a card at its maximum level become its evolution, at level 1; the fused card
+		/// keeps the team slot of the card it comes from.
+		/// </summary>
+		JsonObject Fuse(Dictionary<string, string> form, Account account)
+		{
+			var owned = Owned(account, IntParam(form, "owned_card_id"));
+			if (owned == null)
+				return Error("Unknown card");
+			var level = _cardLevelByUnid[owned.LevelUnid];
+			var card = level.Item1;
+			if (level.Item2 < card["levels"].AsArray().Count)
+				return Error("The card is not at its maximum level");
+			int evolution = Int(card, "evolutionTo");
+			if (evolution == 0)
+				return Error("The card can't evolve");
+			var other = account.Collection.FirstOrDefault(c => c != owned && c.LevelUnid == owned.LevelUnid && !account.Deck.Contains(c.Id))
+			            ?? account.Collection.FirstOrDefault(c => c != owned && c.LevelUnid == owned.LevelUnid);
+			if (other == null)
+				return Error("A second copy of the card is needed");
+			account.Collection.Remove(owned);
+			account.Collection.Remove(other);
+			var fused = GiveCard(account, Int(_cardByUnid[evolution]["levels"][0], "unid"));
+			for (int i = 0; i < account.Deck.Length; i++)
+				if (account.Deck[i] == owned.Id || account.Deck[i] == other.Id)
+					account.Deck[i] = account.Deck[i] == owned.Id ? fused.Id : 0;
+			account.Add("fusions", 1);
+			return WithPlayer(new JsonObject
+			{
+				["ownedCard"] = OwnedCardJson(fused),
+				["burntCards"] = new JsonArray(OwnedCardJson(owned), OwnedCardJson(other))
+			}, account);
+		}
+
+		int CrystalsFor(OwnedCard owned)
+		{
+			var level = _cardLevelByUnid[owned.LevelUnid];
+			int rarity = RarityIndex(level.Item1);
+			JsonArray byLevel = owned.Blockchain
+				? _constants["bcCrystallizeEarning"][rarity].AsArray()
+				: _constants["crystallizeEarning"][Int(level.Item1, "evolutionRank") - 1][rarity].AsArray();
+			return byLevel[Math.Min(level.Item2, byLevel.Count - 1)].GetValue<int>();
+		}
+
+		JsonObject Crystallize(Dictionary<string, string> form, Account account)
+		{
+			var cards = IdList(Param(form, "owned_card_ids")).Select(id => Owned(account, id)).ToList();
+			if (cards.Any(c => c == null))
+				return Error("Unknown card");
+			if (cards.Any(c => account.Deck.Contains(c.Id)))
+				return Error("Cards of the team can't be crystallized");
+			int earned = cards.Sum(CrystalsFor);
+			foreach (var c in cards)
+				account.Collection.Remove(c);
+			account.Crystals += earned;
+			account.Add("crystallized", cards.Count);
+			return WithPlayer(new JsonObject { ["crystalsEarned"] = earned }, account);
+		}
+
+		JsonObject SetDeck(Dictionary<string, string> form, Account account)
+		{
+			var ids = IdList(Param(form, "owned_card_ids"));
+			if (ids.Length > account.Deck.Length || ids.Any(id => id != 0 && Owned(account, id) == null))
+				return Error("Invalid team");
+			account.Deck = ids.Concat(Enumerable.Repeat(0, account.Deck.Length - ids.Length)).ToArray();
+			return new JsonObject();
+		}
+
+		JsonObject SetTutorialProgression(Dictionary<string, string> form, Account account)
+		{
+			var progression = JsonNode.Parse(Param(form, "tutorial_progression") ?? "null") as JsonObject;
+			if (progression == null)
+				return Error("Invalid tutorial progression");
+			account.TutorialProgression = progression;
+			return new JsonObject();
+		}
+
+		JsonObject Blockchainize(Dictionary<string, string> form, Account account)
+		{
+			var owned = Owned(account, IntParam(form, "owned_card_id"));
+			if (owned == null)
+				return Error("Unknown card");
+			if (!account.WalletLinked)
+				return Error("No wallet linked");
+			if (owned.Blockchain)
+				return Error("The card is already on the blockchain");
+			int occurrence = Math.Min(account.Count("blockchainized"), _constants["blockchainizeCostPerOccurence"].AsArray().Count - 1);
+			string resource = (string)_constants["blockchainizeResourcePerOccurence"][occurrence];
+			int cost = _constants["blockchainizeCostPerOccurence"][occurrence].GetValue<int>();
+			if (!Spend(account, resource, cost))
+				return Error("Not enough " + resource.ToLowerInvariant());
+			owned.Blockchain = true;
+			account.Add("blockchainized", 1);
+			return new JsonObject();
+		}
+
+		#endregion
+
+		#region Map, levels and battles
+
+		IEnumerable<JsonObject> MapLevels()
+		{
+			return _map["campaigns"].AsArray().SelectMany(c => c["stars"].AsArray()).SelectMany(s => s["levels"].AsArray()).Cast<JsonObject>();
+		}
+
+		JsonObject MinifiedMap()
+		{
+			var map = (JsonObject)_map.DeepClone();
+			foreach (var level in map["campaigns"].AsArray().SelectMany(c => c["stars"].AsArray()).SelectMany(s => s["levels"].AsArray()))
+				level.AsObject().Remove("waves");
+			return map;
+		}
+
+		JsonObject GetLevel(Dictionary<string, string> form, Account account)
+		{
+			JsonObject level;
+			if (!_levelById.TryGetValue(IntParam(form, "level_id"), out level))
+				return Error("Unknown level");
+			return new JsonObject { ["level"] = level.DeepClone() };
+		}
+
+		JsonArray PvpOpponents()
+		{
+			var opponents = new JsonArray();
+			foreach (JsonObject bot in _world["pvpOpponents"].AsArray())
+			{
+				var o = (JsonObject)bot.DeepClone();
+				o.Remove("deck");
+				opponents.Add(o);
+			}
+			return opponents;
+		}
+
+		/// <summary>A duel level: one wave for each card of the opponent's team.</summary>
+		JsonObject PvpLevel(JsonNode opponent)
+		{
+			var waves = new JsonArray();
+			var deck = opponent["deck"].AsArray().Select(n => n.GetValue<int>()).ToArray();
+			for (int i = 0; i < deck.Length; i++)
+			{
+				var level = _cardLevelByUnid[deck[i]];
+				var wave = new JsonObject
+				{
+					["enemies"] = new JsonArray(new JsonObject { ["card"] = Int(level.Item1, "unid"), ["level"] = level.Item2, ["position"] = new JsonObject { ["x"] = 0, ["y"] = 100 } }),
+					["goldReward"] = 5
+				};
+				if (i == 0)
+					wave["background"] = "Default";
+				waves.Add(wave);
+			}
+			return new JsonObject { ["stamina"] = 0, ["goldReward"] = Int(opponent, "goldReward"), ["rules"] = opponent["rules"].DeepClone(), ["waves"] = waves };
+		}
+
+		JsonNode PvpOpponent(int userId)
+		{
+			return _world["pvpOpponents"].AsArray().FirstOrDefault(o => Int(o, "userId") == userId);
+		}
+
+		JsonObject GetPvpLevel(Dictionary<string, string> form, Account account)
+		{
+			var opponent = PvpOpponent(IntParam(form, "opponent_id"));
+			if (opponent == null)
+				return Error("Unknown opponent");
+			return new JsonObject { ["level"] = PvpLevel(opponent) };
+		}
+
+		JsonObject MultiplayerOpponents()
+		{
+			var opponents = new JsonArray();
+			foreach (var bot in _world["pvpOpponents"].AsArray())
+			{
+				var deck = new JsonArray();
+				foreach (var levelUnid in bot["deck"].AsArray())
+					deck.Add(new JsonObject { ["id"] = 800000 + deck.Count + 10 * Int(bot, "userId") % 1000, ["cardLevel"] = levelUnid.GetValue<int>() });
+				opponents.Add(new JsonObject { ["username"] = (bool)bot["isLazy"] ? "(unregistered)" : (string)bot["name"], ["deck"] = deck });
+			}
+			return new JsonObject { ["multiplayerOpponents"] = opponents };
+		}
+
+		/// <summary>
+		/// Campaign levels cost their stamina; a duel (-1) costs nothing; the infinity mode (-2) costs
+		/// its own stamina. The token must come back with the waves and the end of the battle.
+		/// </summary>
+		JsonObject StartBattle(Dictionary<string, string> form, Account account)
+		{
+			int levelId = IntParam(form, "level_id");
+			int stamina;
+			int waves;
+			if (levelId > 0)
+			{
+				JsonObject level;
+				if (!_levelById.TryGetValue(levelId, out level))
+					return Error("Unknown level");
+				stamina = Int(level, "stamina");
+				waves = level["waves"].AsArray().Count;
+			}
+			else if (levelId == -2)
+			{
+				stamina = Int(_world["infinity"], "staminaCost");
+				waves = Int(_world["infinity"], "wavesCount");
+			}
+			else if (levelId == -1)
+			{
+				stamina = 0;
+				var opponent = PvpOpponent(IntParam(form, "opponent_id"));
+				waves = opponent == null ? 3 : opponent["deck"].AsArray().Count;
+			}
+			else
+			{
+				return Error("Unknown level");
+			}
+			RefillStamina(account);
+			if (account.Stamina < stamina)
+				return Error("Not enough stamina");
+			if (account.Stamina >= account.MaxStamina)
+				account.StaminaTime = DateTime.UtcNow;
+			account.Stamina -= stamina;
+			int token;
+			do
+			{
+				token = _random.Next(1, int.MaxValue);
+			}
+			while (account.Battles.ContainsKey(token));
+			account.Battles[token] = new Battle { LevelId = levelId, Waves = waves };
+			return new JsonObject { ["levelToken"] = token };
+		}
+
+		/// <summary>
+		/// Reverses the client's ServerConnection.EncodePlayData: each character was multiplied and
+		/// shifted by values drawn from the level token, on two bytes.
+		/// </summary>
+		public static string DecodePlayData(string playData, int levelToken)
+		{
+			byte[] data = Convert.FromBase64String(playData);
+			var text = new StringBuilder();
+			for (int i = 0; i < data.Length / 2; i++)
+			{
+				int encoded = data[2 * i] | (data[2 * i + 1] << 8);
+				int multiplier = (levelToken * (137 * i + 426)) & 32767;
+				int xorArg = (levelToken * (465 * i + 916)) & 127;
+				if (xorArg == 0)
+					xorArg = 1;
+				int value = (encoded - multiplier) & 0xFFFF;
+				if (value % xorArg != 0)
+					throw new FormatException("Invalid play data");
+				text.Append((char)(value / xorArg));
+			}
+			return text.ToString();
+		}
+
+		JsonObject PlayData(Dictionary<string, string> form, Account account, out Battle battle, out int token)
+		{
+			token = IntParam(form, "level_token");
+			if (!account.Battles.TryGetValue(token, out battle))
+				return null;
+			try
+			{
+				return JsonNode.Parse(DecodePlayData(Param(form, "play_data") ?? string.Empty, token)) as JsonObject;
+			}
+			catch (Exception e) when (e is FormatException || e is JsonException)
+			{
+				return null;
+			}
+		}
+
+		int WaveGold(Battle battle, int wave)
+		{
+			if (battle.LevelId <= 0)
+				return 5;
+			var waves = _levelById[battle.LevelId]["waves"].AsArray();
+			return wave >= 1 && wave <= waves.Count ? Int(waves[wave - 1], "goldReward") : 0;
+		}
+
+		JsonObject CompleteWave(Dictionary<string, string> form, Account account)
+		{
+			Battle battle;
+			int token;
+			var playData = PlayData(form, account, out battle, out token);
+			if (playData == null)
+				return Error("Invalid battle");
+			int wave = Int(playData, "wave");
+			if (wave == battle.WavesCompleted + 1 && wave <= battle.Waves)
+			{
+				battle.WavesCompleted = wave;
+				battle.Gold += WaveGold(battle, wave);
+			}
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// A victory needs every wave completed; it pays the waves' and the level's gold, marks the
+		/// level completed, and gives the star's card when the star is completed.
+		/// </summary>
+		JsonObject EndBattle(Dictionary<string, string> form, Account account)
+		{
+			Battle battle;
+			int token;
+			var playData = PlayData(form, account, out battle, out token);
+			if (playData == null)
+				return Error("Invalid battle");
+			account.Battles.Remove(token);
+			bool victory = Int(playData, "defeat") == 0 && battle.WavesCompleted == battle.Waves;
+			account.Add("kills", Int(playData, "kills"));
+			account.Gold += battle.Gold;
+			if (victory)
+			{
+				account.Add("victories", 1);
+				if (battle.LevelId > 0)
+				{
+					account.Gold += Int(_levelById[battle.LevelId], "goldReward");
+					if (!account.CompletedLevels.Contains(battle.LevelId))
+					{
+						account.CompletedLevels.Add(battle.LevelId);
+						account.Add("newLevels", 1);
+						GiveStarReward(account, battle.LevelId);
+					}
+				}
+				else if (battle.LevelId == -1)
+				{
+					var opponent = PvpOpponent(IntParam(form, "opponent_id"));
+					account.Gold += opponent == null ? account.MpVictoryGoldReward : Int(opponent, "goldReward");
+					account.Add("pvpVictories", 1);
+				}
+				else
+				{
+					account.Gold += Int(_world["infinity"], "goldReward");
+				}
+			}
+			return WithPlayer(new JsonObject(), account);
+		}
+
+		void GiveStarReward(Account account, int levelId)
+		{
+			foreach (var star in _map["campaigns"].AsArray().SelectMany(c => c["stars"].AsArray()))
+			{
+				var ids = star["levels"].AsArray().Select(l => Int(l, "id")).ToList();
+				if (ids.Contains(levelId) && ids.All(account.CompletedLevels.Contains))
+				{
+					int card = Int(star, "cardReward");
+					if (card > 0)
+						GiveCard(account, Int(_cardByUnid[card]["levels"][0], "unid"));
+					account.Add("stars", 1);
+				}
+			}
+		}
+
+		#endregion
+
+		#region Texts
+
+		JsonObject GetTexts(Dictionary<string, string> form, Account account)
+		{
+			var texts = (JsonObject)_texts["English"].DeepClone();
+			var language = _texts[Param(form, "language") ?? "English"] as JsonObject;
+			if (language != null)
+				foreach (var kv in language)
+					texts[kv.Key] = kv.Value.DeepClone();
+			return new JsonObject { ["allLocalisedText"] = texts };
+		}
+
+		#endregion
+
+		#region Resources, rewards and shop
+
+		bool Spend(Account account, string currency, int cost)
+		{
+			switch (currency.ToUpperInvariant())
+			{
+				case "GOLD":
+					if (account.Gold < cost) return false;
+					account.Gold -= cost;
+					return true;
+				case "GEMS":
+					if (account.Gems < cost) return false;
+					account.Gems -= cost;
+					return true;
+				case "CRYSTALS":
+					if (account.Crystals < cost) return false;
+					account.Crystals -= cost;
+					return true;
+				case "STAMINA":
+					if (account.Stamina < cost) return false;
+					account.Stamina -= cost;
+					return true;
+				default:
+					return cost == 0;
+			}
+		}
+
+		/// <summary>Credits a reward of the given type and returns what the client is shown of it.</summary>
+		IEnumerable<JsonObject> Grant(Account account, string type, int quantity)
+		{
+			switch (type)
+			{
+				case "GOLD":
+					account.Gold += quantity;
+					break;
+				case "GEMS":
+					account.Gems += quantity;
+					break;
+				case "CRYSTALS":
+					account.Crystals += quantity;
+					break;
+				case "STAMINA":
+					account.Stamina += quantity;
+					break;
+				case "REFILL_STAMINA":
+					account.Stamina = Math.Max(account.Stamina, account.MaxStamina);
+					break;
+				case "CARD":
+					for (int i = 0; i < quantity; i++)
+					{
+						var card = GiveCard(account, RandomCardLevel());
+						var level = _cardLevelByUnid[card.LevelUnid];
+						yield return new JsonObject { ["type"] = "CARD", ["value"] = card.LevelUnid, ["ownedCardId"] = card.Id, ["card_type"] = (string)level.Item1["rarity"] };
+					}
+					yield break;
+			}
+			yield return new JsonObject { ["type"] = type, ["value"] = quantity };
+		}
+
+		JsonObject Offer(string name)
+		{
+			return _shop["offers"].AsArray().Cast<JsonObject>().FirstOrDefault(o => (string)o["name"] == name);
+		}
+
+		JsonArray GrantOffer(Account account, JsonObject offer)
+		{
+			var rewards = new JsonArray();
+			foreach (var gain in offer["gains"].AsArray())
+				foreach (var reward in Grant(account, (string)gain["type"], Int(gain, "quantity")).ToList())
+					rewards.Add(reward);
+			return rewards;
+		}
+
+		/// <summary>Whether a receipt comes from the billing stand-in for this product and has not been used yet.</summary>
+		bool ValidReceipt(Account account, string receipt, JsonObject offer)
+		{
+			try
+			{
+				var r = JsonNode.Parse(receipt ?? "null") as JsonObject;
+				string transaction = r == null ? null : (string)r["TransactionID"];
+				if (transaction == null || (string)r["Payload"] != "com.dalmerel.spellsofgenesis." + (string)offer["inAppPurchaseIdentifierSuffix"])
+					return false;
+				if (account.Count("receipt:" + transaction) > 0)
+					return false;
+				account.Add("receipt:" + transaction, 1);
+				return true;
+			}
+			catch (JsonException)
+			{
+				return false;
+			}
+		}
+
+		JsonObject ShopPurchase(Dictionary<string, string> form, Account account)
+		{
+			var offer = Offer(Param(form, "shop_item"));
+			if (offer == null)
+				return new JsonObject { ["message"] = "failure", ["reason"] = "UnknownOfferException" };
+			if ((string)offer["offerType"] == "APP_PURCHASE")
+			{
+				if (!ValidReceipt(account, Param(form, "receipt"), offer))
+					return new JsonObject { ["message"] = "failure", ["reason"] = "InvalidReceiptException" };
+			}
+			else if (!Spend(account, (string)offer["currency"] ?? "NONE", Int(offer, "cost")))
+			{
+				return new JsonObject { ["message"] = "failure", ["reason"] = "NotEnoughResourceException" };
+			}
+			return WithPlayer(new JsonObject { ["message"] = "success", ["rewards"] = GrantOffer(account, offer) }, account);
+		}
+
+		JsonObject ValidateGemsPurchase(Dictionary<string, string> form, Account account)
+		{
+			var offer = _shop["offers"].AsArray().Cast<JsonObject>().FirstOrDefault(o => (string)o["offerType"] == "APP_PURCHASE" && ValidReceipt(account, Param(form, "receipt"), o));
+			if (offer == null)
+				return Error("Invalid receipt");
+			int gems = offer["gains"].AsArray().Where(g => (string)g["type"] == "GEMS").Sum(g => Int(g, "quantity"));
+			return new JsonObject { ["purchasedGems"] = gems };
+		}
+
+		JsonObject ViewedAd(Dictionary<string, string> form, Account account)
+		{
+			var rewards = Param(form, "ad_user_action") == "Viewed" ? GrantOffer(account, Offer("Ad Reward")) : new JsonArray();
+			return WithPlayer(new JsonObject { ["rewards"] = rewards }, account);
+		}
+
+		JsonObject ConsumeNotification(Dictionary<string, string> form, Account account)
+		{
+			int id = IntParam(form, "notification_id");
+			var notification = account.Notifications.FirstOrDefault(n => Int(n, "id") == id);
+			if (notification == null)
+				return Error("Unknown notification");
+			account.Notifications.Remove(notification);
+			if (notification["rewards"] != null)
+				foreach (var reward in notification["rewards"].AsArray())
+					Grant(account, (string)reward["type"], Int(reward, "value")).ToList();
+			return new JsonObject();
+		}
+
+		JsonObject GetWalletMessage(Dictionary<string, string> form, Account account)
+		{
+			account.WalletMessage = "Link this wallet to player " + account.PlayerId + " (" + Convert.ToHexString(RandomNumberGenerator.GetBytes(4)) + ")";
+			return new JsonObject { ["messageToSign"] = account.WalletMessage };
+		}
+
+		JsonObject LinkWallet(Dictionary<string, string> form, Account account)
+		{
+			if (account.WalletMessage == null)
+				return Error("No message to sign was asked for");
+			if (string.IsNullOrEmpty(Param(form, "wallet_address")) || string.IsNullOrEmpty(Param(form, "signed_message")))
+				return Error("Missing wallet address or signature");
+			account.WalletLinked = true;
+			account.WalletMessage = null;
+			return new JsonObject();
+		}
+
+		JsonObject AttributionChanged(Dictionary<string, string> form, Account account)
+		{
+			account.Attribution = new JsonObject();
+			foreach (var kv in form.Where(kv => kv.Key.StartsWith("adjust_")))
+				account.Attribution[kv.Key] = kv.Value;
+			return new JsonObject();
+		}
+
+		#endregion
+
+		#region Achievements and quests
+
+		static readonly string[] ClaimableAchievements =
+		{
+			"questsAchievement", "crystallizeAchievement", "fusionAchievement", "lairAchievement", "mountainMinersAchievement",
+			"completeFirstTwoLevelsAchievement", "completeFirstFourLevelsAchievement", "upgradeCardAchievement"
+		};
+
+		int AchievementPoints(Account account, string achievement)
+		{
+			switch (achievement)
+			{
+				case "experienceAchievement": return account.Count("victories") * 10;
+				case "pvpExperienceAchievement": return account.Count("pvpVictories") * 10;
+				case "questsAchievement": return account.Count("questsClaimed");
+				case "crystallizeAchievement": return account.Count("crystallized");
+				case "fusionAchievement": return account.Count("fusions");
+				case "mountainMinersAchievement": return account.Count("stars");
+				case "completeFirstTwoLevelsAchievement":
+				case "completeFirstFourLevelsAchievement": return account.CompletedLevels.Count;
+				case "upgradeCardAchievement": return account.Count("upgrades");
+				default: return 0;
+			}
+		}
+
+		static int AchievementStep(string achievement)
+		{
+			switch (achievement)
+			{
+				case "experienceAchievement":
+				case "pvpExperienceAchievement": return 50;
+				case "completeFirstTwoLevelsAchievement": return 2;
+				case "completeFirstFourLevelsAchievement": return 4;
+				case "crystallizeAchievement": return 10;
+				default: return 1;
+			}
+		}
+
+		/// <summary>An achievement's level rises each time its points pass another step.</summary>
+		JsonObject AchievementProgress(Account account, string achievement, bool claimable)
+		{
+			int step = AchievementStep(achievement);
+			int points = AchievementPoints(account, achievement);
+			int level = points / step;
+			int claimed;
+			account.ClaimedLevels.TryGetValue(achievement, out claimed);
+			var progress = new JsonObject
+			{
+				["level"] = level,
+				["points"] = points,
+				["currentLimit"] = (level + 1) * step,
+				["previousLimit"] = level * step,
+				["lastLevelClaimed"] = claimed,
+				["nextRewards"] = new JsonArray(new JsonObject { ["type"] = "GOLD", ["value"] = 100 * (level + 1) })
+			};
+			if (claimable)
+				progress["levelMax"] = 10;
+			return progress;
+		}
+
+		JsonObject QuestStatus(Account account, JsonNode quest)
+		{
+			string name = (string)quest["name"];
+			int limit = Int(quest, "limit");
+			int points;
+			switch ((string)quest["objective"])
+			{
+				case "COMPLETE_NEW_LEVELS": points = account.Count("newLevels"); break;
+				case "DESTROY_ENEMIES": points = account.Count("kills"); break;
+				case "ELEMENTAL_AFFINITY": points = account.Count("victories"); break;
+				default: points = 0; break;
+			}
+			points = Math.Max(0, points - account.Count("questBase:" + name));
+			return new JsonObject
+			{
+				["name"] = name,
+				["objective"] = quest["objective"].DeepClone(),
+				["next_reward"] = quest["reward"].DeepClone(),
+				["points"] = Math.Min(points, limit),
+				["currentLimit"] = limit,
+				["claimable"] = points >= limit
+			};
+		}
+
+		JsonObject AchievementsStatus(Account account)
+		{
+			var status = new JsonObject
+			{
+				["experienceAchievement"] = AchievementProgress(account, "experienceAchievement", false),
+				["pvpExperienceAchievement"] = AchievementProgress(account, "pvpExperienceAchievement", false)
+			};
+			foreach (var a in ClaimableAchievements)
+				status[a] = AchievementProgress(account, a, true);
+			return new JsonObject
+			{
+				["achievementsStatus"] = status,
+				["questsStatus"] = new JsonArray(_world["quests"].AsArray().Select(q => (JsonNode)QuestStatus(account, q)).ToArray())
+			};
+		}
+
+		JsonObject ClaimAchievement(Dictionary<string, string> form, Account account)
+		{
+			string achievement = Param(form, "achievement");
+			if (!ClaimableAchievements.Contains(achievement))
+				return Error("Unknown achievement");
+			int level = AchievementPoints(account, achievement) / AchievementStep(achievement);
+			int claimed;
+			account.ClaimedLevels.TryGetValue(achievement, out claimed);
+			if (claimed >= level)
+				return Error("Nothing to claim");
+			var rewards = new JsonArray();
+			for (int l = claimed; l < level; l++)
+				foreach (var reward in Grant(account, "GOLD", 100 * (l + 1)).ToList())
+					rewards.Add(reward);
+			account.ClaimedLevels[achievement] = level;
+			return WithPlayer(new JsonObject { ["receivedRewards"] = rewards }, account);
+		}
+
+		JsonObject ClaimQuest(Dictionary<string, string> form, Account account)
+		{
+			var quest = _world["quests"].AsArray().FirstOrDefault(q => (string)q["name"] == Param(form, "quest"));
+			if (quest == null)
+				return Error("Unknown quest");
+			var status = QuestStatus(account, quest);
+			if (!(bool)status["claimable"])
+				return Error("The quest is not completed");
+			var reward = quest["reward"];
+			var rewards = new JsonArray(Grant(account, (string)reward["type"], Int(reward, "value")).Select(r => (JsonNode)r).ToArray());
+			account.Add("questBase:" + (string)quest["name"], Int(quest, "limit"));
+			account.Add("questsClaimed", 1);
+			return WithPlayer(new JsonObject { ["receivedRewards"] = rewards }, account);
+		}
+
+		#endregion
+	}
+}
