@@ -683,7 +683,7 @@ namespace Tools
               }
               else
               {
-                property.SetValue(obj, jsonValue, null);
+                property.DeclaringType.GetProperty(property.Name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(obj, jsonValue, null);
               }
             }
             else if (verbose && wantedType.IsValueType)

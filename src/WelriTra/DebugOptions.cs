@@ -108,7 +108,7 @@ namespace WelriTra
 			}
 		}
 
-		private SystemLanguage[] langs;
+		private SystemLanguage[] langs = Localisation.GetLanguageList().Select(l => (SystemLanguage)Enum.Parse(typeof(SystemLanguage), l)).ToArray();
 		private int currentlang;
 
 		void Awake()

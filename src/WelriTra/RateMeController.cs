@@ -28,7 +28,7 @@ namespace WelriTra {
 			bool playerHasWon = Game.LastLevelWasWon;
 			// The if below is the body of this one. All of these conditions and the campaign check
 			// must hold.
-			if (levelId >= 0 && playerHasWon && ServerConnection.PlayerInfo.CompletedLevels.GetItemOrNull (levelId) != 0)
+			if (levelId >= 0 && playerHasWon && ServerConnection.PlayerInfo.CompletedLevels.Contains (levelId))
 			if (ShouldAskForLevelId (levelId)) {
 				Debug.LogWarning ("The player has just won a game. " + levelId);
 				// A player who has already rated is never asked again.

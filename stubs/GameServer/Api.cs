@@ -259,9 +259,6 @@ namespace GameServer
 				if (i < account.Deck.Length)
 					account.Deck[i] = card.Id;
 			}
-			var welcome = (JsonObject)_world["welcomeNotification"].DeepClone();
-			welcome["id"] = account.PlayerId * 1000 + 1;
-			account.Notifications.Add(welcome);
 			Accounts[username] = account;
 			return account;
 		}

@@ -57,6 +57,12 @@ namespace UnityEngine
 		/// <summary>Seconds of game time that one frame lasts (default 1/60).</summary>
 		public static float FrameStep { get; set; } = 1f / 60f;
 
+		/// <summary>
+		/// Whether the device has a network: when false, Application.internetReachability says so and
+		/// every WWW request fails as if no host could be found.
+		/// </summary>
+		public static bool NetworkReachable { get; set; } = true;
+
 		/// <summary>Set when the game called Application.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 
@@ -99,6 +105,8 @@ namespace UnityEngine
 			s_DeferActivation = 0;
 			s_BuildingScene = null;
 			QuitRequested = false;
+			NetworkReachable = true;
+			SceneManager.ClearEvents();
 			Time.Reset();
 			if (persistentDataPath != null)
 				Application.s_PersistentDataPath = persistentDataPath;
@@ -526,6 +534,8 @@ namespace UnityEngine
 					break;
 				case IEnumerator nested:
 					co.m_Child = StartCoroutine(co.m_Owner, nested);
+					if (co.m_Child != null)
+						co.m_Child.m_NestedIn = co;
 					break;
 				default:
 					co.m_Wait = null;
@@ -580,6 +590,11 @@ namespace UnityEngine
 			foreach (var co in s_Coroutines)
 				if (co.m_Owner == (object)owner && which(co))
 					co.m_Done = true;
+			// A nested routine stops with the coroutine that runs it.
+			foreach (var co in s_Coroutines)
+				for (var parent = co.m_NestedIn; parent != null && !co.m_Done; parent = parent.m_NestedIn)
+					if (parent.m_Done)
+						co.m_Done = true;
 		}
 
 		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
@@ -889,6 +904,7 @@ namespace UnityEngine
 		internal bool m_Done;
 		internal object m_Wait;
 		internal Coroutine m_Child;
+		internal Coroutine m_NestedIn;
 		internal bool m_EndOfFrame;
 		internal float m_ResumeTime;
 		internal int m_LastStepFrame;

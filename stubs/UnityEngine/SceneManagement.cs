@@ -44,6 +44,13 @@ namespace UnityEngine.SceneManagement
 		public static event Action<Scene> sceneUnloaded;
 		public static event Action<Scene, Scene> activeSceneChanged;
 
+		internal static void ClearEvents()
+		{
+			sceneLoaded = null;
+			sceneUnloaded = null;
+			activeSceneChanged = null;
+		}
+
 		internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode) { sceneLoaded?.Invoke(scene, mode); }
 		internal static void RaiseSceneUnloaded(Scene scene) { sceneUnloaded?.Invoke(scene); }
 		internal static void RaiseActiveSceneChanged(Scene previous, Scene current) { activeSceneChanged?.Invoke(previous, current); }

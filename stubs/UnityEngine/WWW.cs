@@ -70,6 +70,11 @@ namespace UnityEngine
 			try
 			{
 				var uri = new Uri(address);
+				if (!uri.IsFile && !Engine.NetworkReachable)
+				{
+					m_Error = "Couldn't resolve host '" + uri.Host + "'";
+					return;
+				}
 				if (uri.IsFile)
 				{
 					if (File.Exists(uri.LocalPath))

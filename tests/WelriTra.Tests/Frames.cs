@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -19,6 +21,10 @@ namespace WelriTra.Tests
 		protected Frames()
 		{
 			Engine.Reset(DataPath);
+			// Loads that a failed test left waiting.
+			((IList)typeof(Loading).GetField("_waiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			((IList)typeof(Loading).GetField("_prolematicWaiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			typeof(Loading).GetField("_lastLoadedScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		public virtual void Dispose()

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -16,9 +17,12 @@ namespace WelriTra.Tests
 
 		protected GameTest()
 		{
-			((IList)typeof(Loading).GetField("_waiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-			((IList)typeof(Loading).GetField("_prolematicWaiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-			typeof(Loading).GetField("_lastLoadedScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(Tutorial.TutorialManager).GetProperty("CurrentProgression", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, null);
+			typeof(DebugOptions).GetProperty("DebugModeUnlocked").SetValue(null, false);
+			// Handlers that objects of an earlier test left on the game's static events.
+			foreach (var type in new[] { typeof(GameEvents), typeof(ServerConnection), typeof(Localisation) })
+				foreach (var e in type.GetEvents(BindingFlags.Public | BindingFlags.Static))
+					type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			ServerConnection.ServerRequests.Clear();
 			ServerConnection.LogoutAndStartNewLazy();
 			ServerConnection.SetMap(null);
@@ -48,12 +52,25 @@ namespace WelriTra.Tests
 			RunUntil(() => Loading.CurrentScene == expectedScene && !SceneManager.GetSceneByName("Loading").isLoaded);
 		}
 
+		/// <summary>
+		/// Starts the game as a returning player with saved credentials, who has completed the given
+		/// levels, and waits for the main menu.
+		/// </summary>
+		protected GameServer.Api.Account StartAsPlayer(params int[] completedLevels)
+		{
+			var account = Server.Api.NewAccount("player", "password", false);
+			account.CompletedLevels.AddRange(completedLevels);
+			ServerConnection.EmailOrUsername = account.Username;
+			ServerConnection.Password = "password";
+			StartGame("Main");
+			return account;
+		}
+
+		/// <summary>The object of that name in the loaded scenes, an active one first.</summary>
 		protected static T Find<T>(string name) where T : UnityEngine.Component
 		{
-			foreach (var c in UnityEngine.Resources.FindObjectsOfTypeAll<T>())
-				if (c.name == name)
-					return c;
-			return null;
+			return UnityEngine.Object.FindObjectsOfType<T>().Concat(UnityEngine.Resources.FindObjectsOfTypeAll<T>())
+				.FirstOrDefault(c => c.name == name && c.gameObject.scene.IsValid());
 		}
 
 		/// <summary>Clicks a button as the event system does.</summary>

@@ -175,7 +175,7 @@ namespace WelriTra.Tests
 
 			Assert.Equal(Localisation.GetLocalisedConnexionErrorMsg(), Find<Text>("Error Message").text);
 			Assert.True(Find<Button>("Retry Button").gameObject.activeSelf);
-			Assert.Equal("Retry", Find<Text>("Text").text);
+			Assert.Equal("Retry", Find<Button>("Retry Button").GetComponentInChildren<Text>().text);
 		}
 	}
 }

@@ -1,0 +1,154 @@
+// The Main scene (the main menu) and the objects that live across scenes (music, debug options), as
+// the scene files would hold them.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using WelriTra;
+using static Host.Scenes;
+
+namespace Host
+{
+	public static class MainScene
+	{
+		/// <summary>The main menu: its pages, the bar that switches them, the settings panel and the popups.</summary>
+		public static void Build()
+		{
+			var canvas = NewSceneRoot("Main");
+			canvas.sizeDelta = new Vector2(1080f, 1920f);
+			var screen = canvas.gameObject.AddComponent<MainScreen>();
+			var helper = canvas.gameObject.AddComponent<HelperEventMethods>();
+
+			var mapPage = NewPage("Map Page", canvas);
+			var mainPages = new[] { mapPage, NewPage("Team Page", canvas), NewPage("Shop Page", canvas) };
+			var leaderboard = NewPage("Leaderboard Page", canvas);
+			var subPages = new[] { NewPage("Player Page", canvas), leaderboard };
+			foreach (var page in mainPages.Concat(subPages))
+				page.gameObject.AddComponent<ShowHidePageEventReciever>();
+			var webView = new GameObject("Web View").AddComponent<WebViewObject>();
+			var leaderboardPage = leaderboard.gameObject.AddComponent<LeaderboardPage>();
+			Set(leaderboardPage, "_webView", webView);
+			Set(leaderboardPage, "_webviewRect", NewUI("Web View Rect", leaderboard));
+
+			Set(screen, "_mainPages", mainPages);
+			Set(screen, "_subPages", subPages);
+			Set(screen, "_startPage", mapPage);
+			Set(screen, "_mapButton", NewPageToggle("Map Button", canvas, screen, "Map Page"));
+			Set(screen, "_teamButton", NewPageToggle("Team Button", canvas, screen, "Team Page"));
+			Set(screen, "_shopButton", NewPageToggle("Shop Button", canvas, screen, "Shop Page"));
+			var loadingScreen = NewUI("Level Loading Screen", canvas);
+			loadingScreen.gameObject.SetActive(false);
+			Set(screen, "_levelLoadingScreen", loadingScreen);
+
+			var settings = NewSettingsPanel(canvas, screen, helper);
+			var settingsButton = NewUI("Settings Button", canvas).gameObject.AddComponent<Button>();
+			settingsButton.onClick.AddPersistentListener(screen, "OpenPanel", settings);
+
+			Popups.NewDisplayer(NewUI("Popups", canvas));
+		}
+
+		/// <summary>A page of the main menu, the size of the screen.</summary>
+		static RectTransform NewPage(string name, RectTransform canvas)
+		{
+			var page = NewUI(name, canvas);
+			page.anchorMin = Vector2.zero;
+			page.anchorMax = Vector2.one;
+			page.sizeDelta = Vector2.zero;
+			return page;
+		}
+
+		/// <summary>A toggle of the bottom bar, showing its page when it is switched.</summary>
+		static ToggleSwapSprite NewPageToggle(string name, RectTransform canvas, MainScreen screen, string page)
+		{
+			var toggle = NewUI(name, canvas).gameObject.AddComponent<Toggle>();
+			toggle.targetGraphic = toggle.gameObject.AddComponent<Image>();
+			toggle.onValueChanged.AddPersistentListener(screen, "ShowPageByName", page);
+			return toggle.gameObject.AddComponent<ToggleSwapSprite>();
+		}
+
+		/// <summary>
+		/// The settings panel: music and sound effect volumes and mutes, and the buttons each scene
+		/// shows or hides.
+		/// </summary>
+		static RectTransform NewSettingsPanel(RectTransform canvas, MainScreen screen, HelperEventMethods helper)
+		{
+			var panel = NewUI("Settings Panel", canvas);
+			panel.gameObject.SetActive(false);
+			var menu = panel.gameObject.AddComponent<SettingsMenu>();
+			menu.musicSlider = NewUI("Music Slider", panel).gameObject.AddComponent<Slider>();
+			menu.musicToggle = NewUI("Music Mute", panel).gameObject.AddComponent<Toggle>();
+			menu.FXSlider = NewUI("FX Slider", panel).gameObject.AddComponent<Slider>();
+			menu.FXToggle = NewUI("FX Mute", panel).gameObject.AddComponent<Toggle>();
+			menu.musicSlider.onValueChanged.AddPersistentListener(menu, "ChangeMusicVolume");
+			menu.musicToggle.onValueChanged.AddPersistentListener(menu, "MuteMusic");
+			menu.FXSlider.onValueChanged.AddPersistentListener(menu, "ChangeSoundFXVolume");
+			menu.FXToggle.onValueChanged.AddPersistentListener(menu, "MuteFX");
+
+			var buttons = NewUI("Buttons", panel);
+			Set(menu, "buttonGroup", buttons);
+			NewSettingsButton(buttons, SettingsButtons.leaderboard, helper, "OpenLeaderboardsPageOrWebview");
+			NewSettingsButton(buttons, SettingsButtons.community, helper, "OpenCommunityPage");
+			NewSettingsButton(buttons, SettingsButtons.guide, helper, "OpenGameguidePage");
+			NewSettingsButton(buttons, SettingsButtons.login, helper, "LoadLoginScene");
+			NewSettingsButton(buttons, SettingsButtons.retreat, null, null);
+			NewSettingsButton(buttons, SettingsButtons.quitTutorial, null, null);
+
+			NewUI("Title", panel).gameObject.AddComponent<Button>().gameObject.AddComponent<SecretButton>();
+			var close = NewUI("Close Button", panel).gameObject.AddComponent<Button>();
+			close.onClick.AddPersistentListener(screen, "ClosePanel", panel);
+			return panel;
+		}
+
+		static void NewSettingsButton(RectTransform group, SettingsButtons kind, Object target, string method)
+		{
+			var button = NewUI(kind + " Button", group).gameObject.AddComponent<Button>();
+			Set(button.gameObject.AddComponent<SettingsButton>(), "button", kind);
+			if (target != null)
+				button.onClick.AddPersistentListener(target, method);
+		}
+
+		/// <summary>
+		/// The objects of the Start scene that stay for the whole game: the music and the debug
+		/// options.
+		/// </summary>
+		public static void BuildPersistentObjects()
+		{
+			var music = new GameObject("Music Manager");
+			music.AddComponent<AudioSource>();
+			Set(music.AddComponent<MusicManager>(), "_audioMixer", Resources.Load("AudioMixer"));
+
+			var debug = NewUI("Debug Options", null);
+			debug.gameObject.AddComponent<Canvas>();
+			var options = debug.gameObject.AddComponent<DebugOptions>();
+			var panel = NewUI("Debug Panel", debug);
+			panel.gameObject.SetActive(false);
+			Set(options, "_panel", panel);
+			Set(options, "_slowAnimFactor", 0.2f);
+			Set(options, "_slowAnimationToggle", NewUI("Slow Animations", panel).gameObject.AddComponent<Toggle>());
+			Set(options, "_showDebugUis", NewUI("Show Debug UIs", panel).gameObject.AddComponent<Toggle>());
+			var showConsole = NewUI("Show Console", panel).gameObject.AddComponent<Toggle>();
+			Set(options, "_showConsole", showConsole);
+			Set(options, "_languageDropdown", NewUI("Language", panel).gameObject.AddComponent<Dropdown>());
+			Set(options, "placeHolderPath", NewUI("Path Placeholder", panel).gameObject.AddComponent<Text>());
+			var pathField = NewUI("Path", panel).gameObject.AddComponent<InputField>();
+			var pathText = NewUI("Text", pathField.transform).gameObject.AddComponent<Text>();
+			pathField.textComponent = pathText;
+			Set(options, "newPath", pathText);
+			var changePath = NewUI("Change Path", panel).gameObject.AddComponent<Button>();
+			changePath.onClick.AddPersistentListener(options, "ChangePath");
+			Set(options, "_serverEndpoint", NewUI("Server Endpoint", debug).gameObject.AddComponent<Text>());
+			Set(options, "_serverInstanceName", NewUI("Server Instance", debug).gameObject.AddComponent<Text>());
+			Set(options, "_serverInstanceNameBadge", NewUI("Server Badge", debug).gameObject.AddComponent<Image>());
+
+			var console = NewUI("Console", panel);
+			var debugConsole = console.gameObject.AddComponent<DebugConsole>();
+			var entries = NewUI("Entries", console);
+			Set(debugConsole, "_console", console);
+			Set(debugConsole, "_container", entries);
+			var entry = Engine.NewPrefab("Entry").AddComponent<RectTransform>();
+			NewUI("Line", entry).gameObject.AddComponent<Text>();
+			Set(debugConsole, "_entryPrefab", entry);
+			Set(options, "_debugConsole", debugConsole);
+			showConsole.isOn = true;
+		}
+	}
+}

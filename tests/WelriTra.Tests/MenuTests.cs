@@ -1,0 +1,273 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using Xunit;
+
+namespace WelriTra.Tests
+{
+	public class MenuTests : GameTest
+	{
+		void OpenMain()
+		{
+			StartAsPlayer(1);
+			Run(2);
+		}
+
+		[Fact]
+		public void PopupsStackAndCloseInOrder()
+		{
+			OpenMain();
+			var info = PopupMessageManager.NewInfoPopup("Hello");
+			bool ok = false;
+			var dialog = PopupDisplayer.Instance.NewDialogPopup("Sure?", "Title", "No", "Yes", null, () => ok = true);
+			Run(1);
+
+			Assert.Same(dialog, PopupDisplayer.Instance.CurrentPopup);
+			Assert.False(info.gameObject.activeSelf);
+			Assert.Equal("Yes", dialog.GetComponentsInChildren<Text>().First(t => t.transform.parent.name == "okButton").text);
+
+			Click(dialog.GetComponentsInChildren<Button>().First(b => b.name == "okButton"));
+			Assert.True(ok);
+			Run(1);
+			Assert.Same(info, PopupDisplayer.Instance.CurrentPopup);
+			Assert.True(info.gameObject.activeSelf);
+
+			Click(info.GetComponentInChildren<Button>());
+			Assert.False(PopupDisplayer.Instance.IsDisplayingPopup);
+			RunUntil(() => !info.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void TheConnectionIssuePopupRetrySendsThePendingRequestsAgain()
+		{
+			OpenMain();
+			int gold = ServerConnection.PlayerInfo.Gold;
+			Server.Api.Accounts[ServerConnection.EmailOrUsername].Gold = gold + 10;
+
+			Engine.NetworkReachable = false;
+			ServerConnection.RefreshPlayerInfo();
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupConnexionIssue);
+			var popup = (PopupConnexionIssue)PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal(gold, ServerConnection.PlayerInfo.Gold);
+
+			Engine.NetworkReachable = true;
+			Click(popup.GetComponentsInChildren<Button>().First(b => b.name == "Retry Button"));
+			RunUntil(() => ServerConnection.PlayerInfo.Gold == gold + 10);
+			Assert.Equal("Success!", popup.Message);
+		}
+
+		[Fact]
+		public void MainMenuPagesSlideAndHearTheirShowAndHideEvents()
+		{
+			OpenMain();
+			var screen = MainScreen.Instance;
+			var events = new List<string>();
+			foreach (var page in new[] { "Map Page", "Team Page", "Player Page" })
+			{
+				var receiver = Find<ShowHidePageEventReciever>(page);
+				var name = page;
+				foreach (var field in new[] { "_onShowPage", "_onHidePage" })
+					((UnityEngine.Events.UnityEvent)typeof(ShowHidePageEventReciever).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(receiver))
+						.AddListener(() => events.Add(name + field.Replace("_onShowPage", " shown").Replace("_onHidePage", " hidden")));
+			}
+			new GameObject("Tutorial Manager").AddComponent<Tutorial.TutorialManager>();
+
+			Click(Find<Toggle>("Team Button"));
+			RunUntil(() => events.Contains("Map Page hidden"));
+			Assert.Equal("Team Page shown", events.First());
+			Assert.Equal("Team Page", screen.CurrentPage.name);
+			Assert.Equal(Vector2.zero, Find<RectTransform>("Team Page").anchoredPosition);
+
+			events.Clear();
+			screen.ShowPageByName("Player Page");
+			RunUntil(() => events.Contains("Team Page hidden"));
+			Assert.Equal(Vector2.zero, Find<RectTransform>("Player Page").anchoredPosition);
+
+			// Back goes from a sub page to its main page, then to the start page.
+			screen.BackAction();
+			RunUntil(() => events.Contains("Player Page hidden"));
+			Assert.Equal("Team Page", screen.CurrentPage.name);
+			screen.BackAction();
+			Assert.Equal("Map Page", screen.CurrentPage.name);
+		}
+
+		[Fact]
+		public void SettingsKeepTheVolumesAndMutesAndShowTheButtonsOfTheScene()
+		{
+			OpenMain();
+			var panel = Find<RectTransform>("Settings Panel");
+			Click(Find<Button>("Settings Button"));
+			Assert.True(panel.gameObject.activeSelf);
+			var menu = panel.GetComponent<SettingsMenu>();
+			Assert.Equal(1f, menu.musicSlider.value);
+
+			menu.musicSlider.value = 0.5f;
+			menu.FXToggle.isOn = true;
+			var mixer = (AudioMixer)Resources.Load("AudioMixer");
+			float db;
+			Assert.True(mixer.GetFloat("MusicVolume", out db));
+			Assert.Equal(20f * Mathf.Log10(0.5f), db, 3);
+			Assert.True(mixer.GetFloat("SoundFXVolume", out db));
+			Assert.Equal(-80f, db);
+			Assert.Equal(0.5f, MusicManager.MusicVolume);
+			Assert.True(MusicManager.SoundFXMute);
+
+			menu.FXToggle.isOn = false;
+			Assert.True(mixer.GetFloat("SoundFXVolume", out db));
+			Assert.Equal(0f, db);
+
+			// In the main menu, with no tutorial running: the links and the login, not the retreat.
+			Assert.True(Find<SettingsButton>("leaderboard Button").gameObject.activeSelf);
+			Assert.True(Find<SettingsButton>("login Button").gameObject.activeSelf);
+			Assert.False(Find<SettingsButton>("retreat Button").gameObject.activeSelf);
+			Assert.False(Find<SettingsButton>("quitTutorial Button").gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void TweensReachTheirTargetAndCallBack()
+		{
+			var host = new GameObject("Host").AddComponent<RectTransform>();
+			var runner = host.gameObject.AddComponent<ShowHidePageEventReciever>();
+			var moved = Host.Scenes.NewUI("Moved", host);
+			var group = moved.gameObject.AddComponent<CanvasGroup>();
+			int callbacks = 0;
+
+			SmoothDampTween.StartNew(runner, moved, new Vector3(300f, 200f, 0f), 0.05f, float.PositiveInfinity, true, () => callbacks++);
+			ScaleTween.StartNew(runner, moved, AnimationCurve.Linear(0f, 0f, 1f, 2f), 0.2f, () => callbacks++);
+			FadeGroupTween.StartNew(runner, group, AnimationCurve.Linear(0f, 1f, 1f, 0f), 0.2f, () => callbacks++);
+			Run(5);
+			Assert.Equal(0, callbacks);
+			Assert.InRange(group.alpha, 0.01f, 0.99f);
+
+			RunUntil(() => callbacks == 3);
+			Assert.Equal(new Vector2(300f, 200f), moved.anchoredPosition);
+			Assert.Equal(Vector3.one * 2f, moved.localScale);
+			Assert.Equal(0f, group.alpha);
+		}
+
+		[Fact]
+		public void CarouselBringsTheChosenItemToTheCentre()
+		{
+			var carousel = new GameObject("Carousel").AddComponent<Carousel>();
+			for (int i = 0; i < 4; i++)
+			{
+				var item = new GameObject("Item " + i);
+				item.transform.SetParent(carousel.transform);
+				Host.Scenes.Set(item.AddComponent<CarouselClickableItem>(), "_button", item.AddComponent<Button>());
+			}
+			int selected = -1;
+			carousel._selectedItemChange.AddListener(i => selected = i);
+			Run(1);
+
+			Click(carousel.transform.GetChild(2).GetComponent<Button>());
+			RunUntil(() => Mathf.Abs(carousel.transform.GetChild(2).localPosition.x) < 0.05f);
+			Assert.True(carousel.transform.GetChild(3).localPosition.x > 0.5f);
+			Assert.True(carousel.transform.GetChild(1).localPosition.x < -0.5f);
+		}
+
+		[Fact]
+		public void PanelSliderShowsOnePanelAtATime()
+		{
+			var slider = new GameObject("Slider");
+			slider.SetActive(false);
+			var rect = slider.AddComponent<RectTransform>();
+			rect.sizeDelta = new Vector2(800f, 600f);
+			var panels = Enumerable.Range(0, 3).Select(i => Host.Scenes.NewUI("Panel " + i, rect)).ToArray();
+			foreach (var p in panels)
+				p.gameObject.AddComponent<CanvasGroup>();
+			var panelSlider = slider.AddComponent<PanelSlider>();
+			panelSlider._panels = panels;
+			slider.SetActive(true);
+			Run(1);
+
+			panelSlider.MoveTo(2);
+			RunUntil(() => panels[2].anchoredPosition == Vector2.zero && panels[2].GetComponent<CanvasGroup>().alpha == 1f);
+			Assert.Equal(new Vector2(-1600f, 0f), panels[0].anchoredPosition);
+			Assert.Equal(0f, panels[0].GetComponent<CanvasGroup>().alpha);
+			Assert.Equal(2, panelSlider.CurrentPanelIndex);
+		}
+
+		[Fact]
+		public void TheSecretButtonUnlocksTheDebugOptionsWhichChangeTheServerAndTheLanguage()
+		{
+			OpenMain();
+			Click(Find<Button>("Settings Button"));
+			var secret = Find<SecretButton>("Title");
+			for (int i = 0; i < 4; i++)
+				Click(secret);
+			Assert.False(DebugOptions.DebugModeUnlocked);
+			Click(secret);
+			Assert.True(DebugOptions.DebugModeUnlocked);
+			Assert.True(Find<RectTransform>("Debug Panel").gameObject.activeInHierarchy);
+
+			// The console lists what the log captured.
+			Debug.LogWarning("A warning for the console");
+			DisplayEvents.CallInChildren<IShowEvent>(Find<RectTransform>("Debug Panel"));
+			Assert.Contains(Find<RectTransform>("Entries").GetComponentsInChildren<Text>(), t => t.text.StartsWith("[Warning] A warning for the console"));
+
+			var language = Find<Dropdown>("Language");
+			language.value = language.options.FindIndex(o => o.text == "French");
+			Assert.Equal("French", Localisation.Language);
+			Find<DebugOptions>("Debug Options").SwitchLanguage();
+			Assert.Equal("French", Localisation.Language);
+
+			using (var other = GameServer.Server.Start(FreePort()))
+			{
+				Type("Path", other.Url);
+				Click(Find<Button>("Change Path"));
+				Assert.Equal(other.Url, ServerConnection.ApiPath);
+				RunUntil(() => Loading.CurrentScene == "Start");
+			}
+		}
+
+		[Fact]
+		public void LinksOpenThroughTheBrowserAndTheLeaderboardLoadsInTheWebView()
+		{
+			OpenMain();
+			var opened = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (message.StartsWith("Application.OpenURL: ")) opened.Add(message.Substring(21)); };
+			Application.logMessageReceived += log;
+			try
+			{
+				Click(Find<Button>("Settings Button"));
+				Click(Find<Button>("community Button"));
+				Click(Find<Button>("guide Button"));
+				Assert.Equal(new[] { "https://game.example/community", "https://game.example/game_tutorial" }, opened);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+
+			MainScreen.Instance.ShowPageByName("Leaderboard Page");
+			RunUntil(() => Object.FindObjectOfType<WebViewObject>().GetVisibility());
+			Assert.Equal("https://game.example/index.php?action=leaderboard_in_game&user=" + ServerConnection.EmailOrUsername, Object.FindObjectOfType<WebViewObject>().Url);
+		}
+
+		[Fact]
+		public void RateMeAsksAfterAListedLevelIsWonAndTheRateButtonOpensTheStore()
+		{
+			OpenMain();
+			Server.Api.Accounts[ServerConnection.EmailOrUsername].CompletedLevels.Add(2);
+			ServerConnection.RefreshPlayerInfo();
+			RunUntil(() => ServerConnection.PlayerInfo.CompletedLevels.Length == 2);
+			// The last level of the first star of the first campaign.
+			Game.LastLevelId = 2;
+			Game.LastLevelWasWon = true;
+			var controller = new GameObject("Rate Me");
+			controller.SetActive(false);
+			var rateMe = controller.AddComponent<RateMeController>();
+			rateMe.askForCampaigns = new[] { 1 };
+			rateMe.playStoreAppBundleId = "com.example.game";
+			rateMe.rateMePopup = Host.Popups.NewDialogPopup("Rate Me Popup", PopupDisplayer.Instance.transform);
+			controller.SetActive(true);
+			Run(2);
+
+			Assert.Same(rateMe.rateMePopup, PopupDisplayer.Instance.CurrentPopup);
+			Click(rateMe.rateMePopup.GetComponentsInChildren<Button>().First(b => b.name == "okButton"));
+			Assert.True(PaperPlaneTools.RateBox.Instance.Statistics.DialogIsRated);
+		}
+	}
+}
