@@ -19,11 +19,18 @@ namespace Host
 			var helper = canvas.gameObject.AddComponent<HelperEventMethods>();
 
 			var mapPage = NewPage("Map Page", canvas);
-			var mainPages = new[] { mapPage, NewPage("Team Page", canvas), NewPage("Shop Page", canvas) };
+			var teamPage = NewPage("Team Page", canvas);
+			var shopPage = NewPage("Shop Page", canvas);
+			var mainPages = new[] { mapPage, teamPage, shopPage };
 			var leaderboard = NewPage("Leaderboard Page", canvas);
-			var subPages = new[] { NewPage("Player Page", canvas), leaderboard };
+			var evolutionPage = NewPage("Evolution Page", canvas);
+			var subPages = new[] { NewPage("Player Page", canvas), leaderboard, evolutionPage };
 			foreach (var page in mainPages.Concat(subPages))
 				page.gameObject.AddComponent<ShowHidePageEventReciever>();
+
+			var evolution = Cards.NewEvolutionScreen(evolutionPage);
+			((UnityEngine.Events.UnityEvent)Get(evolutionPage.GetComponent<ShowHidePageEventReciever>(), "_onShowPage")).AddPersistentListener(evolution, "Show");
+			Cards.NewTeamPage(teamPage, evolution, screen);
 			var webView = new GameObject("Web View").AddComponent<WebViewObject>();
 			var leaderboardPage = leaderboard.gameObject.AddComponent<LeaderboardPage>();
 			Set(leaderboardPage, "_webView", webView);
@@ -43,7 +50,10 @@ namespace Host
 			var settingsButton = NewUI("Settings Button", canvas).gameObject.AddComponent<Button>();
 			settingsButton.onClick.AddPersistentListener(screen, "OpenPanel", settings);
 
-			Popups.NewDisplayer(NewUI("Popups", canvas));
+			var displayer = Popups.NewDisplayer(NewUI("Popups", canvas));
+			var summonPopup = Cards.NewSummonPopup(displayer.transform);
+			Set(displayer, "_summonPopup", summonPopup);
+			Cards.NewSummonScreen(shopPage, summonPopup);
 		}
 
 		/// <summary>A page of the main menu, the size of the screen.</summary>

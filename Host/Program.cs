@@ -52,6 +52,7 @@ namespace Host
 			if (!server.EndsWith("/"))
 				server += "/";
 			ServerConnection.ApiPath = server;
+			WelriTra.Data.CardImageFetcher._imagesUrl = server + "images/";
 			Scenes.Register();
 			SceneManager.sceneLoaded += (scene, mode) => UnityEngine.Debug.Log("[Host] Scene loaded: " + scene.name);
 			SceneManager.LoadScene("Start");

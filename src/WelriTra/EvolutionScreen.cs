@@ -284,16 +284,16 @@ namespace WelriTra
 				{
 					this._fuseButton.interactable = true;
 				});
+				// Team positions are read before removal, while the burnt cards are still in the team.
+				// The second burnt card's slot wins, and only positions above zero count as in a
+				// team.
+				int teamPosition = ServerConnection.PlayerCollection.GetTeamPosition(burntCard1);
+				int teamPosition2 = ServerConnection.PlayerCollection.GetTeamPosition(burntCard2);
 				ServerConnection.PlayerCollection.RemoveCards(new WelriTra.Data.PlayerCardLevel[]
 				{
 					burntCard1,
 					burntCard2
 				});
-				// Team positions are read after removal; GetTeamPosition is assumed to still
-				// answer for removed cards. The second burnt card's slot wins, and only positions
-				// above zero count as in a team.
-				int teamPosition = ServerConnection.PlayerCollection.GetTeamPosition(burntCard1);
-				int teamPosition2 = ServerConnection.PlayerCollection.GetTeamPosition(burntCard2);
 				ServerConnection.PlayerCollection.AddCard(newCard);
 				if (teamPosition2 > 0)
 				{
@@ -329,13 +329,13 @@ namespace WelriTra
 						}
 						else
 						{
+							int teamPosition = ServerConnection.PlayerCollection.GetTeamPosition(burntPlayerCardLevel1);
+							int teamPosition2 = ServerConnection.PlayerCollection.GetTeamPosition(burntPlayerCardLevel2);
 							ServerConnection.PlayerCollection.RemoveCards(new WelriTra.Data.PlayerCardLevel[]
 							{
 								burntPlayerCardLevel1,
 								burntPlayerCardLevel2
 							});
-							int teamPosition = ServerConnection.PlayerCollection.GetTeamPosition(burntPlayerCardLevel1);
-							int teamPosition2 = ServerConnection.PlayerCollection.GetTeamPosition(burntPlayerCardLevel2);
 							ServerConnection.PlayerCollection.AddCard(fusedPlayerCardLevel);
 							if (teamPosition2 > 0)
 							{

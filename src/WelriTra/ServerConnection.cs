@@ -599,14 +599,15 @@ namespace WelriTra
             ));
         }
 
-        public static void SummonCard(Action<PlayerCardLevel, string> callback = null)
+        public static void SummonCard(Action<PlayerCardLevel, string> callback = null, bool withGems = false)
         {
             if(callback == null) throw new ArgumentNullException("callback");
 
             SendRequest(
                 new RequestArguments()
                 {
-                    MethodName = "summon_card"
+                    MethodName = "summon_card",
+                    Parameters = withGems ? new Dictionary<string, object>() { { "currency", "gems" } } : null
                 },
                 (Dictionary<string, object> jsonDict) =>
                 {

@@ -51,7 +51,14 @@ namespace WelriTra
         {
             if (ServerConnection.IsLoggedIn && ServerConnection.PlayerInfo.TrySpendGems(ServerConnection.PlayerInfo.SummonGemsCost))
             {
-
+                int gems = ServerConnection.PlayerInfo.SummonGemsCost;
+                GiveRandomCard(gems, (bool success) =>
+                {
+                    if (!success)
+                    {
+                        ServerConnection.PlayerInfo.EarnGems(gems);
+                    }
+                }, true);
             }
         }
 
@@ -65,7 +72,7 @@ namespace WelriTra
             }
         }
 
-        private void GiveRandomCard(int gold, System.Action<bool> callback = null)
+        private void GiveRandomCard(int gold, System.Action<bool> callback = null, bool withGems = false)
         {
             PopupDisplayer.Instance.DisplayPopup(_summonPopup);
             _summonPopup.Clear();
@@ -127,7 +134,7 @@ namespace WelriTra
                         callback(valid);
                     }
                 }
-            });
+            }, withGems);
         }
 
 

@@ -356,7 +356,7 @@ namespace GameServer
 			};
 		}
 
-		OwnedCard GiveCard(Account account, int levelUnid)
+		public OwnedCard GiveCard(Account account, int levelUnid)
 		{
 			var card = new OwnedCard { Id = _nextOwnedCardId++, LevelUnid = levelUnid };
 			account.Collection.Add(card);
@@ -376,11 +376,12 @@ namespace GameServer
 
 		static int RarityIndex(JsonNode card) { return Array.IndexOf(Rarities, (string)card["rarity"]); }
 
+		/// <summary>A summon costs gold, or gems when the client says so.</summary>
 		JsonObject Summon(Dictionary<string, string> form, Account account)
 		{
-			if (account.Gold < account.SummonGoldCost)
-				return Error("Not enough gold");
-			account.Gold -= account.SummonGoldCost;
+			bool withGems = Param(form, "currency") == "gems";
+			if (!Spend(account, withGems ? "GEMS" : "GOLD", withGems ? account.SummonGemsCost : account.SummonGoldCost))
+				return Error(withGems ? "Not enough gems" : "Not enough gold");
 			var card = GiveCard(account, RandomCardLevel());
 			return WithPlayer(new JsonObject { ["ownedCard"] = OwnedCardJson(card) }, account);
 		}
@@ -415,8 +416,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Two copies of a card at its maximum level become its evolution, at level 1; the fused card
-		/// keeps the team slot of the card it comes from.
+		/// Two copies of a card at its maximum level become its evolution, at level 1, in the team
+		/// slot of one of them.
 		/// </summary>
 		JsonObject Fuse(Dictionary<string, string> form, Account account)
 		{
@@ -437,9 +438,13 @@ namespace GameServer
 			account.Collection.Remove(owned);
 			account.Collection.Remove(other);
 			var fused = GiveCard(account, Int(_cardByUnid[evolution]["levels"][0], "unid"));
+			// The fused card takes the second card's team slot, or the first one's.
+			int slot = Array.IndexOf(account.Deck, other.Id) >= 0 ? Array.IndexOf(account.Deck, other.Id) : Array.IndexOf(account.Deck, owned.Id);
 			for (int i = 0; i < account.Deck.Length; i++)
 				if (account.Deck[i] == owned.Id || account.Deck[i] == other.Id)
-					account.Deck[i] = account.Deck[i] == owned.Id ? fused.Id : 0;
+					account.Deck[i] = 0;
+			if (slot >= 0)
+				account.Deck[slot] = fused.Id;
 			account.Add("fusions", 1);
 			return WithPlayer(new JsonObject
 			{
@@ -508,6 +513,13 @@ namespace GameServer
 			owned.Blockchain = true;
 			account.Add("blockchainized", 1);
 			return new JsonObject();
+		}
+
+		/// <summary>Whether the name is card_&lt;image id&gt;_small.jpg or card_&lt;image id&gt;_bigframeless.jpg for a card of the data set.</summary>
+		public bool HasCardImage(string name)
+		{
+			var m = System.Text.RegularExpressions.Regex.Match(name, "^card_([0-9]+)_(small|bigframeless)\\.jpg$");
+			return m.Success && _cardByUnid.Values.Any(c => Int(c, "weltalioId") == int.Parse(m.Groups[1].Value));
 		}
 
 		#endregion

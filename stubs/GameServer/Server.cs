@@ -61,6 +61,11 @@ namespace GameServer
 		void Handle(HttpListenerContext context)
 		{
 			string method = context.Request.Url.AbsolutePath.Trim('/');
+			if (method.StartsWith("images/"))
+			{
+				ServeImage(context, method.Substring(7));
+				return;
+			}
 			var form = ReadForm(context.Request);
 			System.Text.Json.Nodes.JsonObject answer;
 			lock (_lock)
@@ -80,6 +85,21 @@ namespace GameServer
 			context.Response.ContentType = "application/json";
 			context.Response.ContentLength64 = body.Length;
 			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}
+
+		/// <summary>
+		/// The card images (card_&lt;card's image id&gt;_&lt;size&gt;.jpg): a blank placeholder for every card
+		/// of the data set, 404 for any other name.
+		/// </summary>
+		void ServeImage(HttpListenerContext context, string name)
+		{
+			byte[] body = _api.HasCardImage(name) ? File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "card.png")) : null;
+			Console.WriteLine("images/" + name + " -> " + (body != null ? "ok" : "not found"));
+			context.Response.StatusCode = body != null ? 200 : 404;
+			context.Response.ContentType = "image/png";
+			if (body != null)
+				context.Response.OutputStream.Write(body, 0, body.Length);
 			context.Response.Close();
 		}
 

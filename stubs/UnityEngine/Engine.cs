@@ -239,14 +239,17 @@ namespace UnityEngine
 			return string.Join("/", parts);
 		}
 
+		/// <summary>
+		/// The object and its children, depth first. Without includeInactive, as Unity searches them,
+		/// the object itself is always there and only its active children are.
+		/// </summary>
 		internal static IEnumerable<GameObject> Descendants(GameObject go, bool includeInactive)
 		{
-			if (!includeInactive && !go.activeInHierarchy)
-				yield break;
 			yield return go;
 			foreach (var child in go.transform.m_Children.ToArray())
-				foreach (var g in Descendants(child.gameObject, includeInactive))
-					yield return g;
+				if (includeInactive || child.gameObject.activeInHierarchy)
+					foreach (var g in Descendants(child.gameObject, includeInactive))
+						yield return g;
 		}
 
 		internal static void Reparent(Transform t, Transform parent)

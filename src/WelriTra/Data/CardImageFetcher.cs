@@ -13,7 +13,7 @@ namespace WelriTra.Data {
    /// (we don't want to pollute the card fetching too much)
    /// </summary>
    public class CardImageFetcher : MonoBehaviour {
-      const string _imagesUrl = "https://images.example/gw_admin/img/cards/generated/";
+      public static string _imagesUrl = "https://images.example/gw_admin/img/cards/generated/";
       const string _imagesFolder = "WelritraCardImages";
       const string _preloadedCards = "PreloadedCards";
 
