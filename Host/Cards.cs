@@ -9,17 +9,17 @@ namespace Host
 {
 	public static class Cards
 	{
-		static Text NewText(string name, Transform parent)
+		public static Text NewText(string name, Transform parent)
 		{
 			return NewUI(name, parent).gameObject.AddComponent<Text>();
 		}
 
-		static Image NewImage(string name, Transform parent)
+		public static Image NewImage(string name, Transform parent)
 		{
 			return NewUI(name, parent).gameObject.AddComponent<Image>();
 		}
 
-		static Button NewButton(string name, Transform parent, Object target, string method)
+		public static Button NewButton(string name, Transform parent, Object target, string method)
 		{
 			var button = NewUI(name, parent).gameObject.AddComponent<Button>();
 			NewText("Text", button.transform);

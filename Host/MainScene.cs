@@ -50,7 +50,10 @@ namespace Host
 			var settingsButton = NewUI("Settings Button", canvas).gameObject.AddComponent<Button>();
 			settingsButton.onClick.AddPersistentListener(screen, "OpenPanel", settings);
 
+			Map.NewMapPage(mapPage, canvas, settingsButton);
+
 			var displayer = Popups.NewDisplayer(NewUI("Popups", canvas));
+			Set(screen, "_campaignPanel", Map.NewCampaignPanel(displayer.transform, helper));
 			var summonPopup = Cards.NewSummonPopup(displayer.transform);
 			Set(displayer, "_summonPopup", summonPopup);
 			Cards.NewSummonScreen(shopPage, summonPopup);

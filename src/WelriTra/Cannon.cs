@@ -23,9 +23,9 @@ namespace WelriTra
 		/// <summary>
 		/// Aims at the pointer's world position, within the cannon's angle span around straight up.
 		/// </summary>
-		public void OnPointerDragged(Vector3 worldPosition)
+		public void OnPointerDragged(Vector2 worldPosition)
 		{
-			Vector2 direction = worldPosition - transform.position;
+			Vector2 direction = worldPosition - (Vector2)transform.position;
 			if (direction.sqrMagnitude > 0f)
 			{
 				float halfSpan = GameSettings.GameConstants.CannonAngleSpan / 2f;

@@ -240,15 +240,20 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 	}
 
-	/// <summary>There is no keyboard, mouse or touch screen: nothing is ever pressed.</summary>
+	/// <summary>
+	/// There is no keyboard or touch screen: no key is ever pressed. The mouse is where the start
+	/// or a test puts it (Engine.SetPointer).
+	/// </summary>
 	public static class Input
 	{
+		internal static Vector3? s_Pointer;
+
 		public static bool anyKeyDown { get { return false; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 mousePosition { get { return s_Pointer ?? Vector3.zero; } }
 		public static int touchCount { get { return 0; } }
 		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButton(int button) { return button == 0 && s_Pointer.HasValue; }
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
 	}

@@ -2,7 +2,7 @@
 // its part: it keeps the objects and scenes, calls the messages (Awake, OnEnable, Start, Update,
 // LateUpdate, FixedUpdate, OnDisable, OnDestroy...) as Unity calls them, runs the coroutines and
 // invokes, and destroys objects at the end of the frame. The start (Host/) and the tests drive it
-// through its public members: RegisterScene, RunFrame, Reset and NewPrefab.
+// through its public members: RegisterScene, RunFrame, Reset, NewPrefab and SetPointer (the mouse).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -106,6 +106,7 @@ namespace UnityEngine
 			s_BuildingScene = null;
 			QuitRequested = false;
 			NetworkReachable = true;
+			Input.s_Pointer = null;
 			SceneManager.ClearEvents();
 			Time.Reset();
 			if (persistentDataPath != null)
@@ -133,6 +134,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>Sends OnApplicationPause(paused) to every live MonoBehaviour, as Unity does when the app goes to the background or comes back.</summary>
+		/// <summary>Holds the left mouse button down at a screen position, or releases it (null).</summary>
+		public static void SetPointer(Vector2? screenPosition)
+		{
+			Input.s_Pointer = screenPosition.HasValue ? (Vector3?)(Vector3)screenPosition.Value : null;
+		}
+
 		public static void SetApplicationPaused(bool paused)
 		{
 			foreach (var mb in LiveBehaviours().ToList())

@@ -23,6 +23,13 @@ namespace WelriTra.Tests
 			foreach (var type in new[] { typeof(GameEvents), typeof(ServerConnection), typeof(Localisation) })
 				foreach (var e in type.GetEvents(BindingFlags.Public | BindingFlags.Static))
 					type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			// Downloads that an earlier test's world left in flight.
+			var fetcher = typeof(Data.CardImageFetcher);
+			fetcher.GetField("_activeDownloads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+			((System.Collections.Generic.HashSet<string>)fetcher.GetField("_pendingImageRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			CampaignPanel.LastPlayedLevelId = -100;
+			Game.LastLevelId = -1000;
+			typeof(Game).GetField("_selectedOpponent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
 			ServerConnection.ServerRequests.Clear();
 			ServerConnection.LogoutAndStartNewLazy();
 			ServerConnection.SetMap(null);
