@@ -57,6 +57,7 @@ namespace Host
 			var summonPopup = Cards.NewSummonPopup(displayer.transform);
 			Set(displayer, "_summonPopup", summonPopup);
 			Cards.NewSummonScreen(shopPage, summonPopup);
+			Tutorial.NewTutorialPlayer(canvas, settingsButton);
 		}
 
 		/// <summary>A page of the main menu, the size of the screen.</summary>
@@ -80,9 +81,9 @@ namespace Host
 
 		/// <summary>
 		/// The settings panel: music and sound effect volumes and mutes, and the buttons each scene
-		/// shows or hides.
+		/// shows or hides (in a battle, the retreat).
 		/// </summary>
-		static RectTransform NewSettingsPanel(RectTransform canvas, MainScreen screen, HelperEventMethods helper)
+		internal static RectTransform NewSettingsPanel(RectTransform canvas, MainScreen screen, HelperEventMethods helper, Game game = null)
 		{
 			var panel = NewUI("Settings Panel", canvas);
 			panel.gameObject.SetActive(false);
@@ -102,21 +103,31 @@ namespace Host
 			NewSettingsButton(buttons, SettingsButtons.community, helper, "OpenCommunityPage");
 			NewSettingsButton(buttons, SettingsButtons.guide, helper, "OpenGameguidePage");
 			NewSettingsButton(buttons, SettingsButtons.login, helper, "LoadLoginScene");
-			NewSettingsButton(buttons, SettingsButtons.retreat, null, null);
-			NewSettingsButton(buttons, SettingsButtons.quitTutorial, null, null);
+			var retreat = NewSettingsButton(buttons, SettingsButtons.retreat, game, "Retreat");
+			if (game != null)
+				retreat.onClick.AddPersistentListener(helper, "LoadMainScene");
+			NewSettingsButton(buttons, SettingsButtons.quitTutorial, helper, "ExitTutorial");
 
 			NewUI("Title", panel).gameObject.AddComponent<Button>().gameObject.AddComponent<SecretButton>();
 			var close = NewUI("Close Button", panel).gameObject.AddComponent<Button>();
-			close.onClick.AddPersistentListener(screen, "ClosePanel", panel);
+			if (screen != null)
+				close.onClick.AddPersistentListener(screen, "ClosePanel", panel);
+			else
+			{
+				// Without the main menu, the panel is a popup of the scene.
+				panel.gameObject.AddComponent<PopupTransition>();
+				close.onClick.AddPersistentListener(panel.gameObject.AddComponent<Popup>(), "Close");
+			}
 			return panel;
 		}
 
-		static void NewSettingsButton(RectTransform group, SettingsButtons kind, Object target, string method)
+		static Button NewSettingsButton(RectTransform group, SettingsButtons kind, Object target, string method)
 		{
 			var button = NewUI(kind + " Button", group).gameObject.AddComponent<Button>();
 			Set(button.gameObject.AddComponent<SettingsButton>(), "button", kind);
 			if (target != null)
 				button.onClick.AddPersistentListener(target, method);
+			return button;
 		}
 
 		/// <summary>
@@ -162,6 +173,7 @@ namespace Host
 			Set(debugConsole, "_entryPrefab", entry);
 			Set(options, "_debugConsole", debugConsole);
 			showConsole.isOn = true;
+			Tutorial.NewTutorialManager();
 		}
 	}
 }

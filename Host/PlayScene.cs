@@ -64,8 +64,7 @@ namespace Host
 			world.AddComponent<ResourcesLoadedEvent>().ResourcesLoaded.AddListener(game.OnGuiIsReady);
 
 			var helper = canvas.gameObject.AddComponent<HelperEventMethods>();
-			var retreat = NewButton("Retreat Button", canvas, game, "Retreat");
-			retreat.onClick.AddPersistentListener(helper, "LoadMainScene");
+			var settingsButton = NewButton("Settings Button", canvas, null, null);
 			Set(NewUI("Hit Counter", canvas).gameObject.AddComponent<HitCounter>(), "_text", NewText("Text", canvas.Find("Hit Counter")));
 			Set(NewUI("Boost", canvas).gameObject.AddComponent<BoostDisplay>(), "_text", NewText("Text", canvas.Find("Boost")));
 			Set(NewUI("Team Speed", canvas).gameObject.AddComponent<TeamSpeed>(), "_text", NewText("Text", canvas.Find("Team Speed")));
@@ -78,6 +77,10 @@ namespace Host
 			Set(result, "_audioSource", result.gameObject.AddComponent<AudioSource>());
 			NewButton("Continue Button", content, helper, "LoadMainScene");
 			Set(game, "_resultPanel", result);
+			var displayer = Popups.NewDisplayer(NewUI("Popups", canvas));
+			var settings = MainScene.NewSettingsPanel((RectTransform)displayer.transform, null, helper, game);
+			settingsButton.onClick.AddPersistentListener(settings.GetComponent<Popup>(), "ShowPopup");
+			Tutorial.NewTutorialPlayer(canvas, settingsButton);
 		}
 
 		static GameObject NewChild(string name, Transform parent, Vector3 localPosition)

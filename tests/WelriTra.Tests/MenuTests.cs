@@ -9,9 +9,10 @@ namespace WelriTra.Tests
 {
 	public class MenuTests : GameTest
 	{
+		/// <summary>The main menu of a player past the tutorial.</summary>
 		void OpenMain()
 		{
-			StartAsPlayer(1);
+			StartAsPlayer(1, 2, 3, 4, 5);
 			Run(2);
 		}
 
@@ -249,7 +250,7 @@ namespace WelriTra.Tests
 		[Fact]
 		public void RateMeAsksAfterAListedLevelIsWonAndTheRateButtonOpensTheStore()
 		{
-			OpenMain();
+			StartAsPlayer(1);
 			Server.Api.Accounts[ServerConnection.EmailOrUsername].CompletedLevels.Add(2);
 			ServerConnection.RefreshPlayerInfo();
 			RunUntil(() => ServerConnection.PlayerInfo.CompletedLevels.Length == 2);

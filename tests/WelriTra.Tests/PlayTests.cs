@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -104,7 +105,7 @@ namespace WelriTra.Tests
 		[Fact]
 		public void ALevelIsLostWhenTheTeamDiesOrThePlayerRetreats()
 		{
-			var account = PlayFromMain(2, 1);
+			var account = PlayFromMain(2, 1, 3, 4, 5, 6);
 			foreach (var character in Game.LivingCharacters)
 				character.TakeDamage(character.Health);
 			RunUntil(() => Find<Text>("Title").text == "Game over");
@@ -115,7 +116,9 @@ namespace WelriTra.Tests
 			Game.PlayLevel(MapUtility.GetLevelFromId(2));
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
 			Assert.Single(account.Battles);
-			Click(Find<Button>("Retreat Button"));
+			Click(Find<Button>("Settings Button"));
+			Run(1);
+			Click(Find<Button>("retreat Button"));
 			RunUntil(() => Loading.CurrentScene == "Main" && account.Battles.Count == 0);
 			Assert.DoesNotContain(2, account.CompletedLevels);
 		}
@@ -159,6 +162,134 @@ namespace WelriTra.Tests
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
 			Assert.Equal(3, Game.Instance.Level.Id);
 			Assert.Equal(20 - 3, account.Stamina);
+		}
+	
+		/// <summary>An obstacle of a level, placed in the play area as the level's widgets are.</summary>
+		static Monument NewMonument(Monument.Action action, int value)
+		{
+			var go = new GameObject("Monument " + action);
+			go.transform.SetParent(Game.Instance.CurrentPlayArea.WidgetsRoot, false);
+			go.AddComponent<SpriteRenderer>();
+			go.AddComponent<CircleCollider2D>().radius = 20f;
+			var monument = go.AddComponent<Monument>();
+			Host.Scenes.Set(monument, "_action", action);
+			Host.Scenes.Set(monument, "_mainValue", value);
+			return monument;
+		}
+
+		static void Touch(Component obstacle, Component body)
+		{
+			obstacle.SendMessage("OnCollisionEnter2D", new Collision2D(body.GetComponent<Collider2D>(), obstacle.GetComponent<Collider2D>(), Vector2.up));
+		}
+
+		[Fact]
+		public void SpellOrbsAndObstaclesActWhenTheBallTouchesThem()
+		{
+			// The first card of the team, a Mud Golem of level 2, casts its shield spell as an orb.
+			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			account.Deck[0] = Server.Api.GiveCard(account, 1012).Id;
+			ServerConnection.RefreshPlayerCollection();
+			RunUntil(() => ServerConnection.PlayerCollection.TeamCards[0].CardLevel.Unid == 1012);
+			Game.PlayLevel(MapUtility.GetLevelFromId(1));
+			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.CurrentPhase == Game.Phase.Canon);
+			var game = Game.Instance;
+			var golem = Game.Player.Deck.ActiveCharacter;
+			RunUntil(() => golem.SpellsCasted);
+			var orb = Object.FindObjectOfType<SpellOrb>();
+			Assert.Equal(Data.Spell.SpellName.Shield, orb.Spell.Name);
+			var ball = Shoot(Vector2.up * 100f);
+			Run(1);
+			ball.SendMessage("OnTriggerEnter2D", orb.GetComponent<Collider2D>());
+			RunUntil(() => golem.Shield == 1);
+
+			// A damaging obstacle hurts the ball's card by a fifth of its health, less the shield.
+			Touch(NewMonument(Monument.Action.Damage, 0), ball);
+			Assert.Equal(22 - (5 - 1), golem.Health);
+			var enemy = game.LivingEnemies.Single();
+			enemy.TakeDamage(10);
+			Touch(NewMonument(Monument.Action.Heal, 4), enemy);
+			Assert.Equal(19 - 10 + 4, enemy.Health);
+			var breakable = NewMonument(Monument.Action.Breakable, 0);
+			var body = ball.GetComponent<Rigidbody2D>();
+			float speed = body.velocity.magnitude;
+			Touch(breakable, ball);
+			Assert.Equal(speed * 0.2f, body.velocity.magnitude, 1);
+			RunUntil(() => breakable == null);
+
+			// A totem raises the attack of the enemies around it while the battle goes on.
+			var totem = new GameObject("Totem");
+			totem.transform.SetParent(game.CurrentPlayArea.WidgetsRoot, false);
+			totem.SetActive(false);
+			var component = totem.AddComponent<Totem>();
+			Host.Scenes.Set(component, "_action", Totem.Action.IncreaseEnemiesAttack);
+			Host.Scenes.Set(component, "_mainValue", 2);
+			Host.Scenes.Set(component, "_secondValue", 300);
+			totem.SetActive(true);
+			Run(2);
+			Assert.Equal(3 + 2, enemy.Attack);
+
+			// The ball falls into a hole, and the turn goes on to the enemies.
+			Touch(NewMonument(Monument.Action.Hole, 0), ball);
+			Run(1);
+			Assert.True(ball == null);
+			RunUntil(() => game.CurrentPhase == Game.Phase.Canon);
+		}
+	
+		[Fact]
+		public void SpellsHealTheHurtFirstWeakenTheEnemiesAndDrainNoMoreThanTheTargetHas()
+		{
+			PlayFromMain(1, 1, 2, 3, 4, 5);
+			var team = Game.LivingCharacters;
+			var characters = team.Cast<IEntityWithStats>().ToList();
+			var enemy = Game.Instance.LivingEnemies.Single();
+			var enemies = new List<IEntityWithStats> { enemy };
+
+			// A heal fills its caster, and what is left goes to the other hurt cards.
+			team[0].TakeDamage(2);
+			team[1].TakeDamage(5);
+			new Data.Spell(Data.Spell.SpellName.Heal, 6).CastSpell(team[0].transform, team[0], characters, enemies);
+			RunUntil(() => team[0].Health == 19 && team[1].Health == 23 - 1);
+
+			// An enemy's flame is a third as strong, rounded up, on the card nearest to it.
+			new Data.Spell(Data.Spell.SpellName.Flame, 7).CastSpell(team[2].transform, enemy, enemies, characters);
+			RunUntil(() => team[2].Health == 19 - 3);
+
+			// A drain hurts by its whole strength but heals only the health the target had.
+			enemy.TakeDamage(16);
+			team[3].TakeDamage(6);
+			new Data.Spell(Data.Spell.SpellName.Drain, 5).CastSpell(team[3].transform, team[3], characters, enemies);
+			RunUntil(() => enemy.IsDead && team[3].Health == 13 + 3);
+		}
+	
+		[Fact]
+		public void TheTutorialTakesANewPlayerThroughTheFirstLevelAndSavesItsProgression()
+		{
+			StartGame("Play");
+			var account = Server.Api.Accounts.Values.Single();
+			Assert.True(Tutorial.TutorialManager.IsTutorialActive);
+			Assert.False(Tutorial.TutorialManager.AllowCampaignPanelAutoOpen);
+			var game = Game.Instance;
+			var tutorial = Object.FindObjectOfType<Tutorial.TutorialPlayer>();
+			var sequences = new List<Tutorial.TutorialSequence>();
+			while (true)
+			{
+				RunUntil(() => game.CurrentPhase == Game.Phase.Canon || Game.LastLevelWasWon);
+				if (Game.LastLevelWasWon)
+					break;
+				// The player taps the step that each wave's sequence shows.
+				if (tutorial.CurrentStep != null)
+				{
+					sequences.Add(Tutorial.TutorialManager.CurrentSequence);
+					Click(tutorial.transform.Find("Background"));
+					Assert.Null(tutorial.CurrentStep);
+				}
+				PlayTurn(game.LivingEnemies);
+			}
+
+			Assert.Equal(new[] { Tutorial.TutorialSequence.Camp1Lvl1W1Intro, Tutorial.TutorialSequence.Camp1Lvl1W2Both, Tutorial.TutorialSequence.Camp1Lvl1W3Timer }, sequences);
+			Assert.True(Tutorial.TutorialManager.CurrentProgression.IntroComplete);
+			RunUntil(() => account.TutorialProgression != null && (bool)account.TutorialProgression["introComplete"]);
+			Assert.False((bool)account.TutorialProgression["viewCardComplete"]);
 		}
 	}
 }
