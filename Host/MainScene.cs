@@ -24,7 +24,9 @@ namespace Host
 			var mainPages = new[] { mapPage, teamPage, shopPage };
 			var leaderboard = NewPage("Leaderboard Page", canvas);
 			var evolutionPage = NewPage("Evolution Page", canvas);
-			var subPages = new[] { NewPage("Player Page", canvas), leaderboard, evolutionPage };
+			var multiplayerPage = NewPage("Multiplayer Page", canvas);
+			var infinityPage = NewPage("Infinity Page", canvas);
+			var subPages = new[] { NewPage("Player Page", canvas), leaderboard, evolutionPage, multiplayerPage, infinityPage };
 			foreach (var page in mainPages.Concat(subPages))
 				page.gameObject.AddComponent<ShowHidePageEventReciever>();
 
@@ -54,6 +56,10 @@ namespace Host
 
 			var displayer = Popups.NewDisplayer(NewUI("Popups", canvas));
 			Set(screen, "_campaignPanel", Map.NewCampaignPanel(displayer.transform, helper));
+			var pvpPopup = Modes.NewPvpPopup(displayer.transform);
+			Set(screen, "_pvpPopup", pvpPopup);
+			Modes.NewMultiplayerPage(multiplayerPage, pvpPopup);
+			Modes.NewInfinityPage(infinityPage);
 			var summonPopup = Cards.NewSummonPopup(displayer.transform);
 			Set(displayer, "_summonPopup", summonPopup);
 			Cards.NewSummonScreen(shopPage, summonPopup);

@@ -142,7 +142,7 @@ namespace Host
 			return bar;
 		}
 
-		static LevelRuleSlot NewRuleSlot(Transform parent, int index)
+		internal static LevelRuleSlot NewRuleSlot(Transform parent, int index)
 		{
 			var slot = NewUI("Rule " + index, parent).gameObject.AddComponent<LevelRuleSlot>();
 			foreach (var image in new[] { "_elementImg", "_statImg", "_glow", "_glowWithElement" })

@@ -14,5 +14,6 @@ public class CarouselCardItem : MonoBehaviour {
 
 	public void Refresh(WelriTra.Data.PlayerCardLevel card, bool locked){
 		_cardInfoPanel.UpdateForCard (card);
+		_lock.gameObject.SetActive (locked);
 	}
 }

@@ -309,6 +309,7 @@ namespace WelriTra {
         /// </summary>
         public static void PlayLevel(Level level, int opponentId = -1) {
             LastLevelWasWon = false;
+            _selectedOpponent = opponentId;
             LastLevelId = level.Id;
             if (level == null) {
                 throw new ArgumentNullException("level", "Trying to play a null level");

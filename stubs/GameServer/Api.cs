@@ -118,7 +118,7 @@ namespace GameServer
 			public bool Lazy;
 			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts;
 			public int SummonGoldCost, SummonGemsCost, MpVictoryGoldReward;
-			public DateTime StaminaTime = DateTime.UtcNow;
+			public DateTime StaminaTime = DateTime.UtcNow, ScoutsTime = DateTime.UtcNow;
 			public readonly List<int> CompletedLevels = new List<int>();
 			public readonly List<OwnedCard> Collection = new List<OwnedCard>();
 			public int[] Deck = new int[4];
@@ -283,18 +283,23 @@ namespace GameServer
 			return new JsonObject { ["message"] = "success" };
 		}
 
-		/// <summary>Stamina comes back one point per refill period, up to the maximum.</summary>
+		/// <summary>Stamina and scouts come back one point per refill period, up to the maximum.</summary>
 		void RefillStamina(Account account)
 		{
-			int rate = Int(_constants, "staminaRefillRate");
-			if (account.Stamina >= account.MaxStamina)
+			Refill(ref account.Stamina, account.MaxStamina, ref account.StaminaTime, Int(_constants, "staminaRefillRate"));
+			Refill(ref account.Scouts, account.MaxScouts, ref account.ScoutsTime, Int(_constants, "scoutsRefillRate"));
+		}
+
+		static void Refill(ref int value, int max, ref DateTime time, int rate)
+		{
+			if (value >= max)
 			{
-				account.StaminaTime = DateTime.UtcNow;
+				time = DateTime.UtcNow;
 				return;
 			}
-			int gained = (int)((DateTime.UtcNow - account.StaminaTime).TotalSeconds / rate);
-			account.Stamina = Math.Min(account.MaxStamina, account.Stamina + gained);
-			account.StaminaTime = account.StaminaTime.AddSeconds(gained * rate);
+			int gained = (int)((DateTime.UtcNow - time).TotalSeconds / rate);
+			value = Math.Min(max, value + gained);
+			time = time.AddSeconds(gained * rate);
 		}
 
 		JsonObject PlayerInfo(Account account)
@@ -313,7 +318,7 @@ namespace GameServer
 				["maxStamina"] = account.MaxStamina,
 				["displayAd"] = false,
 				["scouts"] = account.Scouts,
-				["scoutsNextGain"] = 0,
+				["scoutsNextGain"] = account.Scouts >= account.MaxScouts ? 0 : Int(_constants, "scoutsRefillRate") - (int)(DateTime.UtcNow - account.ScoutsTime).TotalSeconds,
 				["maxScouts"] = account.MaxScouts,
 				["summonGoldCost"] = account.SummonGoldCost,
 				["summonGemsCost"] = account.SummonGemsCost,
@@ -629,9 +634,19 @@ namespace GameServer
 			}
 			else if (levelId == -1)
 			{
+				// A duel against an opponent of the list, or a raid, which spends a scout.
 				stamina = 0;
 				var opponent = PvpOpponent(IntParam(form, "opponent_id"));
 				waves = opponent == null ? 3 : opponent["deck"].AsArray().Count;
+				if (opponent == null)
+				{
+					RefillStamina(account);
+					if (account.Scouts < 1)
+						return Error("No scout left");
+					if (account.Scouts >= account.MaxScouts)
+						account.ScoutsTime = DateTime.UtcNow;
+					account.Scouts--;
+				}
 			}
 			else
 			{

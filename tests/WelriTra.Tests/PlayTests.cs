@@ -157,6 +157,9 @@ namespace WelriTra.Tests
 			Assert.True(Find<Image>("Boss Sign").gameObject.activeSelf);
 			Assert.True(Find<LevelRuleSlot>("Rule 0").gameObject.activeSelf);
 			Assert.False(Find<LevelRuleSlot>("Rule 1").gameObject.activeSelf);
+			// The card of the star still to complete shows a lock.
+			RunUntil(() => Find<RectTransform>("Reward 1").Find("Lock").gameObject.activeSelf);
+			Assert.False(Find<RectTransform>("Reward 0").Find("Lock").gameObject.activeSelf);
 
 			Click(Find<Button>("Battle Button"));
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
@@ -290,6 +293,96 @@ namespace WelriTra.Tests
 			Assert.True(Tutorial.TutorialManager.CurrentProgression.IntroComplete);
 			RunUntil(() => account.TutorialProgression != null && (bool)account.TutorialProgression["introComplete"]);
 			Assert.False((bool)account.TutorialProgression["viewCardComplete"]);
+		}
+	
+		/// <summary>The team falls, the game over panel is shown and the player goes back to the menu.</summary>
+		void LoseAndGoBack()
+		{
+			foreach (var character in Game.LivingCharacters)
+				character.TakeDamage(character.Health);
+			RunUntil(() => Find<Text>("Title").text == "Game over");
+			Click(Find<Button>("Continue Button"));
+			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
+		}
+
+		[Fact]
+		public void ADuelIsFoughtAgainstTheChosenOpponentAndTheRaidAfterItAgainstScoutedOnes()
+		{
+			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			MainScreen.Instance.ShowPageByName("Multiplayer Page");
+			Click(Find<Button>("Duels Button"));
+			RunUntil(() => Find<PvpOpponentPanel>("Duel Opponent 0").gameObject.activeInHierarchy);
+			Assert.Equal("Aria", Find<PvpOpponentPanel>("Duel Opponent 0").transform.Find("name").GetComponent<Text>().text);
+			Assert.Equal("Adventurer", Find<PvpOpponentPanel>("Duel Opponent 1").transform.Find("name").GetComponent<Text>().text);
+			// Only two opponents: the third place tells about the scouts.
+			Assert.False(Find<PvpOpponentPanel>("Duel Opponent 2").gameObject.activeSelf);
+			Assert.True(Find<RectTransform>("Scout Panel").gameObject.activeSelf);
+
+			Click(Find<PvpOpponentPanel>("Duel Opponent 0").transform.Find("Fight Button"));
+			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
+			Assert.Equal(-1, Game.Instance.Level.Id);
+			// A wave for each card of Aria's deck.
+			Assert.Equal(4, account.Battles.Values.Single().Waves);
+			LoseAndGoBack();
+			// Back from a duel, the duels' popup opens again.
+			RunUntil(() => Find<PvpPopup>("Pvp Popup").gameObject.activeInHierarchy);
+			Assert.Equal(3, account.Scouts);
+
+			// A raid spends a scout on one of the two scouted opponents, whose cards its waves hold.
+			Click(Find<PvpPopup>("Pvp Popup").transform.Find("Close Button"));
+			MainScreen.Instance.ShowPageByName("Multiplayer Page");
+			RunUntil(() => Find<RectTransform>("Raid Opponent 2").Find("Name").GetComponent<Text>().text == "Adventurer");
+			Assert.Equal("Aria", Find<RectTransform>("Raid Opponent 1").Find("Name").GetComponent<Text>().text);
+			Run(1);
+			Click(Find<RectTransform>("Raid Opponent 1").Find("Raid Button"));
+			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
+			var aria = new[] { 1022, 1042, 1072, 1141 }.Select(unid => ServerConnection.FindCard(Data.PlayerCardLevel.CreateTemporary(unid))).ToList();
+			Assert.All(Game.Instance.Level.Waves, wave => Assert.Contains(wave.Enemies, enemy => aria.Contains(ServerConnection.FindCard(enemy))));
+			Assert.Equal(2, account.Scouts);
+			Assert.Equal(3, account.Battles.Values.Single().Waves);
+
+			// The next scout comes back in three hours.
+			LoseAndGoBack();
+			MainScreen.Instance.ShowPageByName("Multiplayer Page");
+			RunUntil(() => Find<RectTransform>("Scout Timer").GetComponentInChildren<Text>().text.StartsWith("02:59:"));
+			Assert.Equal("2/3", Find<RectTransform>("Scout Counter").GetComponentInChildren<Text>().text);
+		}
+
+		[Fact]
+		public void TheInfinityPageBuildsItsLevelFromTheServersSettings()
+		{
+			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			MainScreen.Instance.ShowPageByName("Infinity Page");
+			RunUntil(() => Find<RectTransform>("Level Info").gameObject.activeSelf);
+			Assert.Equal("Gold is earned for every wave.", Find<Text>("Gold Rule").text);
+			Assert.Equal("5", Find<Text>("Stamina Cost").text);
+
+			Click(Find<RectTransform>("Level Info").Find("Battle Button"));
+			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
+			Assert.Equal(-2, Game.Instance.Level.Id);
+			Assert.Equal(4, Game.Instance.Level.Waves.Count);
+			Assert.Equal(20 - 5, account.Stamina);
+		}
+
+		[Fact]
+		public void AReplayKeepsTheShotsThroughJsonAndShootsThemAgain()
+		{
+			PlayFromMain(1, 1, 2, 3, 4, 5);
+			PlayTurn(Game.Instance.LivingEnemies);
+			PlayTurn(Game.Instance.LivingEnemies);
+			LoseAndGoBack();
+			var recorded = GameRecorder.LastReplay;
+			Assert.Equal(new[] { 90f, 90f }, recorded.StrokesAngles);
+
+			var replay = Data.Replay.FromJson(recorded.SerializeToJson());
+			Assert.Equal(1, replay.levelId);
+			Assert.Equal(recorded.StrokesAngles, replay.StrokesAngles);
+			Assert.Equal(recorded.Deck.Select(c => c.LevelUnid), replay.Deck.Select(c => c.LevelUnid));
+
+			// Played back, the first shot leaves the cannon with no touch.
+			Replayer.Replay(replay);
+			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.CurrentPhase == Game.Phase.PlayerProjectiles);
+			Assert.Single(Game.Instance.ActiveProjectiles);
 		}
 	}
 }

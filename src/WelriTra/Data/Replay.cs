@@ -38,7 +38,7 @@ namespace WelriTra.Data
                 {
 					levelId = Convert.ToInt32((Int64)deserialized["levelId"]),
                     Deck = JsonSerialization.DeserializeFlaggedPropertiesToArray<PlayerCardLevel>(deck, true, true),
-                    StrokesAngles = strokes.Cast<double>().Select(Convert.ToSingle).ToList()
+                    StrokesAngles = strokes.Cast<object>().Select(Convert.ToSingle).ToList()
                 };
             }
 
