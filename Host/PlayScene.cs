@@ -139,6 +139,13 @@ namespace Host
 			Set(projectile, "_trailParticles", NewChild("Trail", go.transform, Vector3.zero).AddComponent<ParticleSystem>());
 			Set(projectile, "_explosionPrefab", explosion);
 			Set(projectile, "_bonusHitEffect", explosion);
+			var sounds = go.AddComponent<ProjectileSounds>();
+			Sound(projectile.BouncedOnWall, sounds, "WallCollision");
+			Sound(projectile.HitEnemyNoDamage, sounds, "HitEnemyNoDamage");
+			Sound(projectile.HitEnemyWithDamages, sounds, "HitEnemyWithDamages");
+			Sound(projectile.HitPlayerCharacter, sounds, "HitPlayerWithDamages");
+			Sound(projectile.BonusTriggered, sounds, "BonusTriggered");
+			Sound(projectile.BeforeDestroyed, sounds, "Die");
 			return projectile;
 		}
 
@@ -170,7 +177,20 @@ namespace Host
 			Set(enemy, "_shootChargeEffect", NewChild("Shoot Charge", autoScale, Vector3.zero).AddComponent<ParticleSystem>());
 			Set(enemy, "_projectilePrefab", projectile);
 			Set(enemy, "_explosionPrefab", explosion);
+			var sounds = go.AddComponent<EnemySounds>();
+			Sound(enemy.BouncedOnWall, sounds, "WallCollision");
+			Sound(enemy.HitEnemyNoDamage, sounds, "HitEnemyNoDamage");
+			Sound(enemy.HitEnemyWithDamages, sounds, "HitEnemyWithDamages");
+			Sound(enemy.ProjectileShot, sounds, "ProjectileShot");
+			Sound(enemy.OnKilled, sounds, "Die");
 			return enemy;
+		}
+
+		/// <summary>The event plays the sound of that name, a blank placeholder clip.</summary>
+		static void Sound(UnityEngine.Events.UnityEvent e, Component sounds, string sound)
+		{
+			Set(sounds, sound + "Sound", new AudioClip { name = sound });
+			e.AddPersistentListener(sounds, "Play" + sound + "Sound");
 		}
 
 		/// <summary>A spell pickup: one child per spell, of which the cast one is shown.</summary>

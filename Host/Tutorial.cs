@@ -13,7 +13,7 @@ namespace Host
 	{
 		/// <summary>
 		/// The manager and its sequences, in their plainest form: each sequence is one step that
-		/// darkens the screen until the player taps it.
+		/// darkens the screen and asks the player to tap.
 		/// </summary>
 		public static void NewTutorialManager()
 		{
@@ -23,6 +23,7 @@ namespace Host
 				var step = new GameObject("Step").AddComponent<TutorialStep>();
 				step.transform.SetParent(new GameObject(sequence.ToString()).transform, false);
 				step.transform.parent.SetParent(manager.transform, false);
+				Set(step, "_textKey", "tutorial_tap_to_continue");
 				Set(step, "_showBackground", true);
 				Set(step, "_interactable", true);
 			}

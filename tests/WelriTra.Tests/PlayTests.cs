@@ -283,6 +283,7 @@ namespace WelriTra.Tests
 				if (tutorial.CurrentStep != null)
 				{
 					sequences.Add(Tutorial.TutorialManager.CurrentSequence);
+					Assert.Equal("Tap to continue.", tutorial.transform.Find("Square Speech Bubble/Text").GetComponent<Text>().text);
 					Click(tutorial.transform.Find("Background"));
 					Assert.Null(tutorial.CurrentStep);
 				}
@@ -383,6 +384,21 @@ namespace WelriTra.Tests
 			Replayer.Replay(replay);
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.CurrentPhase == Game.Phase.PlayerProjectiles);
 			Assert.Single(Game.Instance.ActiveProjectiles);
+		}
+	
+		[Fact]
+		public void APopupPausesTheBattleUntilItIsClosed()
+		{
+			PlayFromMain(1, 1, 2, 3, 4, 5);
+			var info = PopupMessageManager.NewInfoPopup("Hello");
+			Run(1);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(Game.Instance.InputDisabled);
+
+			Click(info.GetComponentInChildren<Button>());
+			Assert.False(Game.Instance.InputDisabled);
+			Run(2);
+			Assert.Equal(1f, Time.timeScale);
 		}
 	}
 }
