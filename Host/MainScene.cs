@@ -63,6 +63,8 @@ namespace Host
 			var summonPopup = Cards.NewSummonPopup(displayer.transform);
 			Set(displayer, "_summonPopup", summonPopup);
 			Cards.NewSummonScreen(shopPage, summonPopup);
+			Shop.NewShopPage(shopPage, screen);
+			Set(screen, "_freeGemsAdPopups", Shop.NewFreeGemsAdPopup(displayer.transform));
 			Tutorial.NewTutorialPlayer(canvas, settingsButton);
 		}
 
@@ -180,6 +182,7 @@ namespace Host
 			Set(options, "_debugConsole", debugConsole);
 			showConsole.isOn = true;
 			Tutorial.NewTutorialManager();
+			Shop.NewPurchaser();
 		}
 	}
 }

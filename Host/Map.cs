@@ -169,6 +169,7 @@ namespace Host
 			root.gameObject.AddComponent<PopupTransition>();
 			var popup = root.gameObject.AddComponent<Popup>();
 			NewText("Message", root);
+			Shop.NewRefillOffer(root);
 			NewButton("Refill Button", root, helper, "RefillStaminaPurchase");
 			NewButton("Close Button", root, popup, "Close");
 			return popup;

@@ -20,7 +20,28 @@ namespace Host
 			Set(displayer, "_connectionErrorPopup", NewConnexionIssuePopup());
 			Set(displayer, "_dialogPopopPrefab", NewDialogPopup("Dialog Popup", null));
 			Set(displayer, "_quitPopup", NewDialogPopup("Quit Popup", parent));
+			Set(displayer, "_currencyRewardPopup", NewCurrencyRewardPopup(parent));
 			return displayer;
+		}
+
+		/// <summary>The rewards just received: a message and a slot (icon and amount) for each.</summary>
+		static PopupCurrencyReward NewCurrencyRewardPopup(Transform parent)
+		{
+			var root = NewPopupRoot("Currency Reward Popup", parent);
+			var popup = root.gameObject.AddComponent<PopupCurrencyReward>();
+			Set(popup, "_message", NewUI("Message", root).gameObject.AddComponent<Text>());
+			var slots = new GameObject[3];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				var slot = NewUI("Reward " + i, root);
+				slot.gameObject.AddComponent<Image>();
+				NewUI("Amount", slot).gameObject.AddComponent<Text>();
+				slot.gameObject.SetActive(false);
+				slots[i] = slot.gameObject;
+			}
+			Set(popup, "_rewards", slots);
+			NewCloseButton(popup);
+			return popup;
 		}
 
 		/// <summary>A popup's root: it fades and scales in and out as it is shown and hidden.</summary>

@@ -66,12 +66,12 @@ public static class RewardHandling {
                 
                 // The localisation key is "popup_GotReward" plus the plural suffix for the reward
                 // count.
+                // Shown first, so that its slots are active when they are filled.
+                popup.ShowPopup();
                 popup.SetMessage(Localisation.GetFormattedText("popup_GotReward" + Localisation.GetPluralSuffix(otherRewards.Count())));
                 // i is the popup slot, so the slots follow the order of the rewards.
                 for(int i = 0; i < otherRewards.Count(); i++)
                     popup.DisplayReward(i,otherRewards[i].Type,otherRewards[i].Value.ToString());
-
-                popup.ShowPopup();
             }
         }
         // Only MaxStamina changes state here, and it replaces the value rather than adding to it.
@@ -100,8 +100,8 @@ public static class RewardHandling {
             Debug.LogError("Reward info popup not found (popup displayer)");
         } else {
             PopupCurrencyReward popup = PopupDisplayer.Instance.CurrencyRewardPopup;
-            popup.DisplayResourceRewards(resourcesRewards);
             popup.ShowPopup();
+            popup.DisplayResourceRewards(resourcesRewards);
         }
     }
 

@@ -13,9 +13,7 @@ namespace IAP
 	/// </summary>
 	public class Purchaser : MonoBehaviour, IStoreListener
 	{
-		const string ProductIdPrefix = "com.dalmerel.spellsofgenesis.";
-
-		static IStoreController _storeController;
+		IStoreController _storeController;
 
 		Action<Product> _purchaseSucceeded;
 		Action<Product, PurchaseFailureReason> _purchaseFailed;
@@ -24,9 +22,19 @@ namespace IAP
 
 		public Shop Shop { get; private set; }
 
+		/// <summary>
+		/// One store for the whole game: the first purchaser stays across scenes and a later copy
+		/// removes itself.
+		/// </summary>
 		void Awake()
 		{
+			if (Instance != null)
+			{
+				Destroy(gameObject);
+				return;
+			}
 			Instance = this;
+			DontDestroyOnLoad(gameObject);
 		}
 
 		/// <summary>
@@ -67,7 +75,8 @@ namespace IAP
 
 		static string ProductId(ShopOffer offer)
 		{
-			return ProductIdPrefix + offer.inAppPurchaseIdentifierSuffix;
+			// The store's products are named after the app: its identifier, a dot and the offer's suffix.
+			return Application.identifier + "." + offer.inAppPurchaseIdentifierSuffix;
 		}
 
 		public bool IsInitialized()

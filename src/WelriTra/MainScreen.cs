@@ -686,6 +686,9 @@ namespace WelriTra
                     _freeGemsAdPopups.ShowPopup();
                     _freeGemsAdPopups.Callback = (response) =>
                     {
+                        // Cleared before closing, so the close does not report a second choice.
+                        _freeGemsAdPopups.Callback = null;
+                        _freeGemsAdPopups.Close();
                         OnUsersAddChoice(response);
                     };
 

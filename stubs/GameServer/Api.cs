@@ -127,7 +127,7 @@ namespace GameServer
 			public readonly List<JsonObject> Notifications = new List<JsonObject>();
 			public readonly Dictionary<string, int> Counters = new Dictionary<string, int>();
 			public readonly Dictionary<string, int> ClaimedLevels = new Dictionary<string, int>();
-			public bool WalletLinked;
+			public bool WalletLinked, DisplayAd;
 			public string WalletMessage;
 			public JsonObject Attribution;
 
@@ -316,7 +316,7 @@ namespace GameServer
 				["stamina"] = account.Stamina,
 				["staminaNextGain"] = account.Stamina >= account.MaxStamina ? 0 : rate - (int)(DateTime.UtcNow - account.StaminaTime).TotalSeconds,
 				["maxStamina"] = account.MaxStamina,
-				["displayAd"] = false,
+				["displayAd"] = account.DisplayAd,
 				["scouts"] = account.Scouts,
 				["scoutsNextGain"] = account.Scouts >= account.MaxScouts ? 0 : Int(_constants, "scoutsRefillRate") - (int)(DateTime.UtcNow - account.ScoutsTime).TotalSeconds,
 				["maxScouts"] = account.MaxScouts,
@@ -883,7 +883,7 @@ namespace GameServer
 			{
 				var r = JsonNode.Parse(receipt ?? "null") as JsonObject;
 				string transaction = r == null ? null : (string)r["TransactionID"];
-				if (transaction == null || (string)r["Payload"] != "com.dalmerel.spellsofgenesis." + (string)offer["inAppPurchaseIdentifierSuffix"])
+				if (transaction == null || !((string)r["Payload"] ?? string.Empty).EndsWith("." + (string)offer["inAppPurchaseIdentifierSuffix"]))
 					return false;
 				if (account.Count("receipt:" + transaction) > 0)
 					return false;
@@ -924,6 +924,7 @@ namespace GameServer
 
 		JsonObject ViewedAd(Dictionary<string, string> form, Account account)
 		{
+			account.Add("ads:" + Param(form, "ad_user_action"), 1);
 			var rewards = Param(form, "ad_user_action") == "Viewed" ? GrantOffer(account, Offer("Ad Reward")) : new JsonArray();
 			return WithPlayer(new JsonObject { ["rewards"] = rewards }, account);
 		}

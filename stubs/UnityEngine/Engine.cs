@@ -417,6 +417,9 @@ namespace UnityEngine
 			{
 				if (mb.m_Destroyed || !mb.m_OnEnableCalled || mb.m_Started)
 					continue;
+				// An object destroyed before its first frame (a duplicate singleton) never starts.
+				if (s_PendingDestroys.Any(kv => kv.Value <= Time.time && (kv.Key == mb || kv.Key == mb.gameObject)))
+					continue;
 				mb.m_Started = true;
 				var result = CallMessage(mb, "Start") as IEnumerator;
 				if (result != null)
