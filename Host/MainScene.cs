@@ -26,7 +26,8 @@ namespace Host
 			var evolutionPage = NewPage("Evolution Page", canvas);
 			var multiplayerPage = NewPage("Multiplayer Page", canvas);
 			var infinityPage = NewPage("Infinity Page", canvas);
-			var subPages = new[] { NewPage("Player Page", canvas), leaderboard, evolutionPage, multiplayerPage, infinityPage };
+			var playerPage = NewPage("Player Page", canvas);
+			var subPages = new[] { playerPage, leaderboard, evolutionPage, multiplayerPage, infinityPage };
 			foreach (var page in mainPages.Concat(subPages))
 				page.gameObject.AddComponent<ShowHidePageEventReciever>();
 
@@ -60,6 +61,11 @@ namespace Host
 			Set(screen, "_pvpPopup", pvpPopup);
 			Modes.NewMultiplayerPage(multiplayerPage, pvpPopup);
 			Modes.NewInfinityPage(infinityPage);
+			PlayerPage.NewPlayerPage(playerPage);
+			PlayerPage.NewPendingClaimsBadge(canvas);
+			Set(screen, "_levelUpPopup", PlayerPage.NewLevelUpPopup("Level Up Popup", displayer.transform));
+			Set(screen, "_pvpLevelUp", PlayerPage.NewLevelUpPopup("Pvp Level Up Popup", displayer.transform));
+			Set(screen, "_pvpLevelDown", PlayerPage.NewLevelUpPopup("Pvp Level Down Popup", displayer.transform));
 			var summonPopup = Cards.NewSummonPopup(displayer.transform);
 			Set(displayer, "_summonPopup", summonPopup);
 			Cards.NewSummonScreen(shopPage, summonPopup);

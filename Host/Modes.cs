@@ -82,7 +82,7 @@ namespace Host
 			Set(screen, "_warningTeam", NewUI("Warning Team", page));
 		}
 
-		static ScoreProgress NewScoreProgress(string name, Transform parent, bool pvp)
+		internal static ScoreProgress NewScoreProgress(string name, Transform parent, bool pvp)
 		{
 			var progress = NewUI(name, parent).gameObject.AddComponent<ScoreProgress>();
 			Set(progress, "_isPvp", pvp);

@@ -21,6 +21,8 @@ namespace Host
 			Set(displayer, "_dialogPopopPrefab", NewDialogPopup("Dialog Popup", null));
 			Set(displayer, "_quitPopup", NewDialogPopup("Quit Popup", parent));
 			Set(displayer, "_currencyRewardPopup", NewCurrencyRewardPopup(parent));
+			Set(displayer, "_achievementPopupPrefab", PlayerPage.NewAchievementInfoPopup());
+			Set(displayer, "_questPopupPrefab", PlayerPage.NewQuestPopup());
 			return displayer;
 		}
 

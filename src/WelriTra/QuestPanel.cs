@@ -126,8 +126,6 @@ namespace WelriTra
 					else
 						_rewardImage.gameObject.SetActive(false);
 
-					// This turns the "no quest" text back on even though a quest is shown.
-					this._noQuestText.gameObject.SetActive(true);
 					UpdateProgression(questStatus.Points, questStatus.CurrentLimit);
 
 					// Set last so a quest that cannot be claimed leaves the name null, which sends

@@ -116,7 +116,7 @@ namespace GameServer
 			public string PasswordHash;
 			public string Email;
 			public bool Lazy;
-			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts;
+			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts, ExperienceLevel;
 			public int SummonGoldCost, SummonGemsCost, MpVictoryGoldReward;
 			public DateTime StaminaTime = DateTime.UtcNow, ScoutsTime = DateTime.UtcNow;
 			public readonly List<int> CompletedLevels = new List<int>();
@@ -328,16 +328,28 @@ namespace GameServer
 				["blockchainizationEnabled"] = account.WalletLinked,
 				["cardBlockchainizeMax"] = 3,
 				["cardBlockchainizedCount"] = account.Count("blockchainized"),
-				["pendingAchievementClaims"] = 0,
-				["pendingQuestClaims"] = 0,
+				["pendingAchievementClaims"] = ClaimableAchievements.Sum(a => AchievementLevel(account, a) - Claimed(account, a)),
+				["pendingQuestClaims"] = _world["quests"].AsArray().Count(q => (bool)QuestStatus(account, q)["claimable"]),
 			};
 			if (account.TutorialProgression != null)
 				info["tutorialProgression"] = account.TutorialProgression.DeepClone();
 			return info;
 		}
 
+		/// <summary>
+		/// The player's info goes with the answer; a level of experience reached since the last
+		/// answer comes with it too, with the one more point of maximum stamina it brings.
+		/// </summary>
 		JsonObject WithPlayer(JsonObject answer, Account account)
 		{
+			int level = AchievementLevel(account, "experienceAchievement");
+			if (level > account.ExperienceLevel)
+			{
+				account.MaxStamina += level - account.ExperienceLevel;
+				account.ExperienceLevel = level;
+				var reward = new JsonObject { ["type"] = "MAX_STAMINA", ["value"] = account.MaxStamina };
+				answer["autoClaimedAchievementsRewards"] = new JsonArray(new JsonObject { ["achievement"] = "experienceAchievement", ["levelPassed"] = level, ["rewards"] = new JsonArray(reward) });
+			}
 			answer["playerInfo"] = PlayerInfo(account);
 			return answer;
 		}
@@ -1007,25 +1019,52 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>An achievement's level rises each time its points pass another step.</summary>
+		/// <summary>The starter achievements have one level; the others ten.</summary>
+		static int AchievementLevelMax(string achievement)
+		{
+			return achievement.StartsWith("completeFirst") || achievement == "upgradeCardAchievement" ? 1 : 10;
+		}
+
+		/// <summary>An achievement's level rises each time its points pass another step, up to its last.</summary>
+		int AchievementLevel(Account account, string achievement)
+		{
+			return Math.Min(AchievementPoints(account, achievement) / AchievementStep(achievement), AchievementLevelMax(achievement));
+		}
+
+		static int Claimed(Account account, string achievement)
+		{
+			int claimed;
+			account.ClaimedLevels.TryGetValue(achievement, out claimed);
+			return claimed;
+		}
+
+		/// <summary>Each level of an achievement gives gold, to claim; the last level has nothing after it.</summary>
 		JsonObject AchievementProgress(Account account, string achievement, bool claimable)
 		{
 			int step = AchievementStep(achievement);
-			int points = AchievementPoints(account, achievement);
-			int level = points / step;
-			int claimed;
-			account.ClaimedLevels.TryGetValue(achievement, out claimed);
+			int level = AchievementLevel(account, achievement);
+			bool last = claimable && level == AchievementLevelMax(achievement);
+			int claimed = Claimed(account, achievement);
 			var progress = new JsonObject
 			{
 				["level"] = level,
-				["points"] = points,
-				["currentLimit"] = (level + 1) * step,
+				["points"] = AchievementPoints(account, achievement),
+				["currentLimit"] = (last ? level : level + 1) * step,
 				["previousLimit"] = level * step,
 				["lastLevelClaimed"] = claimed,
 				["nextRewards"] = new JsonArray(new JsonObject { ["type"] = "GOLD", ["value"] = 100 * (level + 1) })
 			};
 			if (claimable)
-				progress["levelMax"] = 10;
+			{
+				progress["levelMax"] = AchievementLevelMax(achievement);
+				if (claimed < level)
+					progress["pendingRewards"] = new JsonArray(Enumerable.Range(claimed, level - claimed).Select(l => (JsonNode)new JsonObject
+					{
+						["achievement"] = achievement,
+						["levelPassed"] = l + 1,
+						["rewards"] = new JsonArray(new JsonObject { ["type"] = "GOLD", ["value"] = 100 * (l + 1) })
+					}).ToArray());
+			}
 			return progress;
 		}
 
@@ -1074,16 +1113,13 @@ namespace GameServer
 			string achievement = Param(form, "achievement");
 			if (!ClaimableAchievements.Contains(achievement))
 				return Error("Unknown achievement");
-			int level = AchievementPoints(account, achievement) / AchievementStep(achievement);
-			int claimed;
-			account.ClaimedLevels.TryGetValue(achievement, out claimed);
+			int level = AchievementLevel(account, achievement);
+			int claimed = Claimed(account, achievement);
 			if (claimed >= level)
 				return Error("Nothing to claim");
-			var rewards = new JsonArray();
-			for (int l = claimed; l < level; l++)
-				foreach (var reward in Grant(account, "GOLD", 100 * (l + 1)).ToList())
-					rewards.Add(reward);
-			account.ClaimedLevels[achievement] = level;
+			// One level at a time, as its pending reward.
+			var rewards = new JsonArray(Grant(account, "GOLD", 100 * (claimed + 1)).Select(r => (JsonNode)r).ToArray());
+			account.ClaimedLevels[achievement] = claimed + 1;
 			return WithPlayer(new JsonObject { ["receivedRewards"] = rewards }, account);
 		}
 

@@ -28,6 +28,12 @@ namespace WelriTra.Tests
 			var fetcher = typeof(Data.CardImageFetcher);
 			fetcher.GetField("_activeDownloads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 			((System.Collections.Generic.HashSet<string>)fetcher.GetField("_pendingImageRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			// Popups that an earlier test's game left waiting.
+			foreach (var f in typeof(PopupDisplayer).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
+				if (f.FieldType == typeof(bool))
+					f.SetValue(null, false);
+				else
+					f.FieldType.GetMethod("Clear").Invoke(f.GetValue(null), null);
 			CampaignPanel.LastPlayedLevelId = -100;
 			Game.LastLevelId = -1000;
 			typeof(Game).GetField("_selectedOpponent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
@@ -61,15 +67,24 @@ namespace WelriTra.Tests
 		}
 
 		/// <summary>
-		/// Starts the game as a returning player with saved credentials, who has completed the given
-		/// levels, and waits for the main menu.
+		/// A returning player with saved credentials, who has completed the given levels and claimed
+		/// their rewards.
 		/// </summary>
-		protected GameServer.Api.Account StartAsPlayer(params int[] completedLevels)
+		protected GameServer.Api.Account NewPlayer(params int[] completedLevels)
 		{
 			var account = Server.Api.NewAccount("player", "password", false);
 			account.CompletedLevels.AddRange(completedLevels);
+			account.ClaimedLevels["completeFirstTwoLevelsAchievement"] = System.Math.Min(1, completedLevels.Length / 2);
+			account.ClaimedLevels["completeFirstFourLevelsAchievement"] = System.Math.Min(1, completedLevels.Length / 4);
 			ServerConnection.EmailOrUsername = account.Username;
 			ServerConnection.Password = "password";
+			return account;
+		}
+
+		/// <summary>Starts the game as NewPlayer, and waits for the main menu.</summary>
+		protected GameServer.Api.Account StartAsPlayer(params int[] completedLevels)
+		{
+			var account = NewPlayer(completedLevels);
 			StartGame("Main");
 			return account;
 		}

@@ -20,9 +20,13 @@ namespace WelriTra.Tests
 		public void PopupsStackAndCloseInOrder()
 		{
 			OpenMain();
+			MainScreen.Instance.ShowPageByName("Player Page");
+			RunUntil(() => !Find<RectTransform>("Player Page").Find("Loading").gameObject.activeSelf);
 			var info = PopupMessageManager.NewInfoPopup("Hello");
 			bool ok = false;
 			var dialog = PopupDisplayer.Instance.NewDialogPopup("Sure?", "Title", "No", "Yes", null, () => ok = true);
+			// An achievement's details wait until no popup is left.
+			Click(Find<AchievementPanel>("Quests").transform.Find("Info Button"));
 			Run(1);
 
 			Assert.Same(dialog, PopupDisplayer.Instance.CurrentPopup);
@@ -38,6 +42,8 @@ namespace WelriTra.Tests
 			Click(info.GetComponentInChildren<Button>());
 			Assert.False(PopupDisplayer.Instance.IsDisplayingPopup);
 			RunUntil(() => !info.gameObject.activeSelf);
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is AchievementInfoPopup);
+			Assert.Equal("Questing", PopupDisplayer.Instance.CurrentPopup.transform.Find("Popup Title").GetComponent<Text>().text);
 		}
 
 		[Fact]

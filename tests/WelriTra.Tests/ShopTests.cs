@@ -74,11 +74,8 @@ namespace WelriTra.Tests
 		[Fact]
 		public void TheFreeGemsAdIsOfferedOnlyWhenThereIsAnAdAndItsViewIsRewarded()
 		{
-			var account = Server.Api.NewAccount("player", "password", false);
-			account.CompletedLevels.AddRange(new[] { 1, 2, 3, 4, 5 });
+			var account = NewPlayer(1, 2, 3, 4, 5);
 			account.DisplayAd = true;
-			ServerConnection.EmailOrUsername = account.Username;
-			ServerConnection.Password = "password";
 			StartGame("Main");
 			// The first visit loads the shop; on the next, with no ad, the server is told and no
 			// popup is offered.

@@ -1,0 +1,73 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace WelriTra.Tests
+{
+	/// <summary>Achievements, quests and their rewards, against the game server stand-in.</summary>
+	public class RewardTests : GameTest
+	{
+		static Text TextOf(string parent, string child)
+		{
+			return Find<RectTransform>(parent).Find(child).GetComponent<Text>();
+		}
+
+		[Fact]
+		public void ThePlayerPageShowsTheQuestsAndAClaimedOneIsCreditedAndShown()
+		{
+			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			// Three battles won with a fire card since the menu opened: the fire quest is done.
+			account.Add("victories", 3);
+			MainScreen.Instance.ShowPageByName("Player Page");
+			RunUntil(() => !Find<RectTransform>("Player Page").Find("Loading").gameObject.activeSelf);
+			Assert.Equal("Fire day", TextOf("Quest 0", "Main Panel/Name").text);
+			Assert.Equal("Win 3 battles with a fire card.", TextOf("Quest 0", "Main Panel/Description").text);
+			Assert.Equal("3/3", TextOf("Quest 0", "Main Panel/Progress").text);
+			Assert.False(Find<RectTransform>("Quest 0").Find("No Quest").gameObject.activeSelf);
+			Assert.True(Find<RectTransform>("Quest 0").Find("Main Panel/Claim Button").gameObject.activeSelf);
+			Assert.False(Find<RectTransform>("Quest 1").Find("Main Panel/Claim Button").gameObject.activeSelf);
+			Assert.True(Find<AchievementPanel>("MountainMiners").gameObject.activeSelf);
+
+			Click(Find<RectTransform>("Quest 0").Find("Main Panel/Claim Button"));
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
+			var reward = PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("You got a reward!", reward.transform.Find("Message").GetComponent<Text>().text);
+			Assert.Equal("150", reward.transform.Find("Reward 0/Amount").GetComponent<Text>().text);
+			Assert.Equal(1000 + 150, account.Gold);
+			RunUntil(() => ServerConnection.PlayerInfo.Gold == 1000 + 150);
+		}
+
+		[Fact]
+		public void WaitingRewardsArePopupsOfTheMenuAndANewLevelShowsItsStamina()
+		{
+			var account = NewPlayer(1, 2, 3, 4, 5);
+			// A star earned: the mountain miners' first level waits to be claimed.
+			account.Add("stars", 1);
+			StartGame("Main");
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is AchievementInfoPopup);
+			var popup = (AchievementInfoPopup)PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("Mountain miners", popup.transform.Find("Popup Title").GetComponent<Text>().text);
+			Assert.False(popup.transform.Find("OK Button").gameObject.activeSelf);
+
+			Run(1);
+			Click(popup.ClaimButton);
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
+			Assert.Equal("100", PopupDisplayer.Instance.CurrentPopup.transform.Find("Reward 0/Amount").GetComponent<Text>().text);
+			Assert.Equal(1000 + 100, account.Gold);
+			Assert.Equal(1, account.ClaimedLevels["mountainMinersAchievement"]);
+			Click(PopupDisplayer.Instance.CurrentPopup.transform.Find("Close Button"));
+
+			// Five victories make a level of experience, which any answer brings with one more
+			// point of maximum stamina.
+			account.Add("victories", 5);
+			ServerConnection.RefreshPlayerInfo();
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is LevelUpPopup);
+			var levelUp = PopupDisplayer.Instance.CurrentPopup;
+			RunUntil(() => levelUp.transform.Find("Level").GetComponent<Text>().text == "2");
+			Assert.Equal("21", levelUp.transform.Find("Stamina").GetComponent<Text>().text);
+			Assert.Equal(21, ServerConnection.PlayerInfo.MaxStamina);
+			Assert.Equal(21, account.MaxStamina);
+		}
+	}
+}
