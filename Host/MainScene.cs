@@ -57,6 +57,7 @@ namespace Host
 
 			var displayer = Popups.NewDisplayer(NewUI("Popups", canvas));
 			Set(screen, "_campaignPanel", Map.NewCampaignPanel(displayer.transform, helper));
+			Set(settings.GetComponent<SettingsMenu>(), "_notificationSettingsPopup", Notifications.NewNotificationPopups(displayer));
 			var pvpPopup = Modes.NewPvpPopup(displayer.transform);
 			Set(screen, "_pvpPopup", pvpPopup);
 			Modes.NewMultiplayerPage(multiplayerPage, pvpPopup);
@@ -121,6 +122,8 @@ namespace Host
 			if (game != null)
 				retreat.onClick.AddPersistentListener(helper, "LoadMainScene");
 			NewSettingsButton(buttons, SettingsButtons.quitTutorial, helper, "ExitTutorial");
+			NewSettingsButton(buttons, SettingsButtons.notifications, menu, "OpenNotificationSettingsPopup");
+			NewSettingsButton(buttons, SettingsButtons.bookOfOrbs, menu, "LinkWalletAction");
 
 			NewUI("Title", panel).gameObject.AddComponent<Button>().gameObject.AddComponent<SecretButton>();
 			var close = NewUI("Close Button", panel).gameObject.AddComponent<Button>();
@@ -189,6 +192,7 @@ namespace Host
 			showConsole.isOn = true;
 			Tutorial.NewTutorialManager();
 			Shop.NewPurchaser();
+			Notifications.NewDeviceObjects();
 		}
 	}
 }

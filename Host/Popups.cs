@@ -23,6 +23,8 @@ namespace Host
 			Set(displayer, "_currencyRewardPopup", NewCurrencyRewardPopup(parent));
 			Set(displayer, "_achievementPopupPrefab", PlayerPage.NewAchievementInfoPopup());
 			Set(displayer, "_questPopupPrefab", PlayerPage.NewQuestPopup());
+			Set(displayer, "_notificationPopupPrefab", Notifications.NewServerNotificationPopup());
+			Notifications.NewWalletPopups(displayer);
 			return displayer;
 		}
 

@@ -48,9 +48,8 @@ namespace WelriTra
 			SuccessCallback = successCallback;
 			ErrorCallback = failureCallback;
 
-			if (parameters == null) {
-				parameters = new Dictionary <string, object> ();	
-			}
+			// A copy, so the caller's dictionary does not keep the credentials of this moment.
+			parameters = parameters == null ? new Dictionary <string, object> () : new Dictionary <string, object> (parameters);
 			
 			if (!parameters.ContainsKey ("username")) {
 				parameters.Add ("username", ServerConnection.EmailOrUsername);

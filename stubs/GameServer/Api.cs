@@ -973,9 +973,10 @@ namespace GameServer
 
 		JsonObject AttributionChanged(Dictionary<string, string> form, Account account)
 		{
-			account.Attribution = new JsonObject();
+			var attribution = new JsonObject();
 			foreach (var kv in form.Where(kv => kv.Key.StartsWith("adjust_")))
-				account.Attribution[kv.Key] = kv.Value;
+				attribution[kv.Key] = kv.Value;
+			account.Attribution = attribution;
 			return new JsonObject();
 		}
 

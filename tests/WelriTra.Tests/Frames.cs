@@ -25,6 +25,7 @@ namespace WelriTra.Tests
 			((IList)typeof(Loading).GetField("_waiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			((IList)typeof(Loading).GetField("_prolematicWaiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			typeof(Loading).GetField("_lastLoadedScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(Loading).GetField("OnSceneActivated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		public virtual void Dispose()

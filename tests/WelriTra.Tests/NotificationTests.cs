@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace WelriTra.Tests
+{
+	/// <summary>
+	/// The server's messages, the device's notifications, the wallet link and the install's
+	/// attribution, against the server stand-in and the plug-ins' stand-ins.
+	/// </summary>
+	public class NotificationTests : GameTest
+	{
+		public NotificationTests()
+		{
+			UniLocalNotification.CancelAll();
+			typeof(UniLocalNotification).GetProperty("IsInitialized").SetValue(null, false);
+		}
+
+		[Fact]
+		public void AServerMessageIsShownInThePlayersLanguageAndItsRewardClaimed()
+		{
+			var account = NewPlayer(1, 2, 3, 4, 5);
+			account.Notifications.Add((JsonObject)JsonNode.Parse(@"{""id"": 7, ""type"": ""MESSAGE"",
+				""messages"": [{""localizedTitle"": {""English"": ""News"", ""French"": ""Nouvelles""}, ""localizedMessage"": {""English"": ""A gift for you"", ""French"": ""Un cadeau pour toi""}}],
+				""rewards"": [{""type"": ""GEMS"", ""value"": 10}]}"));
+			Localisation.Language = "French";
+			StartGame("Main");
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupServerNotification);
+			var popup = PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("Nouvelles", popup.transform.Find("Title").GetComponent<Text>().text);
+			Assert.Equal("Un cadeau pour toi", popup.transform.Find("Text").GetComponent<Text>().text);
+
+			// After the last message, the reward is claimed and the notification consumed.
+			Run(1);
+			Click(popup.transform.Find("OK Button"));
+			RunUntil(() => account.Notifications.Count == 0);
+			Assert.Equal(50 + 10, account.Gems);
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
+			Assert.Equal("10", PopupDisplayer.Instance.CurrentPopup.transform.Find("Reward 0/Amount").GetComponent<Text>().text);
+		}
+
+		[Fact]
+		public void TheDevicesNotificationsAreScheduledOnPauseAsTheSettingsAllow()
+		{
+			var account = NewPlayer(1, 2, 3, 4, 5);
+			// The player already allowed the game's notifications.
+			PlayerPrefs.SetInt("notif_permission_requested", 1);
+			StartGame("Main");
+			account.Stamina = 15;
+			ServerConnection.RefreshPlayerInfo();
+			RunUntil(() => ServerConnection.PlayerInfo.Stamina == 15);
+
+			Engine.SetApplicationPaused(true);
+			var scheduled = UniLocalNotification.Registered;
+			Assert.Equal(new[] { "Stamina full", "Sale in the shop" }, scheduled.Select(n => n.Title));
+			// The stamina is full again after the next point and four more.
+			Assert.InRange(scheduled[0].DelaySeconds, 4 * 600 + 590, 5 * 600);
+			Assert.Equal(86400, scheduled[1].DelaySeconds);
+			Engine.SetApplicationPaused(false);
+
+			// The stamina's notification is turned off in the settings.
+			Click(Find<Button>("Settings Button"));
+			Click(Find<SettingsButton>("notifications Button"));
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is NotificationSettingsPopup);
+			Run(1);
+			Find<Toggle>("Stamina Toggle").isOn = false;
+			Engine.SetApplicationPaused(true);
+			Assert.Equal(new[] { "Sale in the shop" }, UniLocalNotification.Registered.Select(n => n.Title));
+		}
+
+		[Fact]
+		public void TheWalletLinkAsksTheServerForTheMessageToSign()
+		{
+			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			Click(Find<Button>("Settings Button"));
+			Click(Find<SettingsButton>("bookOfOrbs Button"));
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is LinkWalletMenuPopup);
+			Click(PopupDisplayer.Instance.CurrentPopup.transform.Find("Book Of Orbs Button"));
+			RunUntil(() => account.WalletMessage != null);
+
+			// The game is left for the wallet app; it comes back without an answer, and the player
+			// may try again.
+			Engine.SetApplicationPaused(true);
+			Engine.SetApplicationPaused(false);
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is DialogPopup);
+			Assert.False(account.WalletLinked);
+		}
+
+		[Fact]
+		public void AnAttributionThatCouldNotBeSentIsSentOnTheNextStart()
+		{
+			// A new player's attribution comes while the device is offline.
+			StartGame("Play");
+			Engine.NetworkReachable = false;
+			com.adjust.sdk.Adjust.ReportAttributionForTests(new com.adjust.sdk.AdjustAttribution { network = "Organic", trackerName = "Organic", adid = "a1" });
+			RunUntil(() => PlayerPrefs.HasKey("attributionData"));
+			// What is kept is the attribution, not the credentials of that moment.
+			Assert.DoesNotContain("password", PlayerPrefs.GetString("attributionData"));
+			var account = Server.Api.Accounts.Values.Single();
+			Assert.Null(account.Attribution);
+
+			// The game starts again on the same device, with the saved account.
+			Engine.Reset(DataPath);
+			typeof(AdjustIntegration).GetField("_started", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			Host.Program.Start(Server.Url);
+			RunUntil(() => account.Attribution != null, 30);
+			Assert.Equal("Organic", (string)account.Attribution["adjust_network"]);
+			Assert.Equal("a1", (string)account.Attribution["adjust_adid"]);
+			RunUntil(() => !PlayerPrefs.HasKey("attributionData"));
+		}
+
+		[Fact]
+		public void AdjustSessionsAreReadFromAMapOrFromJson()
+		{
+			var success = new com.adjust.sdk.AdjustSessionSuccess(new Dictionary<string, string>
+			{
+				{ "adid", "a1" }, { "message", "Session tracked" }, { "jsonResponse", @"{""status"": ""ok""}" }
+			});
+			Assert.Equal("a1", success.Adid);
+			Assert.Equal("ok", success.JsonResponse["status"]);
+
+			var failure = new com.adjust.sdk.AdjustSessionFailure(@"{""adid"": ""a2"", ""message"": ""No network"", ""willRetry"": ""true"", ""jsonResponse"": {""code"": ""5""}}");
+			Assert.Equal("a2", failure.Adid);
+			Assert.True(failure.WillRetry);
+			Assert.Equal("5", failure.JsonResponse["code"]);
+		}
+	}
+}
