@@ -112,9 +112,7 @@ namespace Host
 		/// <summary>The summon popup: the summoned card flies from the effect's start to where the card template stands.</summary>
 		public static SummonPopup NewSummonPopup(Transform displayer)
 		{
-			var root = NewUI("Summon Popup", displayer);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Summon Popup", displayer);
 			var popup = root.gameObject.AddComponent<SummonPopup>();
 			var cards = NewUI("Cards", root);
 			var card = NewCardInfoPanel("Card", cards);
@@ -128,7 +126,7 @@ namespace Host
 			Set(popup, "_sound", root.gameObject.AddComponent<AudioSource>());
 			Set(popup, "_magicalBlackHole", NewUI("Black Hole", root));
 			Set(popup, "_maxSpeed", 100000f);
-			var close = NewButton("Close Button", root, popup, "Close");
+			Popups.NewCloseButton(popup);
 			return popup;
 		}
 

@@ -81,9 +81,7 @@ namespace Host
 		/// </summary>
 		public static CampaignPanel NewCampaignPanel(Transform displayer, HelperEventMethods helper)
 		{
-			var root = NewUI("Campaign Panel", displayer);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Campaign Panel", displayer);
 			var panel = root.gameObject.AddComponent<CampaignPanel>();
 
 			var slider = NewUI("Panels", root);
@@ -164,14 +162,12 @@ namespace Host
 		/// <summary>Offers to refill the stamina with gems when a level costs more than the player has.</summary>
 		static Popup NewRefillStaminaPopup(Transform displayer, HelperEventMethods helper)
 		{
-			var root = NewUI("Refill Stamina Popup", displayer);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Refill Stamina Popup", displayer);
 			var popup = root.gameObject.AddComponent<Popup>();
 			NewText("Message", root);
 			Shop.NewRefillOffer(root);
 			NewButton("Refill Button", root, helper, "RefillStaminaPurchase");
-			NewButton("Close Button", root, popup, "Close");
+			Popups.NewCloseButton(popup);
 			return popup;
 		}
 	}

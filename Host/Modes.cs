@@ -14,9 +14,7 @@ namespace Host
 		/// <summary>The duels' popup: the player's rank, its next rewards and the opponents to fight.</summary>
 		public static PvpPopup NewPvpPopup(Transform displayer)
 		{
-			var root = NewUI("Pvp Popup", displayer);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Pvp Popup", displayer);
 			var popup = root.gameObject.AddComponent<PvpPopup>();
 			popup._pvpRank = NewScoreProgress("Pvp Rank", root, true);
 			popup._rewardDisplay = NewUI("Next Rewards", root).gameObject.AddComponent<RewardDisplay>();
@@ -39,7 +37,7 @@ namespace Host
 			Set(counter.gameObject.AddComponent<ScoutCountDisplay>(), "_text", NewText("Text", counter));
 			Set(emptySlot, "_scoutCouterGroup", counter.gameObject);
 			Set(emptySlot, "_noOpponentAvaliable", NewText("No Opponent", popup._scoutPanel).gameObject);
-			NewButton("Close Button", root, popup, "Close");
+			Popups.NewCloseButton(popup);
 			return popup;
 		}
 

@@ -14,8 +14,7 @@ namespace Host
 		/// <summary>A message of the server, with or without an image, and the button that goes on: a prefab.</summary>
 		public static PopupServerNotification NewServerNotificationPopup()
 		{
-			var root = Engine.NewPrefab("Server Notification Popup").AddComponent<RectTransform>();
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Server Notification Popup", null);
 			var popup = root.gameObject.AddComponent<PopupServerNotification>();
 			Set(popup, "title", NewText("Title", root));
 			Set(popup, "textNormal", NewText("Text", root));
@@ -31,9 +30,7 @@ namespace Host
 		/// </summary>
 		public static NotificationSettingsPopup NewNotificationPopups(PopupDisplayer displayer)
 		{
-			var root = NewUI("Notification Settings Popup", displayer.transform);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Notification Settings Popup", displayer.transform);
 			var settings = root.gameObject.AddComponent<NotificationSettingsPopup>();
 			foreach (var kind in new[] { "Stamina", "Raid", "Leaderboard", "Sales" })
 			{
@@ -44,11 +41,9 @@ namespace Host
 			}
 			Set(settings, "_allNotificationButton", NewButton("All Button", root, settings, "ToggleAllNotification"));
 			Set(settings, "_mobileNotificationStatus", NewText("Status", root));
-			NewButton("Close Button", root, settings, "Close");
+			Popups.NewCloseButton(settings);
 
-			var askRoot = NewUI("Notification Permission Popup", displayer.transform);
-			askRoot.gameObject.SetActive(false);
-			askRoot.gameObject.AddComponent<PopupTransition>();
+			var askRoot = Popups.NewPopupRoot("Notification Permission Popup", displayer.transform);
 			var ask = askRoot.gameObject.AddComponent<NotifPermissionPopup>();
 			Set(ask, "_notifSettingsPopup", settings);
 			NewButton("Yes Button", askRoot, ask, "OpenSettingsInfos");
@@ -60,20 +55,18 @@ namespace Host
 		/// <summary>The choice of the wallet app to link, and the popup that proposes the link: prefabs.</summary>
 		public static void NewWalletPopups(PopupDisplayer displayer)
 		{
-			var menu = Engine.NewPrefab("Link Wallet Menu Popup").AddComponent<RectTransform>();
-			menu.gameObject.AddComponent<PopupTransition>();
+			var menu = Popups.NewPopupRoot("Link Wallet Menu Popup", null);
 			var menuPopup = menu.gameObject.AddComponent<LinkWalletMenuPopup>();
 			Set(menuPopup, "_bookOfOrbGroup", NewUI("Book Of Orbs", menu).gameObject);
 			Set(menuPopup, "_bookOfOrbButton", NewButton("Book Of Orbs Button", menu, menuPopup, "LinkToBoo"));
 			NewButton("Indiesquare Button", menu, menuPopup, "LinkToIndis");
-			NewButton("Close Button", menu, menuPopup, "Close");
+			Popups.NewCloseButton(menuPopup);
 			Set(displayer, "_linkWalletMenuPopup", menuPopup);
 
-			var request = Engine.NewPrefab("Link Wallet Request Popup").AddComponent<RectTransform>();
-			request.gameObject.AddComponent<PopupTransition>();
+			var request = Popups.NewPopupRoot("Link Wallet Request Popup", null);
 			var requestPopup = request.gameObject.AddComponent<LinkWalletRequestPopup>();
 			NewButton("Link Button", request, requestPopup, "StartLinkWalletProcess");
-			NewButton("Close Button", request, requestPopup, "Close");
+			Popups.NewCloseButton(requestPopup);
 			Set(displayer, "_linkWalletRequestPopup", requestPopup);
 		}
 

@@ -119,19 +119,16 @@ namespace Host
 		/// <summary>A quest in a popup, to claim its reward: a prefab.</summary>
 		public static QuestPanel NewQuestPopup()
 		{
-			var root = Engine.NewPrefab("Quest Popup").AddComponent<RectTransform>();
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot("Quest Popup", null);
 			var quest = NewQuestPanel(root);
-			NewButton("Close Button", root, quest, "Close");
+			Popups.NewCloseButton(quest);
 			return quest;
 		}
 
 		/// <summary>The level reached: it grows from the old to the new one, with the maximum stamina it brings.</summary>
 		public static LevelUpPopup NewLevelUpPopup(string name, Transform displayer)
 		{
-			var root = NewUI(name, displayer);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
+			var root = Popups.NewPopupRoot(name, displayer);
 			var popup = root.gameObject.AddComponent<LevelUpPopup>();
 			var level = NewText("Level", root);
 			var stamina = NewText("Stamina", root);
@@ -145,7 +142,7 @@ namespace Host
 			Set(popup, "_staminaText", stamina);
 			Set(popup, "_plusOneText", NewText("Plus One", root));
 			Set(popup, "_startPlusOneColor", Color.green);
-			NewButton("Close Button", root, popup, "Close");
+			Popups.NewCloseButton(popup);
 			return popup;
 		}
 

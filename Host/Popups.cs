@@ -49,7 +49,7 @@ namespace Host
 		}
 
 		/// <summary>A popup's root: it fades and scales in and out as it is shown and hidden.</summary>
-		static RectTransform NewPopupRoot(string name, Transform parent)
+		internal static RectTransform NewPopupRoot(string name, Transform parent)
 		{
 			RectTransform root;
 			if (parent == null)
@@ -63,7 +63,7 @@ namespace Host
 			return root;
 		}
 
-		static Button NewCloseButton(Popup popup, string name = "Close Button")
+		internal static Button NewCloseButton(Popup popup, string name = "Close Button")
 		{
 			var button = NewUI(name, popup.transform).gameObject.AddComponent<Button>();
 			button.onClick.AddPersistentListener(popup, "Close");
@@ -93,8 +93,13 @@ namespace Host
 		/// <summary>A dialog with its title, message, OK and Cancel buttons: a prefab, or an object of the scene under the parent.</summary>
 		public static DialogPopup NewDialogPopup(string name, Transform parent)
 		{
+			return NewDialogPopup<DialogPopup>(name, parent);
+		}
+
+		internal static T NewDialogPopup<T>(string name, Transform parent) where T : DialogPopup
+		{
 			var root = NewPopupRoot(name, parent);
-			var popup = root.gameObject.AddComponent<DialogPopup>();
+			var popup = root.gameObject.AddComponent<T>();
 			Set(popup, "_popupTitle", NewUI("Title", root).gameObject.AddComponent<Text>());
 			Set(popup, "_message", NewUI("Message", root).gameObject.AddComponent<Text>());
 			foreach (var button in new[] { "_okButton", "_cancelButton" })

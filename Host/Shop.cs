@@ -50,16 +50,10 @@ namespace Host
 		/// <summary>Offers gems or stamina for watching an ad, with the offer's icon and amount.</summary>
 		public static FreeGemsAdPopup NewFreeGemsAdPopup(Transform displayer)
 		{
-			var root = NewUI("Free Gems Ad Popup", displayer);
-			root.gameObject.SetActive(false);
-			root.gameObject.AddComponent<PopupTransition>();
-			var popup = root.gameObject.AddComponent<FreeGemsAdPopup>();
-			Set(popup, "_title", NewText("Title", root));
-			Set(popup, "_message", NewText("Message", root));
-			Set(popup, "_currency", NewImage("Currency", root));
-			Set(popup, "_gainText", NewText("Gain", root));
-			Set(popup, "_okButton", NewButton("okButton", root, null, null));
-			Set(popup, "_cancelButton", NewButton("cancelButton", root, null, null));
+			var popup = Popups.NewDialogPopup<FreeGemsAdPopup>("Free Gems Ad Popup", displayer);
+			Set(popup, "_title", popup.transform.Find("Title").GetComponent<Text>());
+			Set(popup, "_currency", NewImage("Currency", popup.transform));
+			Set(popup, "_gainText", NewText("Gain", popup.transform));
 			return popup;
 		}
 

@@ -821,25 +821,20 @@ namespace GameServer
 		{
 			switch (currency.ToUpperInvariant())
 			{
-				case "GOLD":
-					if (account.Gold < cost) return false;
-					account.Gold -= cost;
-					return true;
-				case "GEMS":
-					if (account.Gems < cost) return false;
-					account.Gems -= cost;
-					return true;
-				case "CRYSTALS":
-					if (account.Crystals < cost) return false;
-					account.Crystals -= cost;
-					return true;
-				case "STAMINA":
-					if (account.Stamina < cost) return false;
-					account.Stamina -= cost;
-					return true;
-				default:
-					return cost == 0;
+				case "GOLD": return Take(ref account.Gold, cost);
+				case "GEMS": return Take(ref account.Gems, cost);
+				case "CRYSTALS": return Take(ref account.Crystals, cost);
+				case "STAMINA": return Take(ref account.Stamina, cost);
+				default: return cost == 0;
 			}
+		}
+
+		static bool Take(ref int amount, int cost)
+		{
+			if (amount < cost)
+				return false;
+			amount -= cost;
+			return true;
 		}
 
 		/// <summary>Credits a reward of the given type and returns what the client is shown of it.</summary>
