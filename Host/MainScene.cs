@@ -63,7 +63,7 @@ namespace Host
 			Modes.NewMultiplayerPage(multiplayerPage, pvpPopup);
 			Modes.NewInfinityPage(infinityPage);
 			PlayerPage.NewPlayerPage(playerPage);
-			PlayerPage.NewPendingClaimsBadge(canvas);
+			PlayerPage.NewPlayerInfoBar(canvas, screen);
 			Set(screen, "_levelUpPopup", PlayerPage.NewLevelUpPopup("Level Up Popup", displayer.transform));
 			Set(screen, "_pvpLevelUp", PlayerPage.NewLevelUpPopup("Pvp Level Up Popup", displayer.transform));
 			Set(screen, "_pvpLevelDown", PlayerPage.NewLevelUpPopup("Pvp Level Down Popup", displayer.transform));

@@ -146,10 +146,11 @@ namespace Host
 			return popup;
 		}
 
-		/// <summary>The top bar's badge that tells of rewards waiting to be claimed.</summary>
-		public static void NewPendingClaimsBadge(RectTransform canvas)
+		/// <summary>The top bar: the button to the player's page, and the badge of the rewards waiting to be claimed.</summary>
+		public static void NewPlayerInfoBar(RectTransform canvas, MainScreen screen)
 		{
 			var bar = NewUI("Player Info", canvas).gameObject.AddComponent<PlayerInfoPanel>();
+			NewButton("Player Button", bar.transform, null, null).onClick.AddPersistentListener(screen, "ShowPageByName", "Player Page");
 			Set(bar, "_pendingClaimsBadge", NewImage("Image - Pending Claims", bar.transform).rectTransform);
 		}
 	}

@@ -1,6 +1,7 @@
 // The start: plays Unity's part for the game. Unity can't be had here, so this program registers the
 // scenes (Scenes.cs), points the game at its API server, loads "Start" and runs the player loop of the
 // Unity stand-in (stubs/UnityEngine) frame by frame, in real time, while the game logs to the console.
+// The player's taps come from the standard input (Taps.cs).
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -33,9 +34,11 @@ namespace Host
 			}
 
 			Start(server);
+			var taps = new Taps();
 			var clock = Stopwatch.StartNew();
 			for (int frame = 1; frame <= frames && !Engine.QuitRequested; frame++)
 			{
+				taps.Next();
 				Engine.RunFrame();
 				long wait = (long)(frame * Engine.FrameStep * 1000) - clock.ElapsedMilliseconds;
 				if (wait > 0)
