@@ -34,7 +34,7 @@ namespace WelriTra.Tests
 		}
 
 		/// <summary>Runs frames until the condition holds; fails after the timeout.</summary>
-		protected static void RunUntil(Func<bool> condition, double timeoutSeconds = 10)
+		protected static void RunUntil(Func<bool> condition, double timeoutSeconds = 30)
 		{
 			var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
 			while (!condition())

@@ -59,7 +59,8 @@ namespace WelriTra.Tests
 			Assert.Equal(new[] { "Stamina full", "Sale in the shop" }, scheduled.Select(n => n.Title));
 			// The stamina is full again after the next point and four more.
 			Assert.InRange(scheduled[0].DelaySeconds, 4 * 600 + 590, 5 * 600);
-			Assert.Equal(86400, scheduled[1].DelaySeconds);
+			// The sale is a day away when the schedule is read; the time since then is taken off.
+			Assert.InRange(scheduled[1].DelaySeconds, 86400 - 10, 86400);
 			Engine.SetApplicationPaused(false);
 
 			// The stamina's notification is turned off in the settings.
@@ -79,8 +80,20 @@ namespace WelriTra.Tests
 			Click(Find<Button>("Settings Button"));
 			Click(Find<SettingsButton>("bookOfOrbs Button"));
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is LinkWalletMenuPopup);
-			Click(PopupDisplayer.Instance.CurrentPopup.transform.Find("Book Of Orbs Button"));
-			RunUntil(() => account.WalletMessage != null);
+			string called = null;
+			Application.LogCallback log = (message, stack, type) => { if (message.StartsWith("Call url scheme")) called = message; };
+			Application.logMessageReceived += log;
+			try
+			{
+				Click(PopupDisplayer.Instance.CurrentPopup.transform.Find("Book Of Orbs Button"));
+				// The wallet app is called with the message that the server gave.
+				RunUntil(() => called != null);
+				Assert.Contains(account.WalletMessage, called);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
 
 			// The game is left for the wallet app; it comes back without an answer, and the player
 			// may try again.
@@ -107,7 +120,7 @@ namespace WelriTra.Tests
 			Engine.Reset(DataPath);
 			typeof(AdjustIntegration).GetField("_started", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			Host.Program.Start(Server.Url);
-			RunUntil(() => account.Attribution != null, 30);
+			RunUntil(() => account.Attribution != null);
 			Assert.Equal("Organic", (string)account.Attribution["adjust_network"]);
 			Assert.Equal("a1", (string)account.Attribution["adjust_adid"]);
 			RunUntil(() => !PlayerPrefs.HasKey("attributionData"));

@@ -29,6 +29,8 @@ namespace WelriTra.Tests
 			Assert.False(Find<RectTransform>("Quest 1").Find("Main Panel/Claim Button").gameObject.activeSelf);
 			Assert.True(Find<AchievementPanel>("MountainMiners").gameObject.activeSelf);
 
+			// The panels start on the frame after the page is shown.
+			Run(1);
 			Click(Find<RectTransform>("Quest 0").Find("Main Panel/Claim Button"));
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
 			var reward = PopupDisplayer.Instance.CurrentPopup;

@@ -155,6 +155,8 @@ namespace WelriTra.Tests
 			StartGame("Play");
 			Assert.Equal("stand-in", ServerConnection.ServerStatus.InstanceName);
 
+			// The battle has started: no answer of the start is left to come after the redirection's.
+			RunUntil(() => Game.Instance.CurrentPlayArea != null && ServerConnection.ServerRequests.Count == 0);
 			using (var other = GameServer.Server.Start(FreePort()))
 			{
 				Server.Api.RedirectTo = other.Url;
