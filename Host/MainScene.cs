@@ -176,6 +176,7 @@ namespace Host
 			Set(options, "newPath", pathText);
 			var changePath = NewUI("Change Path", panel).gameObject.AddComponent<Button>();
 			changePath.onClick.AddPersistentListener(options, "ChangePath");
+			NewUI("Replay Button", panel).gameObject.AddComponent<Button>().onClick.AddPersistentListener(options, "ReplayLastGame");
 			Set(options, "_serverEndpoint", NewUI("Server Endpoint", debug).gameObject.AddComponent<Text>());
 			Set(options, "_serverInstanceName", NewUI("Server Instance", debug).gameObject.AddComponent<Text>());
 			Set(options, "_serverInstanceNameBadge", NewUI("Server Badge", debug).gameObject.AddComponent<Image>());

@@ -271,6 +271,10 @@ namespace WelriTra
 			}
 		}
 
+		public void ReplayLastGame() {
+			Replayer.Replay(GameRecorder.LastReplay);
+		}
+
 		private void UpdateServerStatusBar()
 		{
 			// DebugModeEnabled depends on server status, so visibility is recomputed on every

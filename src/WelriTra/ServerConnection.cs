@@ -370,6 +370,7 @@ namespace WelriTra
                 {
                     IsLazyAccount = false;
                 }
+                GetPlayerInfoForCredentials(emailOrUsername, password, callback);
             }
             else
             {
@@ -1907,7 +1908,7 @@ namespace WelriTra
             }
         }
 
-        private static void ProcessResponse(Dictionary<string, object> jsonDict)
+        internal static void ProcessResponse(Dictionary<string, object> jsonDict)
         {
             // player info is sent with every reply. This is our way to avoid cheating in game logic.
             var playerInfoData = jsonDict.GetDictionnaryValue("playerInfo");
@@ -2009,7 +2010,10 @@ namespace WelriTra
             }
 
             metaValues.Add("client_version", GameConstants.ClientVersion.ToString());
-            metaValues.Add("platform", Application.platform.ToString());
+            if (!metaValues.ContainsKey("platform"))
+            {
+                metaValues.Add("platform", Application.platform.ToString());
+            }
             metaValues.Add("os_version", SystemInfo.operatingSystem);
             if(!metaValues.ContainsKey("publisher"))
             {
@@ -2128,6 +2132,7 @@ namespace WelriTra
                 UnityEngine.SceneManagement.Scene scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
                 if(scene.name == "Main" && IsLoggedIn)
                 {
+                    RefreshPlayerInfo();
                 }
             }
         }

@@ -48,9 +48,13 @@ namespace WelriTra
 				string serverError = jsonDict["error"] as string;
 				Fail(action, ErrorType.ServerError, string.IsNullOrEmpty(serverError) ? "Unknown response data error ->" + request.text : serverError);
 			}
-			else if (action.SuccessCallback != null)
+			else
 			{
-				action.SuccessCallback(jsonDict);
+				ServerConnection.ProcessResponse(jsonDict);
+				if (action.SuccessCallback != null)
+				{
+					action.SuccessCallback(jsonDict);
+				}
 			}
 		}
 

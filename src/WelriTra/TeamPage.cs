@@ -116,7 +116,6 @@ namespace WelriTra {
 		void IShowEvent.Show() {
             Refresh();
             SetCrystallizePanelOpen(false);
-            ToggleAdvancedView();
             _crystallizeValue.text = "-";
             _selectedCard = null;
             _cardsToCrystallize.Clear();
@@ -141,11 +140,7 @@ namespace WelriTra {
         public void ToggleAdvancedView() {
             if (this == null) return;
 
-            // After this call the advanced view is always on and every panel shows its flag.
-            if (!IsAdvancedViewOn)
-            {
-                IsAdvancedViewOn = true;
-            }
+            IsAdvancedViewOn = !IsAdvancedViewOn;
 
             bool advView = IsAdvancedViewOn;
             _collectionCardPanels.Concat(_teamCardPanels)

@@ -946,7 +946,7 @@ namespace GameServer
 			if (notification["rewards"] != null)
 				foreach (var reward in notification["rewards"].AsArray())
 					Grant(account, (string)reward["type"], Int(reward, "value")).ToList();
-			return new JsonObject();
+			return WithPlayer(new JsonObject(), account);
 		}
 
 		JsonObject GetWalletMessage(Dictionary<string, string> form, Account account)

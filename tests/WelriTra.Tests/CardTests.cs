@@ -115,6 +115,8 @@ namespace WelriTra.Tests
 			Assert.Equal("Element", Find<Button>("Order Button").GetComponentInChildren<Text>().text);
 			Click(Find<Button>("View Mode Button"));
 			Assert.Equal(1, PlayerPrefs.GetInt("TeamAdvancedViewOn"));
+			Click(Find<Button>("View Mode Button"));
+			Assert.Equal(0, PlayerPrefs.GetInt("TeamAdvancedViewOn"));
 
 			// 14 cards make two pages of 4 x 3; the second page box shows the last two.
 			var grid = Object.FindObjectOfType<ScrollGridContent>();

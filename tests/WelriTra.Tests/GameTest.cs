@@ -20,6 +20,7 @@ namespace WelriTra.Tests
 			typeof(Tutorial.TutorialManager).GetProperty("CurrentProgression", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, null);
 			typeof(Tutorial.TutorialManager).GetProperty("CurrentSequence").SetValue(null, Tutorial.TutorialSequence.MapToBattleDefault);
 			typeof(DebugOptions).GetProperty("DebugModeUnlocked").SetValue(null, false);
+			typeof(GameRecorder).GetProperty("LastReplay").SetValue(null, null);
 			// Handlers that objects of an earlier test left on the game's static events.
 			foreach (var type in new[] { typeof(GameEvents), typeof(ServerConnection), typeof(Localisation) })
 				foreach (var e in type.GetEvents(BindingFlags.Public | BindingFlags.Static))

@@ -66,6 +66,24 @@ namespace WelriTra.Tests
 		}
 
 		[Fact]
+		public void TheMainMenuRefreshesThePlayerInfoEveryFiveMinutes()
+		{
+			OpenMain();
+			var account = Server.Api.Accounts[ServerConnection.EmailOrUsername];
+			account.Gold += 10;
+			Engine.FrameStep = 10f;
+			try
+			{
+				Run(31);
+			}
+			finally
+			{
+				Engine.FrameStep = 1f / 60f;
+			}
+			RunUntil(() => ServerConnection.PlayerInfo.Gold == account.Gold);
+		}
+
+		[Fact]
 		public void MainMenuPagesSlideAndHearTheirShowAndHideEvents()
 		{
 			OpenMain();
@@ -208,6 +226,11 @@ namespace WelriTra.Tests
 			Click(secret);
 			Assert.True(DebugOptions.DebugModeUnlocked);
 			Assert.True(Find<RectTransform>("Debug Panel").gameObject.activeInHierarchy);
+
+			// No game was played: there is nothing to replay.
+			Click(Find<Button>("Replay Button"));
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupInfo);
+			Assert.Equal("No replay to show.", ((PopupInfo)PopupDisplayer.Instance.CurrentPopup).Message);
 
 			// The console lists what the log captured.
 			Debug.LogWarning("A warning for the console");

@@ -40,6 +40,7 @@ namespace WelriTra.Tests
 			RunUntil(() => account.Notifications.Count == 0);
 			Assert.Equal(50 + 10, account.Gems);
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
+			Assert.Equal(50 + 10, ServerConnection.PlayerInfo.Gems);
 			Assert.Equal("10", PopupDisplayer.Instance.CurrentPopup.transform.Find("Reward 0/Amount").GetComponent<Text>().text);
 		}
 

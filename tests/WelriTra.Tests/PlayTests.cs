@@ -257,6 +257,13 @@ namespace WelriTra.Tests
 			new Data.Spell(Data.Spell.SpellName.Flame, 7).CastSpell(team[2].transform, enemy, enemies, characters);
 			RunUntil(() => team[2].Health == 19 - 3);
 
+			// A freeze puts off the enemy's attack, and slows the card until it shoots.
+			int turns = enemy.TurnsBeforeAttack;
+			new Data.Spell(Data.Spell.SpellName.Freeze, 2).CastSpell(team[0].transform, team[0], characters, enemies);
+			RunUntil(() => enemy.TurnsBeforeAttack == turns + 2);
+			new Data.Spell(Data.Spell.SpellName.Freeze, 1).CastSpell(team[1].transform, enemy, enemies, characters);
+			RunUntil(() => team[1].SpeedModifier == -1);
+
 			// A drain hurts by its whole strength but heals only the health the target had.
 			enemy.TakeDamage(16);
 			team[3].TakeDamage(6);
@@ -310,7 +317,8 @@ namespace WelriTra.Tests
 		public void ADuelIsFoughtAgainstTheChosenOpponentAndTheRaidAfterItAgainstScoutedOnes()
 		{
 			var account = StartAsPlayer(1, 2, 3, 4, 5);
-			MainScreen.Instance.ShowPageByName("Multiplayer Page");
+			Assert.True(Find<Button>("Raid Button").gameObject.activeInHierarchy);
+			Click(Find<Button>("Raid Button"));
 			Click(Find<Button>("Duels Button"));
 			RunUntil(() => Find<PvpOpponentPanel>("Duel Opponent 0").gameObject.activeInHierarchy);
 			Assert.Equal("Aria", Find<PvpOpponentPanel>("Duel Opponent 0").transform.Find("name").GetComponent<Text>().text);
@@ -380,8 +388,9 @@ namespace WelriTra.Tests
 			Assert.Equal(recorded.StrokesAngles, replay.StrokesAngles);
 			Assert.Equal(recorded.Deck.Select(c => c.LevelUnid), replay.Deck.Select(c => c.LevelUnid));
 
-			// Played back, the first shot leaves the cannon with no touch.
-			Replayer.Replay(replay);
+			// Played back from the debug options, the first shot leaves the cannon with no touch.
+			DebugOptions.UnlockDebugMode();
+			Click(Find<Button>("Replay Button"));
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.CurrentPhase == Game.Phase.PlayerProjectiles);
 			Assert.Single(Game.Instance.ActiveProjectiles);
 		}

@@ -28,6 +28,8 @@ namespace WelriTra.Tests
 			Assert.True(Find<RectTransform>("Quest 0").Find("Main Panel/Claim Button").gameObject.activeSelf);
 			Assert.False(Find<RectTransform>("Quest 1").Find("Main Panel/Claim Button").gameObject.activeSelf);
 			Assert.True(Find<AchievementPanel>("MountainMiners").gameObject.activeSelf);
+			// Duels are on in the game's constants: the page shows the duel rank.
+			Assert.True(Find<RectTransform>("Pvp Bar").gameObject.activeSelf);
 
 			// The panels start on the frame after the page is shown.
 			Run(1);

@@ -121,6 +121,22 @@ namespace WelriTra.Tests
 		}
 
 		[Fact]
+		public void TheScreenshotToolLogsInAsANewGuestAndShowsTheCardLevelTyped()
+		{
+			StartGame("Play");
+			var shot = new GameObject("Screenshot").AddComponent<ScreenShot>();
+			shot.card = Host.Cards.NewCardInfoPanel("Card", shot.transform);
+			shot._cardLevelIdInput = Host.Scenes.NewUI("Card Level Id", shot.transform).gameObject.AddComponent<InputField>();
+			shot._cardLevelIdInput.text = "1012";
+			shot.LoadCard();
+
+			RunUntil(() => shot.card.CardLevel != null);
+			Assert.Equal(1012, shot.card.CardLevel.Unid);
+			Assert.Equal(2, Server.Api.Accounts.Count);
+			Assert.Equal(Server.Api.Accounts[ServerConnection.EmailOrUsername].PlayerId, ServerConnection.PlayerInfo.PlayerId);
+		}
+
+		[Fact]
 		public void LocalisationGivesTheTextsOfTheChosenLanguage()
 		{
 			Localisation.Language = "French";

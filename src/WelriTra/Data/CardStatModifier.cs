@@ -36,8 +36,8 @@ namespace WelriTra.Data {
          Drain,
          Poison,
 
-         FreezeEnemy,
-         FreezeHero,
+         FreezeEnemy = CountdownIncrease,
+         FreezeHero = NegativeSpeed,
       }
 
       /// <summary>
