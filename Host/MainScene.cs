@@ -125,6 +125,9 @@ namespace Host
 			NewSettingsButton(buttons, SettingsButtons.notifications, menu, "OpenNotificationSettingsPopup");
 			NewSettingsButton(buttons, SettingsButtons.bookOfOrbs, menu, "LinkWalletAction");
 
+			foreach (var link in new[] { "OpenProfileWebPage", "OpenFeedbackPage", "OpenTermsPage" })
+				NewUI(link.Substring(4) + " Button", panel).gameObject.AddComponent<Button>().onClick.AddPersistentListener(helper, link);
+
 			NewUI("Title", panel).gameObject.AddComponent<Button>().gameObject.AddComponent<SecretButton>();
 			var close = NewUI("Close Button", panel).gameObject.AddComponent<Button>();
 			if (screen != null)
@@ -165,7 +168,9 @@ namespace Host
 			Set(options, "_panel", panel);
 			Set(options, "_slowAnimFactor", 0.2f);
 			Set(options, "_slowAnimationToggle", NewUI("Slow Animations", panel).gameObject.AddComponent<Toggle>());
-			Set(options, "_showDebugUis", NewUI("Show Debug UIs", panel).gameObject.AddComponent<Toggle>());
+			var showDebugUis = NewUI("Show Debug UIs", panel).gameObject.AddComponent<Toggle>();
+			showDebugUis.onValueChanged.AddPersistentListener(options, "ShowHideDebugButtons");
+			Set(options, "_showDebugUis", showDebugUis);
 			var showConsole = NewUI("Show Console", panel).gameObject.AddComponent<Toggle>();
 			Set(options, "_showConsole", showConsole);
 			Set(options, "_languageDropdown", NewUI("Language", panel).gameObject.AddComponent<Dropdown>());
@@ -176,7 +181,11 @@ namespace Host
 			Set(options, "newPath", pathText);
 			var changePath = NewUI("Change Path", panel).gameObject.AddComponent<Button>();
 			changePath.onClick.AddPersistentListener(options, "ChangePath");
-			NewUI("Replay Button", panel).gameObject.AddComponent<Button>().onClick.AddPersistentListener(options, "ReplayLastGame");
+			foreach (var action in new[] { "LogOut", "ClearCache", "DebugText", "SwitchLanguage", "TestListNotification", "NotificationSpamTest", "ReplayLastGame" })
+				NewUI(action + " Button", panel).gameObject.AddComponent<Button>().onClick.AddPersistentListener(options, action);
+			var switchLanguage = panel.Find("SwitchLanguage Button").gameObject;
+			switchLanguage.SetActive(false);
+			Set(options, "_swhichLanguageButton", switchLanguage);
 			Set(options, "_serverEndpoint", NewUI("Server Endpoint", debug).gameObject.AddComponent<Text>());
 			Set(options, "_serverInstanceName", NewUI("Server Instance", debug).gameObject.AddComponent<Text>());
 			Set(options, "_serverInstanceNameBadge", NewUI("Server Badge", debug).gameObject.AddComponent<Image>());

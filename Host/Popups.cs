@@ -19,7 +19,10 @@ namespace Host
 			Set(displayer, "_errorPopup", NewInfoPopup("Error Popup"));
 			Set(displayer, "_connectionErrorPopup", NewConnexionIssuePopup());
 			Set(displayer, "_dialogPopopPrefab", NewDialogPopup("Dialog Popup", null));
-			Set(displayer, "_quitPopup", NewDialogPopup("Quit Popup", parent));
+			var quit = NewDialogPopup("Quit Popup", parent);
+			((Button)Get(quit, "_okButton")).onClick.AddPersistentListener(parent.GetComponentsInParent<HelperEventMethods>(true)[0], "QuitApplication");
+			((Button)Get(quit, "_cancelButton")).onClick.AddPersistentListener(quit, "Close");
+			Set(displayer, "_quitPopup", quit);
 			Set(displayer, "_currencyRewardPopup", NewCurrencyRewardPopup(parent));
 			Set(displayer, "_achievementPopupPrefab", PlayerPage.NewAchievementInfoPopup());
 			Set(displayer, "_questPopupPrefab", PlayerPage.NewQuestPopup());

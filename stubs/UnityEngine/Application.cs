@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.dll): Application, PlayerPrefs, SystemInfo, Screen,
 // Input and QualitySettings. Paths are real folders; PlayerPrefs are kept in a JSON file under
-// Application.persistentDataPath; there is no device, so Input reports nothing pressed.
+// Application.persistentDataPath; there is no device, so Input reports only what the start or a test presses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -242,18 +242,20 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// There is no keyboard or touch screen: no key is ever pressed. The mouse is where the start
-	/// or a test puts it (Engine.SetPointer).
+	/// There is no keyboard or touch screen: a key is down only for the frame that the start or a
+	/// test presses it in (Engine.PressKey). The mouse is where the start or a test puts it
+	/// (Engine.SetPointer).
 	/// </summary>
 	public static class Input
 	{
 		internal static Vector3? s_Pointer;
+		internal static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
 
-		public static bool anyKeyDown { get { return false; } }
+		public static bool anyKeyDown { get { return s_KeysDown.Count > 0; } }
 		public static Vector3 mousePosition { get { return s_Pointer ?? Vector3.zero; } }
 		public static int touchCount { get { return 0; } }
-		public static bool GetKey(KeyCode key) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKey(KeyCode key) { return s_KeysDown.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
 		public static bool GetMouseButton(int button) { return button == 0 && s_Pointer.HasValue; }
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }

@@ -107,6 +107,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			NetworkReachable = true;
 			Input.s_Pointer = null;
+			Input.s_KeysDown.Clear();
 			SceneManager.ClearEvents();
 			Time.Reset();
 			if (persistentDataPath != null)
@@ -131,15 +132,22 @@ namespace UnityEngine
 			CallOnLive("LateUpdate");
 			RunCoroutines(true);
 			RunDestroys();
+			Input.s_KeysDown.Clear();
 		}
 
-		/// <summary>Sends OnApplicationPause(paused) to every live MonoBehaviour, as Unity does when the app goes to the background or comes back.</summary>
 		/// <summary>Holds the left mouse button down at a screen position, or releases it (null).</summary>
 		public static void SetPointer(Vector2? screenPosition)
 		{
 			Input.s_Pointer = screenPosition.HasValue ? (Vector3?)(Vector3)screenPosition.Value : null;
 		}
 
+		/// <summary>Presses a key for the next frame (the device's back key is KeyCode.Escape).</summary>
+		public static void PressKey(KeyCode key)
+		{
+			Input.s_KeysDown.Add(key);
+		}
+
+		/// <summary>Sends OnApplicationPause(paused) to every live MonoBehaviour, as Unity does when the app goes to the background or comes back.</summary>
 		public static void SetApplicationPaused(bool paused)
 		{
 			foreach (var mb in LiveBehaviours().ToList())

@@ -110,12 +110,19 @@ namespace WelriTra.Tests
 			RunUntil(() => events.Contains("Team Page hidden"));
 			Assert.Equal(Vector2.zero, Find<RectTransform>("Player Page").anchoredPosition);
 
-			// Back goes from a sub page to its main page, then to the start page.
-			screen.BackAction();
+			// The back key goes from a sub page to its main page, then to the start page, where it
+			// asks to quit.
+			Engine.PressKey(KeyCode.Escape);
 			RunUntil(() => events.Contains("Player Page hidden"));
 			Assert.Equal("Team Page", screen.CurrentPage.name);
-			screen.BackAction();
+			Engine.PressKey(KeyCode.Escape);
+			Run(1);
 			Assert.Equal("Map Page", screen.CurrentPage.name);
+			Engine.PressKey(KeyCode.Escape);
+			Run(1);
+			Assert.Same(PopupDisplayer.Instance.QuitPopup, PopupDisplayer.Instance.CurrentPopup);
+			Click(PopupDisplayer.Instance.QuitPopup.transform.Find("okButton"));
+			Assert.True(Engine.QuitRequested);
 		}
 
 		[Fact]
@@ -228,7 +235,7 @@ namespace WelriTra.Tests
 			Assert.True(Find<RectTransform>("Debug Panel").gameObject.activeInHierarchy);
 
 			// No game was played: there is nothing to replay.
-			Click(Find<Button>("Replay Button"));
+			Click(Find<Button>("ReplayLastGame Button"));
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupInfo);
 			Assert.Equal("No replay to show.", ((PopupInfo)PopupDisplayer.Instance.CurrentPopup).Message);
 

@@ -390,7 +390,7 @@ namespace WelriTra.Tests
 
 			// Played back from the debug options, the first shot leaves the cannon with no touch.
 			DebugOptions.UnlockDebugMode();
-			Click(Find<Button>("Replay Button"));
+			Click(Find<Button>("ReplayLastGame Button"));
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.CurrentPhase == Game.Phase.PlayerProjectiles);
 			Assert.Single(Game.Instance.ActiveProjectiles);
 		}
