@@ -126,6 +126,8 @@ namespace Host
 			Set(popup, "_sound", root.gameObject.AddComponent<AudioSource>());
 			Set(popup, "_magicalBlackHole", NewUI("Black Hole", root));
 			Set(popup, "_maxSpeed", 100000f);
+			// The card lights up on its way and is plain when it lands.
+			Set(popup, "_highlightCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
 			Popups.NewCloseButton(popup);
 			return popup;
 		}
@@ -165,7 +167,6 @@ namespace Host
 
 			Set(screen, "_cost", NewText("Cost", page));
 			Set(screen, "_resourceIcon", NewImage("Resource", page));
-			Set(screen, "_evolveCard", NewImage("Evolve Card", page));
 			Set(screen, "_fuseButton", NewButton("Fuse Button", page, screen, "FuseCardAnimation"));
 			Set(screen, "_upgradeButton", NewButton("Upgrade Button", page, screen, "LevelUpCardWithAnimation"));
 			Set(screen, "_blockchainizeButton", NewButton("Blockchainize Button", page, screen, "BlockchainizeCardAction"));
@@ -176,7 +177,9 @@ namespace Host
 			Set(screen, "_cardAtMaxMessage", NewText("Card At Max", page));
 			Set(screen, "_blockchainizedCardCount", NewText("Blockchainized Count", page));
 			Set(screen, "_blockchainizedCardTimeLeft", NewText("Blockchainized Time Left", page));
-			Set(screen, "_fuseCardImage", NewImage("Fuse Card", page));
+			var fuseCard = NewImage("Fuse Card", page);
+			Set(screen, "_fuseCardImage", fuseCard);
+			Set(screen, "_evolveCard", NewImage("Evolve Card", fuseCard.transform));
 			return screen;
 		}
 
@@ -200,6 +203,7 @@ namespace Host
 			Set(team, "_crystallizeImages", new[] { NewUI("Crystals 1", crystallize), NewUI("Crystals 6", crystallize), NewUI("Crystals 21", crystallize), NewUI("Crystals 51", crystallize) });
 			Set(team, "_cristalizePanelAnimator", crystallize.gameObject.AddComponent<Animator>());
 			var crystallizeButton = NewButton("Crystallize Button", page, team, "ToggleCrystallizePanel");
+			crystallizeButton.targetGraphic = crystallizeButton.gameObject.AddComponent<Image>();
 			Set(team, "_crystallizeButtonText", crystallizeButton.GetComponentInChildren<Text>(true));
 			Set(team, "_crystalizeButtonAnimator", crystallizeButton.gameObject.AddComponent<Animator>());
 			Set(team, "_crystalizeParticleEffect", NewUI("Crystallize Particles", page).gameObject.AddComponent<ParticleSystem>());
@@ -233,6 +237,8 @@ namespace Host
 			Set(team, "_viewModeBtnLabel", NewButton("View Mode Button", page, team, "ToggleAdvancedView").GetComponentInChildren<Text>(true));
 			Set(team, "_cardsOrderBtnLabel", NewButton("Order Button", page, team, "SwitchCardsOrder").GetComponentInChildren<Text>(true));
 			Set(team, "_animatedCardsContainer", NewUI("Animated Cards", page));
+			// An opened card grows as it fades out.
+			Set(team, "_cardOpenScaleCurve", AnimationCurve.Linear(0f, 1f, 1f, 1.5f));
 			Set(team, "_evolutionPanel", evolution);
 			var open = new UnityEngine.Events.UnityEvent();
 			open.AddPersistentListener(screen, "ShowPageByName", "Evolution Page");

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using WelriTra;
+using WelriTra.Tutorial;
 using static Host.Scenes;
 
 namespace Host
@@ -30,6 +31,9 @@ namespace Host
 			var subPages = new[] { playerPage, leaderboard, evolutionPage, multiplayerPage, infinityPage };
 			foreach (var page in mainPages.Concat(subPages))
 				page.gameObject.AddComponent<ShowHidePageEventReciever>();
+			// The sub pages wait above the screen, where they drop from.
+			foreach (var page in subPages)
+				page.anchoredPosition = new Vector2(0f, 2559f);
 
 			var evolution = Cards.NewEvolutionScreen(evolutionPage);
 			((UnityEngine.Events.UnityEvent)Get(evolutionPage.GetComponent<ShowHidePageEventReciever>(), "_onShowPage")).AddPersistentListener(evolution, "Show");
@@ -37,14 +41,19 @@ namespace Host
 			var webView = new GameObject("Web View").AddComponent<WebViewObject>();
 			var leaderboardPage = leaderboard.gameObject.AddComponent<LeaderboardPage>();
 			Set(leaderboardPage, "_webView", webView);
-			Set(leaderboardPage, "_webviewRect", NewUI("Web View Rect", leaderboard));
+			Set(leaderboardPage, "_webviewRect", NewPage("Web View Rect", leaderboard));
 
 			Set(screen, "_mainPages", mainPages);
 			Set(screen, "_subPages", subPages);
 			Set(screen, "_startPage", mapPage);
-			Set(screen, "_mapButton", NewPageToggle("Map Button", canvas, screen, "Map Page"));
-			Set(screen, "_teamButton", NewPageToggle("Team Button", canvas, screen, "Team Page"));
-			Set(screen, "_shopButton", NewPageToggle("Shop Button", canvas, screen, "Shop Page"));
+			var bottomBar = NewUI("Bottom Bar", canvas).gameObject.AddComponent<ToggleGroup>();
+			var mapButton = NewPageToggle("Map Button", bottomBar, screen, "Map Page");
+			var teamButton = NewPageToggle("Team Button", bottomBar, screen, "Team Page");
+			var shopButton = NewPageToggle("Shop Button", bottomBar, screen, "Shop Page");
+			Set(mapButton, "m_IsOn", true);
+			Set(screen, "_mapButton", mapButton.gameObject.AddComponent<ToggleSwapSprite>());
+			Set(screen, "_teamButton", teamButton.gameObject.AddComponent<ToggleSwapSprite>());
+			Set(screen, "_shopButton", shopButton.gameObject.AddComponent<ToggleSwapSprite>());
 			var loadingScreen = NewUI("Level Loading Screen", canvas);
 			loadingScreen.gameObject.SetActive(false);
 			Set(screen, "_levelLoadingScreen", loadingScreen);
@@ -63,7 +72,7 @@ namespace Host
 			Modes.NewMultiplayerPage(multiplayerPage, pvpPopup);
 			Modes.NewInfinityPage(infinityPage);
 			PlayerPage.NewPlayerPage(playerPage);
-			PlayerPage.NewPlayerInfoBar(canvas, screen);
+			var bar = PlayerPage.NewPlayerInfoBar(canvas, screen);
 			Set(screen, "_levelUpPopup", PlayerPage.NewLevelUpPopup("Level Up Popup", displayer.transform));
 			Set(screen, "_pvpLevelUp", PlayerPage.NewLevelUpPopup("Pvp Level Up Popup", displayer.transform));
 			Set(screen, "_pvpLevelDown", PlayerPage.NewLevelUpPopup("Pvp Level Down Popup", displayer.transform));
@@ -72,7 +81,29 @@ namespace Host
 			Cards.NewSummonScreen(shopPage, summonPopup);
 			Shop.NewShopPage(shopPage, screen);
 			Set(screen, "_freeGemsAdPopups", Shop.NewFreeGemsAdPopup(displayer.transform));
-			Tutorial.NewTutorialPlayer(canvas, settingsButton);
+			NewRateMe(canvas, displayer.transform);
+			Tutorial.NewTutorialPlayer(canvas, (ButtonName.Settings, settingsButton), (ButtonName.MapPage, mapButton), (ButtonName.TeamPage, teamButton),
+				(ButtonName.ShopPage, shopButton), (ButtonName.PlayerPage, Button(bar, "Player Button")), (ButtonName.CrystaliseButton, Button(teamPage, "Crystallize Button")),
+				(ButtonName.TopGold, Button(bar, "TopGold")), (ButtonName.TopGems, Button(bar, "TopGems")), (ButtonName.TopCrystals, Button(bar, "TopCrystals")));
+		}
+
+		static Button Button(Component parent, string name)
+		{
+			return parent.transform.Find(name).GetComponent<Button>();
+		}
+
+		/// <summary>
+		/// After the last level of a campaign is won, the dialog that asks to rate the game in the
+		/// store (the app's own page); either of its buttons closes it.
+		/// </summary>
+		static void NewRateMe(RectTransform canvas, Transform displayer)
+		{
+			var rateMe = NewUI("Rate Me", canvas).gameObject.AddComponent<RateMeController>();
+			rateMe.playStoreAppBundleId = Application.identifier;
+			rateMe.askForCampaigns = new[] { 1, 2, 3 };
+			rateMe.rateMePopup = Popups.NewDialogPopup("Rate Me Popup", displayer);
+			foreach (var button in rateMe.rateMePopup.GetComponentsInChildren<Button>(true))
+				button.onClick.AddPersistentListener(rateMe.rateMePopup, "Close");
 		}
 
 		/// <summary>A page of the main menu, the size of the screen.</summary>
@@ -85,13 +116,15 @@ namespace Host
 			return page;
 		}
 
-		/// <summary>A toggle of the bottom bar, showing its page when it is switched.</summary>
-		static ToggleSwapSprite NewPageToggle(string name, RectTransform canvas, MainScreen screen, string page)
+		/// <summary>A toggle of the bottom bar, one of its group, showing its page when it is switched.</summary>
+		static Toggle NewPageToggle(string name, ToggleGroup bar, MainScreen screen, string page)
 		{
-			var toggle = NewUI(name, canvas).gameObject.AddComponent<Toggle>();
+			var toggle = NewUI(name, bar.transform).gameObject.AddComponent<Toggle>();
 			toggle.targetGraphic = toggle.gameObject.AddComponent<Image>();
+			NewUI("Label", toggle.transform).gameObject.AddComponent<Text>();
+			toggle.group = bar;
 			toggle.onValueChanged.AddPersistentListener(screen, "ShowPageByName", page);
-			return toggle.gameObject.AddComponent<ToggleSwapSprite>();
+			return toggle;
 		}
 
 		/// <summary>
@@ -158,7 +191,12 @@ namespace Host
 		{
 			var music = new GameObject("Music Manager");
 			music.AddComponent<AudioSource>();
-			Set(music.AddComponent<MusicManager>(), "_audioMixer", Resources.Load("AudioMixer"));
+			var musicManager = music.AddComponent<MusicManager>();
+			Set(musicManager, "_audioMixer", Resources.Load("AudioMixer"));
+			// Blank placeholders for the tracks.
+			Set(musicManager, "_loadingScreenMusic", new AudioClip { name = "Loading Music" });
+			Set(musicManager, "_menuMusic", new AudioClip { name = "Menu Music" });
+			Set(musicManager, "_inGameMusic", new AudioClip { name = "Battle Music" });
 
 			var debug = NewUI("Debug Options", null);
 			debug.gameObject.AddComponent<Canvas>();

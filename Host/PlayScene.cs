@@ -4,6 +4,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using WelriTra;
+using WelriTra.Tutorial;
 using static Host.Cards;
 using static Host.Scenes;
 
@@ -80,7 +81,7 @@ namespace Host
 			var displayer = Popups.NewDisplayer(NewUI("Popups", canvas));
 			var settings = MainScene.NewSettingsPanel((RectTransform)displayer.transform, null, helper, game);
 			settingsButton.onClick.AddPersistentListener(settings.GetComponent<Popup>(), "ShowPopup");
-			Tutorial.NewTutorialPlayer(canvas, settingsButton);
+			Tutorial.NewTutorialPlayer(canvas, (ButtonName.Settings, settingsButton));
 		}
 
 		static GameObject NewChild(string name, Transform parent, Vector3 localPosition)

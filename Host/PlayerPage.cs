@@ -146,12 +146,23 @@ namespace Host
 			return popup;
 		}
 
-		/// <summary>The top bar: the button to the player's page, and the badge of the rewards waiting to be claimed.</summary>
-		public static void NewPlayerInfoBar(RectTransform canvas, MainScreen screen)
+		/// <summary>
+		/// The top bar: the button to the player's page, the badge of the rewards waiting to be
+		/// claimed, and the player's gold, gems and crystals.
+		/// </summary>
+		public static PlayerInfoPanel NewPlayerInfoBar(RectTransform canvas, MainScreen screen)
 		{
 			var bar = NewUI("Player Info", canvas).gameObject.AddComponent<PlayerInfoPanel>();
 			NewButton("Player Button", bar.transform, null, null).onClick.AddPersistentListener(screen, "ShowPageByName", "Player Page");
 			Set(bar, "_pendingClaimsBadge", NewImage("Image - Pending Claims", bar.transform).rectTransform);
+			var source = typeof(SelfSetText).GetNestedType("Source", System.Reflection.BindingFlags.NonPublic);
+			foreach (var counter in new[] { "Gold", "Gems", "Crystals" })
+			{
+				var button = NewButton("Top" + counter, bar.transform, null, null);
+				button.targetGraphic = button.gameObject.AddComponent<Image>();
+				Set(button.transform.Find("Text").gameObject.AddComponent<SelfSetText>(), "_source", Enum.Parse(source, "Player" + counter));
+			}
+			return bar;
 		}
 	}
 }

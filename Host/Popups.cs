@@ -20,6 +20,8 @@ namespace Host
 			Set(displayer, "_connectionErrorPopup", NewConnexionIssuePopup());
 			Set(displayer, "_dialogPopopPrefab", NewDialogPopup("Dialog Popup", null));
 			var quit = NewDialogPopup("Quit Popup", parent);
+			Localise(quit.transform.Find("okButton/Text"), "std_ok");
+			Localise(quit.transform.Find("cancelButton/Text"), "std_cancel");
 			((Button)Get(quit, "_okButton")).onClick.AddPersistentListener(parent.GetComponentsInParent<HelperEventMethods>(true)[0], "QuitApplication");
 			((Button)Get(quit, "_cancelButton")).onClick.AddPersistentListener(quit, "Close");
 			Set(displayer, "_quitPopup", quit);
@@ -79,7 +81,9 @@ namespace Host
 			var root = NewPopupRoot(name, null);
 			var popup = root.gameObject.AddComponent<PopupInfo>();
 			Set(popup, "_message", NewUI("Message", root).gameObject.AddComponent<Text>());
-			Set(popup, "_button", NewCloseButton(popup));
+			var close = NewCloseButton(popup);
+			Localise(close.transform.Find("Text"), "std_ok");
+			Set(popup, "_button", close);
 			Set(popup, "_scrollRect", NewUI("Scroll", root).gameObject.AddComponent<ScrollRect>());
 			return popup;
 		}

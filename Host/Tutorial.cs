@@ -1,6 +1,7 @@
 // The tutorial, as the scenes hold it: its manager with one sequence per TutorialSequence (kept
 // across scenes), and in each scene the player that shows a sequence's steps over the interface.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using WelriTra.Tutorial;
@@ -31,7 +32,7 @@ namespace Host
 		}
 
 		/// <summary>The scene's tutorial player, over the interface, and the buttons it lets through.</summary>
-		public static TutorialPlayer NewTutorialPlayer(RectTransform canvas, Selectable settingsButton)
+		public static TutorialPlayer NewTutorialPlayer(RectTransform canvas, params (ButtonName name, Selectable button)[] buttons)
 		{
 			var root = NewUI("Tutorial", canvas);
 			var player = root.gameObject.AddComponent<TutorialPlayer>();
@@ -66,7 +67,7 @@ namespace Host
 
 			var references = canvas.gameObject.AddComponent<TutorialSceneReferences>();
 			references.TutorialPlayer = player;
-			references._references = new[] { new ButtonReference { name = ButtonName.Settings, button = settingsButton } };
+			references._references = buttons.Select(b => new ButtonReference { name = b.name, button = b.button }).ToArray();
 			return player;
 		}
 	}

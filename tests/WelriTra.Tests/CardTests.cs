@@ -14,12 +14,10 @@ namespace WelriTra.Tests
 		/// <summary>A returning player in the main menu who owns, besides the team, the given card levels.</summary>
 		void OpenMainWith(params int[] levelUnids)
 		{
-			_account = Server.Api.NewAccount("player", "password", false);
-			_account.CompletedLevels.Add(1);
+			// Past the tutorial, which would grey out the buttons it has not taught yet.
+			_account = NewPlayer(1, 2, 3, 4, 5);
 			foreach (var unid in levelUnids)
 				Server.Api.GiveCard(_account, unid);
-			ServerConnection.EmailOrUsername = "player";
-			ServerConnection.Password = "password";
 			StartGame("Main");
 			Run(2);
 		}
@@ -97,6 +95,14 @@ namespace WelriTra.Tests
 			// The team slot shows the card, and the card it replaced goes to the collection.
 			RunUntil(() => Find<CardSmallPanel>("Team Card 1").PlayerCardLevel == chosen);
 			Assert.Contains(CollectionPanels(), p => p.PlayerCardLevel.LevelUnid == 1041);
+
+			// Tapped twice, a card opens: it grows as it fades out, then its evolution page shows.
+			var opened = CollectionPanels().First();
+			Click(opened.GetComponent<Toggle>());
+			Click(opened.GetComponent<Toggle>());
+			Run(2);
+			Assert.InRange(opened._cardGraphicTransform.localScale.x, 1.01f, 1.5f);
+			RunUntil(() => MainScreen.Instance.CurrentPage.name == "Evolution Page" && opened._cardGraphicTransform.localScale == Vector3.one);
 		}
 
 		[Fact]
@@ -169,6 +175,8 @@ namespace WelriTra.Tests
 			OpenMainWith();
 			var card = ServerConnection.PlayerCollection.TeamCards[0];
 			OpenEvolution(card);
+			// No fusion for this card: the fuse panel hides with the picture of the card it burns.
+			Assert.False(Find<Image>("Evolve Card").gameObject.activeInHierarchy);
 
 			Click(Find<Button>("Upgrade Button"));
 			RunUntil(() => ServerConnection.PlayerCollection.TeamCards[0].LevelUnid == 1012);
@@ -194,6 +202,7 @@ namespace WelriTra.Tests
 
 			OpenEvolution(first);
 			Assert.True(Find<Button>("Fuse Button").interactable);
+			RunUntil(() => Find<Image>("Evolve Card").sprite != null && Find<Image>("Evolve Card").gameObject.activeInHierarchy);
 			Click(Find<Button>("Fuse Button"));
 			RunUntil(() => ServerConnection.PlayerCollection.TeamCards[1] != null && ServerConnection.PlayerCollection.TeamCards[1].LevelUnid == 1021);
 			Assert.Equal(ServerConnection.PlayerCollection.TeamCards[1].InstanceId, _account.Deck[1]);

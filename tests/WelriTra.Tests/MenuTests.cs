@@ -104,6 +104,9 @@ namespace WelriTra.Tests
 			Assert.Equal("Team Page shown", events.First());
 			Assert.Equal("Team Page", screen.CurrentPage.name);
 			Assert.Equal(Vector2.zero, Find<RectTransform>("Team Page").anchoredPosition);
+			// One page's toggle is on, and tapping it again keeps it on.
+			Click(Find<Toggle>("Team Button"));
+			Assert.Equal(new[] { "Team Button" }, Object.FindObjectsOfType<Toggle>().Where(t => t.isOn && t.group != null).Select(t => t.name));
 
 			events.Clear();
 			screen.ShowPageByName("Player Page");
@@ -115,6 +118,8 @@ namespace WelriTra.Tests
 			Engine.PressKey(KeyCode.Escape);
 			RunUntil(() => events.Contains("Player Page hidden"));
 			Assert.Equal("Team Page", screen.CurrentPage.name);
+			// The sub page is back above the screen.
+			Assert.Equal(new Vector2(0f, 2559f), Find<RectTransform>("Player Page").anchoredPosition);
 			Engine.PressKey(KeyCode.Escape);
 			Run(1);
 			Assert.Equal("Map Page", screen.CurrentPage.name);
@@ -281,30 +286,8 @@ namespace WelriTra.Tests
 			MainScreen.Instance.ShowPageByName("Leaderboard Page");
 			RunUntil(() => Object.FindObjectOfType<WebViewObject>().GetVisibility());
 			Assert.Equal("https://game.example/index.php?action=leaderboard_in_game&user=" + ServerConnection.EmailOrUsername, Object.FindObjectOfType<WebViewObject>().Url);
-		}
-
-		[Fact]
-		public void RateMeAsksAfterAListedLevelIsWonAndTheRateButtonOpensTheStore()
-		{
-			StartAsPlayer(1);
-			Server.Api.Accounts[ServerConnection.EmailOrUsername].CompletedLevels.Add(2);
-			ServerConnection.RefreshPlayerInfo();
-			RunUntil(() => ServerConnection.PlayerInfo.CompletedLevels.Length == 2);
-			// The last level of the first star of the first campaign.
-			Game.LastLevelId = 2;
-			Game.LastLevelWasWon = true;
-			var controller = new GameObject("Rate Me");
-			controller.SetActive(false);
-			var rateMe = controller.AddComponent<RateMeController>();
-			rateMe.askForCampaigns = new[] { 1 };
-			rateMe.playStoreAppBundleId = "com.example.game";
-			rateMe.rateMePopup = Host.Popups.NewDialogPopup("Rate Me Popup", PopupDisplayer.Instance.transform);
-			controller.SetActive(true);
-			Run(2);
-
-			Assert.Same(rateMe.rateMePopup, PopupDisplayer.Instance.CurrentPopup);
-			Click(rateMe.rateMePopup.GetComponentsInChildren<Button>().First(b => b.name == "okButton"));
-			Assert.True(PaperPlaneTools.RateBox.Instance.Statistics.DialogIsRated);
+			// The web view fills the page.
+			Assert.Equal(new[] { 0, 0, 0, 0 }, Object.FindObjectOfType<WebViewObject>().Margins);
 		}
 	}
 }

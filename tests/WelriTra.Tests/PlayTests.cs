@@ -70,9 +70,10 @@ namespace WelriTra.Tests
 		}
 
 		[Fact]
-		public void ALevelIsWonWaveByWaveAndTheWinIsSent()
+		public void ALevelIsWonWaveByWaveAndTheWinIsSentThenTheLastOfACampaignAsksToRate()
 		{
-			var account = PlayFromMain(1, 1, 2, 3, 4, 5);
+			// The first campaign's last level.
+			var account = PlayFromMain(2, 1, 2, 3, 4, 5);
 			var game = Game.Instance;
 			int gold = ServerConnection.PlayerInfo.Gold;
 			int wavesWon = 0;
@@ -93,13 +94,32 @@ namespace WelriTra.Tests
 			}
 			RunUntil(() => Find<Text>("Title").text == "Victory!");
 
-			Assert.Equal(3, wavesWon);
+			Assert.Equal(2, wavesWon);
 			Assert.True(Game.LastLevelWasWon);
-			Assert.Contains(1, account.CompletedLevels);
+			Assert.Contains(2, account.CompletedLevels);
 			// The waves' gold and the level's.
-			Assert.Equal(gold + 5 * 3 + 20, ServerConnection.PlayerInfo.Gold);
-			Assert.Equal(gold + 5 * 3 + 20, account.Gold);
-			Assert.Equal(1, GameRecorder.LastReplay.levelId);
+			Assert.Equal(gold + 5 * 2 + 25, ServerConnection.PlayerInfo.Gold);
+			Assert.Equal(gold + 5 * 2 + 25, account.Gold);
+			Assert.Equal(2, GameRecorder.LastReplay.levelId);
+
+			// Back in the menu, the player is asked to rate the game; "later" asks again next time.
+			PlayerPrefs.SetInt("notif_permission_requested", 1);
+			Click(Find<Button>("Continue Button"));
+			RunUntil(() => Loading.CurrentScene == "Main" && PopupDisplayer.Instance != null && PopupDisplayer.Instance.CurrentPopup != null);
+			var rateMe = PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("Rate Me Popup", rateMe.name);
+			Click(rateMe.transform.Find("cancelButton"));
+			Assert.False(PaperPlaneTools.RateBox.Instance.Statistics.DialogIsRated);
+			RunUntil(() => !rateMe.gameObject.activeSelf);
+			Open("Main");
+			RunUntil(() => PopupDisplayer.Instance != null && PopupDisplayer.Instance.CurrentPopup != null && PopupDisplayer.Instance.CurrentPopup != rateMe);
+			rateMe = PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("Rate Me Popup", rateMe.name);
+			// Its buttons listen from the frame after it shows.
+			Run(1);
+			Click(rateMe.transform.Find("okButton"));
+			Assert.True(PaperPlaneTools.RateBox.Instance.Statistics.DialogIsRated);
+			RunUntil(() => !rateMe.gameObject.activeSelf);
 		}
 	
 		[Fact]
@@ -139,6 +159,8 @@ namespace WelriTra.Tests
 			Assert.False(stars.GetChild(1).gameObject.activeSelf);
 			Assert.True(pins[1].transform.Find("Chains").gameObject.activeSelf);
 			Assert.Equal("1/2", pins[1].transform.Find("Roadblock Sign/Text").GetComponent<Text>().text);
+			// The tutorial has not taught the team yet: its button is greyed out.
+			Assert.False(Find<Toggle>("Team Button").interactable);
 			var campaigns = ServerConnection.Map.Campaigns;
 			Assert.Equal(1, MapUtility.GetCompletedStarsCount());
 			Assert.Same(campaigns[1], MapUtility.FindLastUnlockedCampaign());

@@ -39,6 +39,7 @@ namespace WelriTra.Tests
 			Buy("1 random card");
 			Assert.Equal(900, account.Gold);
 			Assert.Equal(900, ServerConnection.PlayerInfo.Gold);
+			RunUntil(() => Find<RectTransform>("TopGold").Find("Text").GetComponent<Text>().text == "900");
 			Assert.Equal(cards + 1, ServerConnection.PlayerCollection.Cards.Count());
 
 			// Two packs of three cards take the 50 gems; the third is refused.

@@ -26,6 +26,7 @@ namespace WelriTra.Tests
 			// A player with no completed level plays the first level of the first campaign.
 			Assert.Equal(ServerConnection.Map.Campaigns[0].Stars[0].Levels[0].Id, Game.LevelToPlay.Id);
 			Assert.True(Game.LevelToPlay.WavesLoaded);
+			RunUntil(() => MusicManager.Instance.GetComponent<AudioSource>().clip?.name == "Battle Music");
 		}
 
 		[Fact]
@@ -64,13 +65,19 @@ namespace WelriTra.Tests
 			Open("Login");
 			var form = Object.FindObjectOfType<LoginForm>();
 			Run(1);
+			// The button's label is in the player's language.
+			var label = form.transform.Find("Text").GetComponent<Text>();
+			RunUntil(() => label.text == "Log in");
+			Localisation.Language = "French";
+			Localisation.GetAllLocalisedText();
+			RunUntil(() => label.text == "Se connecter");
 
 			Type("Email", "alice");
 			Type("Password", "wrong-password");
 			Run(1);
 			Click(form);
 			RunUntil(() => Find<RectTransform>("Error Panel").gameObject.activeSelf);
-			RunUntil(() => Find<Text>("Error Message").text == "Invalid name or password.");
+			RunUntil(() => Find<Text>("Error Message").text == "Nom ou mot de passe invalide.");
 
 			Type("Password", "secret1");
 			Click(form);
