@@ -71,9 +71,9 @@ namespace GameServer
 				{ "start_battle", StartBattle },
 				{ "complete_wave", CompleteWave },
 				{ "end_battle", EndBattle },
-				{ "get_pvp_opponents", (f, a) => new JsonObject { ["opponents"] = PvpOpponents() } },
+				{ "get_pvp_opponents", (f, a) => new JsonObject { ["opponents"] = PvpOpponents(a) } },
 				{ "get_pvp_level", GetPvpLevel },
-				{ "get_multiplayer_opponents", (f, a) => MultiplayerOpponents() },
+				{ "get_multiplayer_opponents", (f, a) => MultiplayerOpponents(a) },
 				{ "get_custom_level", (f, a) => new JsonObject { ["level"] = _world["customLevel"].ToJsonString() } },
 				{ "get_infinity_settings", (f, a) => new JsonObject { ["levelGenParams"] = _world["infinity"].DeepClone() } },
 				{ "get_achievements_status", (f, a) => AchievementsStatus(a) },
@@ -107,6 +107,11 @@ namespace GameServer
 			public int Waves;
 			public int WavesCompleted;
 			public int Gold;
+			/// <summary>The gold of each wave, and of the victory, as the level the client plays gives them.</summary>
+			public int[] WaveGold;
+			public int Reward;
+			/// <summary>A duel's opponent; null for the other battles.</summary>
+			public JsonObject Opponent;
 		}
 
 		public sealed class Account
@@ -116,9 +121,9 @@ namespace GameServer
 			public string PasswordHash;
 			public string Email;
 			public bool Lazy;
-			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts, ExperienceLevel;
+			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts, ExperienceLevel, PvpRank;
 			public int SummonGoldCost, SummonGemsCost, MpVictoryGoldReward;
-			public DateTime StaminaTime = DateTime.UtcNow, ScoutsTime = DateTime.UtcNow;
+			public DateTime StaminaTime = DateTime.UtcNow, ScoutsTime = DateTime.UtcNow, BlockchainizeRefill;
 			public readonly List<int> CompletedLevels = new List<int>();
 			public readonly List<OwnedCard> Collection = new List<OwnedCard>();
 			public int[] Deck = new int[4];
@@ -141,6 +146,15 @@ namespace GameServer
 		/// <summary>When set, every answer tells the client to use this API address instead.</summary>
 		public string RedirectTo { get; set; }
 
+		/// <summary>An account's request from a client older than this is answered UPDATE_APP.</summary>
+		public double MinClientVersion { get; set; }
+
+		/// <summary>
+		/// The app store that would confirm a receipt can't be had here: every receipt is refused
+		/// unless a test says the store confirmed it.
+		/// </summary>
+		public bool StoreConfirmsReceiptsForTests { get; set; }
+
 		#endregion
 
 		#region Dispatch
@@ -152,6 +166,11 @@ namespace GameServer
 			Func<Dictionary<string, string>, Account, JsonObject> handler;
 			if (!_methods.TryGetValue(method, out handler))
 				return Error("Unknown method " + method);
+
+			double version;
+			if (!_withoutCredentials.Contains(method) && double.TryParse(Param(form, "client_version"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out version)
+			    && version < MinClientVersion)
+				return Error("UPDATE_APP");
 
 			Account account = null;
 			string username = Param(form, "username");
@@ -249,16 +268,17 @@ namespace GameServer
 				SummonGoldCost = Int(start, "summonGoldCost"),
 				SummonGemsCost = Int(start, "summonGemsCost"),
 				MpVictoryGoldReward = Int(start, "mpVictoryGoldReward"),
+				DisplayAd = (bool)start["displayAd"],
+				BlockchainizeRefill = DateTime.UtcNow.AddSeconds(Int(_world, "blockchainizePeriod")),
 			};
 			account.Stamina = account.MaxStamina;
 			account.Scouts = account.MaxScouts;
-			var cards = start["cards"].AsArray().Select(n => n.GetValue<int>()).ToArray();
-			for (int i = 0; i < cards.Length; i++)
-			{
-				var card = GiveCard(account, cards[i]);
-				if (i < account.Deck.Length)
-					account.Deck[i] = card.Id;
-			}
+			// The team's slots, each with a card's level or empty (0).
+			var deck = start["deck"].AsArray().Select(n => n.GetValue<int>()).ToArray();
+			for (int i = 0; i < deck.Length; i++)
+				if (deck[i] > 0)
+					account.Deck[i] = GiveCard(account, deck[i]).Id;
+			account.Notifications.AddRange(start["notifications"].AsArray().Select(n => (JsonObject)n.DeepClone()));
 			Accounts[username] = account;
 			return account;
 		}
@@ -305,6 +325,9 @@ namespace GameServer
 		JsonObject PlayerInfo(Account account)
 		{
 			RefillStamina(account);
+			// The blockchainized cards are counted again each period.
+			for (int period = Int(_world, "blockchainizePeriod"); DateTime.UtcNow >= account.BlockchainizeRefill; account.BlockchainizeRefill = account.BlockchainizeRefill.AddSeconds(period))
+				account.Counters.Remove("blockchainized");
 			int rate = Int(_constants, "staminaRefillRate");
 			var info = new JsonObject
 			{
@@ -328,6 +351,7 @@ namespace GameServer
 				["blockchainizationEnabled"] = account.WalletLinked,
 				["cardBlockchainizeMax"] = 3,
 				["cardBlockchainizedCount"] = account.Count("blockchainized"),
+				["cardBlockchainizeRefillTimestamp"] = new DateTimeOffset(account.BlockchainizeRefill).ToUnixTimeSeconds(),
 				["pendingAchievementClaims"] = ClaimableAchievements.Sum(a => AchievementLevel(account, a) - Claimed(account, a)),
 				["pendingQuestClaims"] = _world["quests"].AsArray().Count(q => (bool)QuestStatus(account, q)["claimable"]),
 			};
@@ -338,18 +362,32 @@ namespace GameServer
 
 		/// <summary>
 		/// The player's info goes with the answer; a level of experience reached since the last
-		/// answer comes with it too, with the one more point of maximum stamina it brings.
+		/// answer comes with it too, with the one more point of maximum stamina it brings, and so
+		/// does a duel rank won (with its rewards) or lost.
 		/// </summary>
 		JsonObject WithPlayer(JsonObject answer, Account account)
 		{
+			var claims = new JsonArray();
 			int level = AchievementLevel(account, "experienceAchievement");
 			if (level > account.ExperienceLevel)
 			{
 				account.MaxStamina += level - account.ExperienceLevel;
 				account.ExperienceLevel = level;
 				var reward = new JsonObject { ["type"] = "MAX_STAMINA", ["value"] = account.MaxStamina };
-				answer["autoClaimedAchievementsRewards"] = new JsonArray(new JsonObject { ["achievement"] = "experienceAchievement", ["levelPassed"] = level, ["rewards"] = new JsonArray(reward) });
+				claims.Add(new JsonObject { ["achievement"] = "experienceAchievement", ["levelPassed"] = level, ["rewards"] = new JsonArray(reward) });
 			}
+			int rank = AchievementLevel(account, "pvpExperienceAchievement");
+			if (rank != account.PvpRank)
+			{
+				var rewards = new JsonArray();
+				for (int r = account.PvpRank; r < rank; r++)
+					foreach (var reward in Grant(account, (string)_world["pvpRankReward"]["type"], Int(_world["pvpRankReward"], "value")).ToList())
+						rewards.Add(reward);
+				claims.Add(new JsonObject { ["achievement"] = "pvpExperienceAchievement", ["levelPassed"] = rank, ["lostRank"] = rank < account.PvpRank, ["rewards"] = rewards });
+				account.PvpRank = rank;
+			}
+			if (claims.Count > 0)
+				answer["autoClaimedAchievementsRewards"] = claims;
 			answer["playerInfo"] = PlayerInfo(account);
 			return answer;
 		}
@@ -556,6 +594,45 @@ namespace GameServer
 			return map;
 		}
 
+		/// <summary>
+		/// Whether the player has reached the level, by the map's rule (MapUtility, MapFactory): a
+		/// campaign opens once the first star of the one before is completed and, behind a
+		/// roadblock, once enough stars are earned; in a campaign the levels are played in order,
+		/// and completed ones again.
+		/// </summary>
+		bool Reached(Account account, int levelId)
+		{
+			if (account.CompletedLevels.Contains(levelId))
+				return true;
+			var campaigns = _map["campaigns"].AsArray();
+			// The stars earned in order, up to the first one still to complete.
+			int stars = 0;
+			foreach (var campaign in campaigns)
+			{
+				int done = campaign["stars"].AsArray().TakeWhile(StarCompleted(account)).Count();
+				stars += done;
+				if (done == 0)
+					break;
+			}
+			foreach (var campaign in campaigns)
+			{
+				bool firstStarDone = StarCompleted(account)(campaign["stars"][0]);
+				if (!firstStarDone && Int(campaign, "requiredStarsCount") > stars)
+					return false;
+				var next = campaign["stars"].AsArray().SelectMany(star => star["levels"].AsArray()).FirstOrDefault(l => !account.CompletedLevels.Contains(Int(l, "id")));
+				if (next != null && Int(next, "id") == levelId)
+					return true;
+				if (!firstStarDone)
+					return false;
+			}
+			return false;
+		}
+
+		static Func<JsonNode, bool> StarCompleted(Account account)
+		{
+			return star => star["levels"].AsArray().All(l => account.CompletedLevels.Contains(Int(l, "id")));
+		}
+
 		JsonObject GetLevel(Dictionary<string, string> form, Account account)
 		{
 			JsonObject level;
@@ -564,12 +641,37 @@ namespace GameServer
 			return new JsonObject { ["level"] = level.DeepClone() };
 		}
 
-		JsonArray PvpOpponents()
+		/// <summary>
+		/// Who the player may fight: the data set's opponents and the server's other accounts that
+		/// have a team, never the player.
+		/// </summary>
+		List<JsonObject> Opponents(Account player)
+		{
+			var opponents = _world["pvpOpponents"].AsArray().Select(o => (JsonObject)o.DeepClone()).ToList();
+			foreach (var other in Accounts.Values.Where(a => a != player))
+			{
+				var deck = other.Deck.Select(id => Owned(other, id)).Where(c => c != null).Select(c => (JsonNode)c.LevelUnid).ToArray();
+				if (deck.Length > 0)
+					opponents.Add(new JsonObject
+					{
+						["userId"] = other.PlayerId, ["name"] = other.Username, ["isLazy"] = other.Lazy, ["rank"] = AchievementLevel(other, "pvpExperienceAchievement"),
+						["boost"] = 0, ["avatarImageName"] = string.Empty, ["goldReward"] = player.MpVictoryGoldReward, ["rules"] = new JsonArray(), ["deck"] = new JsonArray(deck)
+					});
+			}
+			return opponents;
+		}
+
+		/// <summary>Some of the opponents, drawn at random.</summary>
+		List<JsonObject> Draw(Account player, int count)
+		{
+			return Opponents(player).OrderBy(o => _random.Next()).Take(count).ToList();
+		}
+
+		JsonArray PvpOpponents(Account player)
 		{
 			var opponents = new JsonArray();
-			foreach (JsonObject bot in _world["pvpOpponents"].AsArray())
+			foreach (var o in Draw(player, 3))
 			{
-				var o = (JsonObject)bot.DeepClone();
 				o.Remove("deck");
 				opponents.Add(o);
 			}
@@ -596,23 +698,23 @@ namespace GameServer
 			return new JsonObject { ["stamina"] = 0, ["goldReward"] = Int(opponent, "goldReward"), ["rules"] = opponent["rules"].DeepClone(), ["waves"] = waves };
 		}
 
-		JsonNode PvpOpponent(int userId)
+		JsonObject PvpOpponent(Account player, int userId)
 		{
-			return _world["pvpOpponents"].AsArray().FirstOrDefault(o => Int(o, "userId") == userId);
+			return Opponents(player).FirstOrDefault(o => Int(o, "userId") == userId);
 		}
 
 		JsonObject GetPvpLevel(Dictionary<string, string> form, Account account)
 		{
-			var opponent = PvpOpponent(IntParam(form, "opponent_id"));
+			var opponent = PvpOpponent(account, IntParam(form, "opponent_id"));
 			if (opponent == null)
 				return Error("Unknown opponent");
 			return new JsonObject { ["level"] = PvpLevel(opponent) };
 		}
 
-		JsonObject MultiplayerOpponents()
+		JsonObject MultiplayerOpponents(Account player)
 		{
 			var opponents = new JsonArray();
-			foreach (var bot in _world["pvpOpponents"].AsArray())
+			foreach (var bot in Draw(player, 2))
 			{
 				var deck = new JsonArray();
 				foreach (var levelUnid in bot["deck"].AsArray())
@@ -623,35 +725,55 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Campaign levels cost their stamina; a duel (-1) costs nothing; the infinity mode (-2) costs
-		/// its own stamina. The token must come back with the waves and the end of the battle.
+		/// Campaign levels cost their stamina, once the player has reached them; a duel (-1) costs
+		/// nothing; the infinity mode (-2) costs its own stamina. The token must come back with the
+		/// waves and the end of the battle. The battle pays the gold of the level the client plays.
 		/// </summary>
 		JsonObject StartBattle(Dictionary<string, string> form, Account account)
 		{
 			int levelId = IntParam(form, "level_id");
 			int stamina;
-			int waves;
+			var battle = new Battle { LevelId = levelId };
 			if (levelId > 0)
 			{
 				JsonObject level;
 				if (!_levelById.TryGetValue(levelId, out level))
 					return Error("Unknown level");
+				if (!Reached(account, levelId))
+					return Error("Level not reached");
 				stamina = Int(level, "stamina");
-				waves = level["waves"].AsArray().Count;
+				battle.WaveGold = level["waves"].AsArray().Select(w => Int(w, "goldReward")).ToArray();
+				battle.Reward = Int(level, "goldReward");
 			}
 			else if (levelId == -2)
 			{
-				stamina = Int(_world["infinity"], "staminaCost");
-				waves = Int(_world["infinity"], "wavesCount");
+				// The waves the client generates from the settings: after the last one, they start
+				// again from the repeated one.
+				var infinity = _world["infinity"];
+				var settings = infinity["waves"].AsArray();
+				int repeat = Int(infinity, "repeatStartWaveNum") - 1;
+				battle.WaveGold = new int[Int(infinity, "wavesCount")];
+				for (int i = 0, w = 0; i < battle.WaveGold.Length; i++, w = w + 1 < settings.Count ? w + 1 : repeat)
+					battle.WaveGold[i] = Int(settings[w], "goldReward");
+				stamina = Int(infinity, "staminaCost");
+				battle.Reward = Int(infinity, "goldReward");
 			}
 			else if (levelId == -1)
 			{
 				// A duel against an opponent of the list, or a raid, which spends a scout.
 				stamina = 0;
-				var opponent = PvpOpponent(IntParam(form, "opponent_id"));
-				waves = opponent == null ? 3 : opponent["deck"].AsArray().Count;
-				if (opponent == null)
+				battle.Opponent = PvpOpponent(account, IntParam(form, "opponent_id"));
+				if (battle.Opponent != null)
 				{
+					var level = PvpLevel(battle.Opponent);
+					battle.WaveGold = level["waves"].AsArray().Select(w => Int(w, "goldReward")).ToArray();
+					battle.Reward = Int(level, "goldReward");
+				}
+				else
+				{
+					// The client's own raid level (LevelGeneratorParameters): its last wave pays
+					// the player's multiplayer reward.
+					battle.WaveGold = new[] { 0, 0, account.MpVictoryGoldReward };
 					RefillStamina(account);
 					if (account.Scouts < 1)
 						return Error("No scout left");
@@ -676,7 +798,8 @@ namespace GameServer
 				token = _random.Next(1, int.MaxValue);
 			}
 			while (account.Battles.ContainsKey(token));
-			account.Battles[token] = new Battle { LevelId = levelId, Waves = waves };
+			battle.Waves = battle.WaveGold.Length;
+			account.Battles[token] = battle;
 			return new JsonObject { ["levelToken"] = token };
 		}
 
@@ -718,14 +841,6 @@ namespace GameServer
 			}
 		}
 
-		int WaveGold(Battle battle, int wave)
-		{
-			if (battle.LevelId <= 0)
-				return 5;
-			var waves = _levelById[battle.LevelId]["waves"].AsArray();
-			return wave >= 1 && wave <= waves.Count ? Int(waves[wave - 1], "goldReward") : 0;
-		}
-
 		JsonObject CompleteWave(Dictionary<string, string> form, Account account)
 		{
 			Battle battle;
@@ -737,14 +852,15 @@ namespace GameServer
 			if (wave == battle.WavesCompleted + 1 && wave <= battle.Waves)
 			{
 				battle.WavesCompleted = wave;
-				battle.Gold += WaveGold(battle, wave);
+				battle.Gold += battle.WaveGold[wave - 1];
 			}
 			return new JsonObject();
 		}
 
 		/// <summary>
 		/// A victory needs every wave completed; it pays the waves' and the level's gold, marks the
-		/// level completed, and gives the star's card when the star is completed.
+		/// level completed, and gives the star's card when the star is completed. A duel won or
+		/// lost moves the duel points.
 		/// </summary>
 		JsonObject EndBattle(Dictionary<string, string> form, Account account)
 		{
@@ -757,28 +873,17 @@ namespace GameServer
 			bool victory = Int(playData, "defeat") == 0 && battle.WavesCompleted == battle.Waves;
 			account.Add("kills", Int(playData, "kills"));
 			account.Gold += battle.Gold;
+			if (battle.Opponent != null)
+				account.Add("pvpPoints", victory ? PvpPointsPerDuel : -Math.Min(PvpPointsPerDuel, account.Count("pvpPoints")));
 			if (victory)
 			{
 				account.Add("victories", 1);
-				if (battle.LevelId > 0)
+				account.Gold += battle.Reward;
+				if (battle.LevelId > 0 && !account.CompletedLevels.Contains(battle.LevelId))
 				{
-					account.Gold += Int(_levelById[battle.LevelId], "goldReward");
-					if (!account.CompletedLevels.Contains(battle.LevelId))
-					{
-						account.CompletedLevels.Add(battle.LevelId);
-						account.Add("newLevels", 1);
-						GiveStarReward(account, battle.LevelId);
-					}
-				}
-				else if (battle.LevelId == -1)
-				{
-					var opponent = PvpOpponent(IntParam(form, "opponent_id"));
-					account.Gold += opponent == null ? account.MpVictoryGoldReward : Int(opponent, "goldReward");
-					account.Add("pvpVictories", 1);
-				}
-				else
-				{
-					account.Gold += Int(_world["infinity"], "goldReward");
+					account.CompletedLevels.Add(battle.LevelId);
+					account.Add("newLevels", 1);
+					GiveStarReward(account, battle.LevelId);
 				}
 			}
 			return WithPlayer(new JsonObject(), account);
@@ -837,8 +942,11 @@ namespace GameServer
 			return true;
 		}
 
-		/// <summary>Credits a reward of the given type and returns what the client is shown of it.</summary>
-		IEnumerable<JsonObject> Grant(Account account, string type, int quantity)
+		/// <summary>
+		/// Credits a reward of the given type and returns what the client is shown of it. Cards are
+		/// drawn at random, unless the card's level is given.
+		/// </summary>
+		IEnumerable<JsonObject> Grant(Account account, string type, int quantity, int cardLevel = 0)
 		{
 			switch (type)
 			{
@@ -860,7 +968,7 @@ namespace GameServer
 				case "CARD":
 					for (int i = 0; i < quantity; i++)
 					{
-						var card = GiveCard(account, RandomCardLevel());
+						var card = GiveCard(account, cardLevel > 0 ? cardLevel : RandomCardLevel());
 						var level = _cardLevelByUnid[card.LevelUnid];
 						yield return new JsonObject { ["type"] = "CARD", ["value"] = card.LevelUnid, ["ownedCardId"] = card.Id, ["card_type"] = (string)level.Item1["rarity"] };
 					}
@@ -878,19 +986,19 @@ namespace GameServer
 		{
 			var rewards = new JsonArray();
 			foreach (var gain in offer["gains"].AsArray())
-				foreach (var reward in Grant(account, (string)gain["type"], Int(gain, "quantity")).ToList())
+				foreach (var reward in Grant(account, (string)gain["type"], Int(gain, "quantity"), Int(gain, "cardLevel")).ToList())
 					rewards.Add(reward);
 			return rewards;
 		}
 
-		/// <summary>Whether a receipt comes from the billing stand-in for this product and has not been used yet.</summary>
+		/// <summary>Whether the store confirmed a receipt for this product that has not been used yet.</summary>
 		bool ValidReceipt(Account account, string receipt, JsonObject offer)
 		{
 			try
 			{
 				var r = JsonNode.Parse(receipt ?? "null") as JsonObject;
 				string transaction = r == null ? null : (string)r["TransactionID"];
-				if (transaction == null || !((string)r["Payload"] ?? string.Empty).EndsWith("." + (string)offer["inAppPurchaseIdentifierSuffix"]))
+				if (!StoreConfirmsReceiptsForTests || transaction == null || !((string)r["Payload"] ?? string.Empty).EndsWith("." + (string)offer["inAppPurchaseIdentifierSuffix"]))
 					return false;
 				if (account.Count("receipt:" + transaction) > 0)
 					return false;
@@ -979,6 +1087,9 @@ namespace GameServer
 
 		#region Achievements and quests
 
+		/// <summary>The duel points a duel won brings, and a duel lost takes.</summary>
+		const int PvpPointsPerDuel = 10;
+
 		static readonly string[] ClaimableAchievements =
 		{
 			"questsAchievement", "crystallizeAchievement", "fusionAchievement", "lairAchievement", "mountainMinersAchievement",
@@ -990,7 +1101,7 @@ namespace GameServer
 			switch (achievement)
 			{
 				case "experienceAchievement": return account.Count("victories") * 10;
-				case "pvpExperienceAchievement": return account.Count("pvpVictories") * 10;
+				case "pvpExperienceAchievement": return account.Count("pvpPoints");
 				case "questsAchievement": return account.Count("questsClaimed");
 				case "crystallizeAchievement": return account.Count("crystallized");
 				case "fusionAchievement": return account.Count("fusions");
@@ -1048,7 +1159,7 @@ namespace GameServer
 				["currentLimit"] = (last ? level : level + 1) * step,
 				["previousLimit"] = level * step,
 				["lastLevelClaimed"] = claimed,
-				["nextRewards"] = new JsonArray(new JsonObject { ["type"] = "GOLD", ["value"] = 100 * (level + 1) })
+				["nextRewards"] = new JsonArray(achievement == "pvpExperienceAchievement" ? _world["pvpRankReward"].DeepClone() : new JsonObject { ["type"] = "GOLD", ["value"] = 100 * (level + 1) })
 			};
 			if (claimable)
 			{

@@ -223,7 +223,10 @@ namespace WelriTra.Tests
 			RunUntil(() => card.IsBlockchainOwned);
 			Assert.True(_account.Collection.Single(c => c.Id == card.InstanceId).Blockchain);
 			Assert.Equal(100, _account.Crystals);
+			Assert.Equal("Your card is on the blockchain!", ((PopupInfo)PopupDisplayer.Instance.CurrentPopup).Message);
 			RunUntil(() => ServerConnection.PlayerInfo.Crystals == 100);
+			// The cards put on the blockchain are counted again each week.
+			RunUntil(() => Find<Text>("Blockchainized Time Left").text == "7 days left");
 		}
 
 		[Fact]

@@ -25,10 +25,11 @@ namespace WelriTra.Tests
 			foreach (var type in new[] { typeof(GameEvents), typeof(ServerConnection), typeof(Localisation) })
 				foreach (var e in type.GetEvents(BindingFlags.Public | BindingFlags.Static))
 					type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			// Downloads that an earlier test's world left in flight.
+			// Downloads that an earlier test's world left in flight, and the images it kept.
 			var fetcher = typeof(Data.CardImageFetcher);
 			fetcher.GetField("_activeDownloads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 			((System.Collections.Generic.HashSet<string>)fetcher.GetField("_pendingImageRequests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			((System.Collections.IDictionary)fetcher.GetField("_imageCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			// Popups that an earlier test's game left waiting.
 			foreach (var f in typeof(PopupDisplayer).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
 				if (f.FieldType == typeof(bool))
@@ -43,6 +44,8 @@ namespace WelriTra.Tests
 			ServerConnection.SetMap(null);
 			Login.initialized = false;
 			Localisation.Language = "English";
+			// An ad is found only in the tests that say so.
+			FyberService.Instance.SetAdAvailableForTests(false);
 			Host.Scenes.Register();
 			ServerConnection.ApiPath = Server.Url;
 		}
@@ -68,12 +71,15 @@ namespace WelriTra.Tests
 		}
 
 		/// <summary>
-		/// A returning player with saved credentials, who has completed the given levels and claimed
-		/// their rewards.
+		/// A returning player with saved credentials and a team of four, who has completed the given
+		/// levels, claimed their rewards and read the welcome message.
 		/// </summary>
 		protected GameServer.Api.Account NewPlayer(params int[] completedLevels)
 		{
 			var account = Server.Api.NewAccount("player", "password", false);
+			account.Collection.Clear();
+			account.Deck = new[] { 1011, 1041, 1131, 1141 }.Select(unid => Server.Api.GiveCard(account, unid).Id).ToArray();
+			account.Notifications.Clear();
 			account.CompletedLevels.AddRange(completedLevels);
 			account.ClaimedLevels["completeFirstTwoLevelsAchievement"] = System.Math.Min(1, completedLevels.Length / 2);
 			account.ClaimedLevels["completeFirstFourLevelsAchievement"] = System.Math.Min(1, completedLevels.Length / 4);

@@ -24,21 +24,19 @@ namespace WelriTra.Tests
 		public void AServerMessageIsShownInThePlayersLanguageAndItsRewardClaimed()
 		{
 			var account = NewPlayer(1, 2, 3, 4, 5);
-			account.Notifications.Add((JsonObject)JsonNode.Parse(@"{""id"": 7, ""type"": ""MESSAGE"",
-				""messages"": [{""localizedTitle"": {""English"": ""News"", ""French"": ""Nouvelles""}, ""localizedMessage"": {""English"": ""A gift for you"", ""French"": ""Un cadeau pour toi""}}],
-				""rewards"": [{""type"": ""GEMS"", ""value"": 10}]}"));
+			// The welcome message that every new account gets, not read yet.
+			account.Notifications.AddRange(Server.Api.NewAccount("newcomer", "password", true).Notifications);
 			Localisation.Language = "French";
 			StartGame("Main");
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupServerNotification);
 			var popup = PopupDisplayer.Instance.CurrentPopup;
-			Assert.Equal("Nouvelles", popup.transform.Find("Title").GetComponent<Text>().text);
-			Assert.Equal("Un cadeau pour toi", popup.transform.Find("Text").GetComponent<Text>().text);
+			Assert.Equal("Bienvenue !", popup.transform.Find("Title").GetComponent<Text>().text);
+			Assert.Equal("Voici quelques gemmes pour commencer ton voyage.", popup.transform.Find("Text").GetComponent<Text>().text);
 
 			// After the last message, the reward is claimed and the notification consumed.
 			Run(1);
 			Click(popup.transform.Find("OK Button"));
-			RunUntil(() => account.Notifications.Count == 0);
-			Assert.Equal(50 + 10, account.Gems);
+			RunUntil(() => account.Notifications.Count == 0 && account.Gems == 50 + 10);
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
 			Assert.Equal(50 + 10, ServerConnection.PlayerInfo.Gems);
 			Assert.Equal("10", PopupDisplayer.Instance.CurrentPopup.transform.Find("Reward 0/Amount").GetComponent<Text>().text);

@@ -141,6 +141,12 @@ namespace WelriTra.Tests
 			Click(Find<Button>("retreat Button"));
 			RunUntil(() => Loading.CurrentScene == "Main" && account.Battles.Count == 0);
 			Assert.DoesNotContain(2, account.CompletedLevels);
+
+			// A level that the map has not opened yet is refused, and the game goes back to the menu.
+			Game.PlayLevel(MapUtility.GetLevelFromId(8));
+			RunUntil(() => Loading.CurrentScene == "Play");
+			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
+			Assert.Empty(account.Battles);
 		}
 	
 		[Fact]
@@ -294,6 +300,25 @@ namespace WelriTra.Tests
 		}
 	
 		[Fact]
+		public void TheFirstStarsCardBringsTheTutorialsSpellToTheTeamForTheThirdLevel()
+		{
+			// A new player has won the first two levels and the first star's card.
+			var account = Server.Api.NewAccount("player", "password", true);
+			account.CompletedLevels.AddRange(new[] { 1, 2 });
+			var star = Server.Api.GiveCard(account, 1071);
+			account.TutorialProgression = new System.Text.Json.Nodes.JsonObject { ["initilized"] = true, ["introComplete"] = true, ["viewCardComplete"] = true };
+			ServerConnection.EmailOrUsername = "player";
+			ServerConnection.Password = "password";
+			StartGame("Main");
+
+			RunUntil(() => account.Deck[0] == star.Id);
+			var team = ServerConnection.PlayerCollection.TeamCards;
+			Assert.Equal(Data.Spell.SpellName.Freeze, team[0].CardLevel.Spell.Name);
+			// The team had no spell before.
+			Assert.All(team.Skip(1).Where(c => c != null), c => Assert.Null(c.CardLevel.Spell));
+		}
+
+		[Fact]
 		public void TheTutorialTakesANewPlayerThroughTheFirstLevelAndSavesItsProgression()
 		{
 			StartGame("Play");
@@ -339,22 +364,33 @@ namespace WelriTra.Tests
 		public void ADuelIsFoughtAgainstTheChosenOpponentAndTheRaidAfterItAgainstScoutedOnes()
 		{
 			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			// Of the first duel rank.
+			account.Add("pvpPoints", 50);
+			account.PvpRank = 1;
+			Run(1);
 			Assert.True(Find<Button>("Raid Button").gameObject.activeInHierarchy);
 			Click(Find<Button>("Raid Button"));
 			Click(Find<Button>("Duels Button"));
 			RunUntil(() => Find<PvpOpponentPanel>("Duel Opponent 0").gameObject.activeInHierarchy);
-			Assert.Equal("Aria", Find<PvpOpponentPanel>("Duel Opponent 0").transform.Find("name").GetComponent<Text>().text);
-			Assert.Equal("Adventurer", Find<PvpOpponentPanel>("Duel Opponent 1").transform.Find("name").GetComponent<Text>().text);
-			// Only two opponents: the third place tells about the scouts.
+			// The opponents are drawn from the data set's and the other players, never the player:
+			// here only two, and the third place tells about the scouts.
+			var duels = new[] { 0, 1 }.Select(i => Find<PvpOpponentPanel>("Duel Opponent " + i)).ToArray();
+			Assert.Equal(new[] { "Adventurer", "Aria" }, duels.Select(d => d.transform.Find("name").GetComponent<Text>().text).OrderBy(n => n));
 			Assert.False(Find<PvpOpponentPanel>("Duel Opponent 2").gameObject.activeSelf);
 			Assert.True(Find<RectTransform>("Scout Panel").gameObject.activeSelf);
+			// The next rank brings a card.
+			Assert.Equal("1", Find<RewardDisplay>("Next Rewards").transform.Find("Value").GetComponent<Text>().text);
 
-			Click(Find<PvpOpponentPanel>("Duel Opponent 0").transform.Find("Fight Button"));
+			Click(duels.Single(d => d.transform.Find("name").GetComponent<Text>().text == "Aria").transform.Find("Fight Button"));
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
 			Assert.Equal(-1, Game.Instance.Level.Id);
 			// A wave for each card of Aria's deck.
 			Assert.Equal(4, account.Battles.Values.Single().Waves);
 			LoseAndGoBack();
+			// The loss takes the player back under the first rank.
+			Assert.Equal(40, account.Count("pvpPoints"));
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup != null && PopupDisplayer.Instance.CurrentPopup.name == "Pvp Level Down Popup");
+			Click(PopupDisplayer.Instance.CurrentPopup.transform.Find("Close Button"));
 			// Back from a duel, the duels' popup opens again.
 			RunUntil(() => Find<PvpPopup>("Pvp Popup").gameObject.activeInHierarchy);
 			Assert.Equal(3, account.Scouts);
@@ -362,18 +398,27 @@ namespace WelriTra.Tests
 			// A raid spends a scout on one of the two scouted opponents, whose cards its waves hold.
 			Click(Find<PvpPopup>("Pvp Popup").transform.Find("Close Button"));
 			MainScreen.Instance.ShowPageByName("Multiplayer Page");
-			RunUntil(() => Find<RectTransform>("Raid Opponent 2").Find("Name").GetComponent<Text>().text == "Adventurer");
-			Assert.Equal("Aria", Find<RectTransform>("Raid Opponent 1").Find("Name").GetComponent<Text>().text);
+			var raids = new[] { 1, 2 }.Select(i => Find<RectTransform>("Raid Opponent " + i)).ToArray();
+			RunUntil(() => raids.Select(r => r.Find("Name").GetComponent<Text>().text).OrderBy(n => n).SequenceEqual(new[] { "Adventurer", "Aria" }));
 			Run(1);
-			Click(Find<RectTransform>("Raid Opponent 1").Find("Raid Button"));
+			Click(raids.Single(r => r.Find("Name").GetComponent<Text>().text == "Aria").Find("Raid Button"));
 			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.IsPlaying);
 			var aria = new[] { 1022, 1042, 1072, 1141 }.Select(unid => ServerConnection.FindCard(Data.PlayerCardLevel.CreateTemporary(unid))).ToList();
 			Assert.All(Game.Instance.Level.Waves, wave => Assert.Contains(wave.Enemies, enemy => aria.Contains(ServerConnection.FindCard(enemy))));
 			Assert.Equal(2, account.Scouts);
 			Assert.Equal(3, account.Battles.Values.Single().Waves);
 
+			// A raid won pays what its level shows, and is not a duel.
+			int gold = account.Gold;
+			Win();
+			RunUntil(() => account.Battles.Count == 0);
+			Assert.Equal(gold + 40, account.Gold);
+			Assert.Equal(40, account.Count("pvpPoints"));
+
 			// The next scout comes back in three hours.
-			LoseAndGoBack();
+			RunUntil(() => Find<Text>("Title").text == "Victory!");
+			Click(Find<Button>("Continue Button"));
+			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
 			MainScreen.Instance.ShowPageByName("Multiplayer Page");
 			RunUntil(() => Find<RectTransform>("Scout Timer").GetComponentInChildren<Text>().text.StartsWith("02:59:"));
 			Assert.Equal("2/3", Find<RectTransform>("Scout Counter").GetComponentInChildren<Text>().text);
@@ -382,8 +427,10 @@ namespace WelriTra.Tests
 		[Fact]
 		public void TheInfinityPageBuildsItsLevelFromTheServersSettings()
 		{
-			var account = StartAsPlayer(1, 2, 3, 4, 5);
-			MainScreen.Instance.ShowPageByName("Infinity Page");
+			// The first star of the campaign at index 24 opens the infinity page.
+			var account = StartAsPlayer(Enumerable.Range(1, 30).ToArray());
+			Run(1);
+			Click(Find<Button>("Infinity Button"));
 			RunUntil(() => Find<RectTransform>("Level Info").gameObject.activeSelf);
 			Assert.Equal("Gold is earned for every wave.", Find<Text>("Gold Rule").text);
 			Assert.Equal("5", Find<Text>("Stamina Cost").text);
@@ -393,6 +440,26 @@ namespace WelriTra.Tests
 			Assert.Equal(-2, Game.Instance.Level.Id);
 			Assert.Equal(4, Game.Instance.Level.Waves.Count);
 			Assert.Equal(20 - 5, account.Stamina);
+
+			// Its waves pay 0, 10, then 10 again for each wave repeated, and the win 60.
+			int gold = account.Gold;
+			Win();
+			RunUntil(() => account.Gold == gold + 0 + 10 + 10 + 10 + 60);
+			RunUntil(() => ServerConnection.PlayerInfo.Gold == account.Gold);
+		}
+
+		/// <summary>Wins the level: each wave's enemies, left with a point of health, fall to the next shot.</summary>
+		static void Win()
+		{
+			while (true)
+			{
+				RunUntil(() => Game.Instance.CurrentPhase == Game.Phase.Canon || Game.LastLevelWasWon);
+				if (Game.LastLevelWasWon)
+					return;
+				foreach (var enemy in Game.Instance.LivingEnemies)
+					enemy.TakeDamage(enemy.Health - 1);
+				PlayTurn(Game.Instance.LivingEnemies);
+			}
 		}
 
 		[Fact]

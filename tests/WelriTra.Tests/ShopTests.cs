@@ -11,12 +11,12 @@ namespace WelriTra.Tests
 		public ShopTests()
 		{
 			UnityEngine.Purchasing.UnityPurchasing.SetPaidForTests(false);
-			FyberService.Instance.SetAdAvailableForTests(false);
 		}
 
+		/// <summary>The offer's slot of the shop's last refresh (an earlier one's go at the end of the frame).</summary>
 		static OfferSlotPanel Slot(string description)
 		{
-			return Object.FindObjectsOfType<OfferSlotPanel>().Single(s => s.description.text == description);
+			return Object.FindObjectsOfType<OfferSlotPanel>().Last(s => s.description.text == description);
 		}
 
 		/// <summary>Buys the offer and waits for the server's answer: the wait popup then closes, or tells why not.</summary>
@@ -70,6 +70,17 @@ namespace WelriTra.Tests
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupInfo info && info.Message == "The purchase failed.");
 			Assert.Equal(50, account.Gems);
 			Assert.Equal(50, ServerConnection.PlayerInfo.Gems);
+
+			// Paid, the receipt is refused until the store confirms it.
+			UnityEngine.Purchasing.UnityPurchasing.SetPaidForTests(true);
+			PopupDisplayer.Instance.CloseCurrentPopup();
+			Buy("100 gems");
+			Run(10);
+			Assert.Equal(50, account.Gems);
+			Server.Api.StoreConfirmsReceiptsForTests = true;
+			PopupDisplayer.Instance.CloseCurrentPopup();
+			Buy("100 gems");
+			RunUntil(() => account.Gems == 150 && ServerConnection.PlayerInfo.Gems == 150);
 		}
 
 		[Fact]
@@ -103,6 +114,16 @@ namespace WelriTra.Tests
 			Assert.False(PopupDisplayer.Instance.IsDisplayingPopup);
 			Assert.Equal(1, account.Count("ads:Viewed"));
 			Assert.Equal(0, account.Count("ads:Refused"));
+
+			// The next ad is closed before its end: no gems.
+			FyberService.Instance.RequestAd(null);
+			Open("Main");
+			RunUntil(() => PopupDisplayer.Instance != null && PopupDisplayer.Instance.CurrentPopup is FreeGemsAdPopup);
+			Run(1);
+			Click(PopupDisplayer.Instance.CurrentPopup.transform.Find("okButton"));
+			Click(GameObject.Find("Ad/Close Button").transform);
+			RunUntil(() => account.Count("ads:Canceled") == 1);
+			Assert.Equal(50 + 5, account.Gems);
 		}
 	}
 }

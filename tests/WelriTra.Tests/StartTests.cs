@@ -19,8 +19,8 @@ namespace WelriTra.Tests
 			Assert.Equal(guest.Username, ServerConnection.EmailOrUsername);
 			Assert.Equal(guest.PlayerId, ServerConnection.PlayerInfo.PlayerId);
 			Assert.Equal(14, ServerConnection.GameCards.Count());
-			Assert.Equal(3, ServerConnection.Map.Campaigns.Count);
-			Assert.Equal(4, ServerConnection.PlayerCollection.TeamCards.Count(c => c != null));
+			Assert.Equal(25, ServerConnection.Map.Campaigns.Count);
+			Assert.Equal(2, ServerConnection.PlayerCollection.TeamCards.Count(c => c != null));
 			Assert.True(Localisation.LanguageDictAvailable);
 			Assert.NotNull(ServerConnection.GameConstantsData);
 			// A player with no completed level plays the first level of the first campaign.
@@ -190,6 +190,15 @@ namespace WelriTra.Tests
 				// The saved guest is unknown to the new server, which refuses it.
 				RunUntil(() => Find<RectTransform>("Error Panel").gameObject.activeSelf);
 			}
+		}
+
+		[Fact]
+		public void AClientOlderThanTheServerAsksForAnUpdate()
+		{
+			Server.Api.MinClientVersion = 2;
+			Host.Program.Start(Server.Url);
+			RunUntil(() => Find<Text>("Error Message") != null && Find<Text>("Error Message").text == "A new version of the game is available. Please update it.");
+			Assert.Equal("Update", Find<Button>("Retry Button").GetComponentInChildren<Text>().text);
 		}
 
 		[Fact]
