@@ -4,7 +4,6 @@ namespace WelriTra
 	using UnityEngine.UI;
 	using System.Collections;
 	using WelriTra.Data;
-	
 
 	public class AutoLogin : MonoBehaviour
 	{

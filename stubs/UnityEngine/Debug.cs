@@ -83,8 +83,6 @@ namespace UnityEngine
 	{
 		public static ILogger unityLogger { get; } = new Logger(new DebugLogHandler());
 
-		public static bool isDebugBuild { get { return true; } }
-
 		static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
 		public static void Log(object message) { unityLogger.LogFormat(LogType.Log, null, "{0}", Str(message)); }

@@ -44,7 +44,6 @@ namespace UnityEngine
 			internal MonoBehaviour owner;
 			internal string method;
 			internal float time;
-			internal float repeat;
 		}
 
 		static Engine()
@@ -618,9 +617,9 @@ namespace UnityEngine
 						co.m_Done = true;
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string method, float time)
 		{
-			s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+			s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time });
 		}
 
 		internal static void CancelInvokes(MonoBehaviour owner, string method)
@@ -644,10 +643,7 @@ namespace UnityEngine
 				}
 				if (Time.time < entry.time)
 					continue;
-				if (entry.repeat > 0f)
-					entry.time += entry.repeat;
-				else
-					s_Invokes.Remove(entry);
+				s_Invokes.Remove(entry);
 				CallMessage(entry.owner, entry.method);
 			}
 		}

@@ -40,7 +40,6 @@ namespace UnityEngine.EventSystems
 
 		public GameObject currentSelectedGameObject { get; private set; }
 		public bool alreadySelecting { get; private set; }
-		public int pixelDragThreshold { get; set; } = 10;
 
 		public void SetSelectedGameObject(GameObject selected)
 		{
@@ -101,15 +100,9 @@ namespace UnityEngine.EventSystems
 
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public InputButton button { get; set; }
 		public int pointerId { get; set; }
-		public int clickCount { get; set; }
 		public bool dragging { get; set; }
-		public bool useDragThreshold { get; set; }
-		public GameObject pointerPress { get; set; }
-		public GameObject pointerEnter { get; set; }
-		public Camera pressEventCamera { get; set; }
 	}
 
 	public static class ExecuteEvents
@@ -119,9 +112,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
 		public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
-		public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
-		public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
-		public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
 
 		/// <summary>Calls the handler on each active and enabled component of the target that implements it.</summary>
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler

@@ -29,8 +29,6 @@ namespace UnityEngine
 			return s_Layers.Count - 1;
 		}
 
-		public static string LayerToName(int layer) { return layer >= 0 && layer < s_Layers.Count ? s_Layers[layer] ?? string.Empty : string.Empty; }
-
 		public static int GetMask(params string[] layerNames)
 		{
 			int mask = 0;
@@ -48,13 +46,6 @@ namespace UnityEngine
 	{
 		Force = 0,
 		Impulse = 1
-	}
-
-	public enum RigidbodyType2D
-	{
-		Dynamic = 0,
-		Kinematic = 1,
-		Static = 2
 	}
 
 	public enum RigidbodyInterpolation2D
@@ -75,12 +66,8 @@ namespace UnityEngine
 		public float angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
-		public float gravityScale { get; set; } = 1f;
 		public bool isKinematic { get; set; }
 		public bool simulated { get; set; } = true;
-		public bool freezeRotation { get; set; }
-		public RigidbodyType2D bodyType { get { return isKinematic ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } set { isKinematic = value != RigidbodyType2D.Dynamic; } }
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 
 		/// <summary>A force changes the velocity as one physics step would (impulse: at once).</summary>
@@ -93,7 +80,6 @@ namespace UnityEngine
 
 		public bool IsSleeping() { return velocity == Vector2.zero && angularVelocity == 0f; }
 		public void Sleep() { velocity = Vector2.zero; angularVelocity = 0f; }
-		public void WakeUp() { }
 	}
 
 	public class Collider2D : Behaviour
@@ -192,7 +178,6 @@ namespace UnityEngine
 	public static class Physics2D
 	{
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 
 		static IEnumerable<Collider2D> Colliders(int layerMask)
 		{

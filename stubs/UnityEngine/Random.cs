@@ -5,8 +5,6 @@ namespace UnityEngine
 	{
 		static System.Random s_Random = new System.Random();
 
-		public static void InitState(int seed) { s_Random = new System.Random(seed); }
-
 		public static float value { get { return (float)s_Random.NextDouble(); } }
 
 		/// <summary>Between min and max, both included.</summary>
@@ -19,12 +17,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Assertions
 {
+	/// <summary>A file names the namespace (a using); nothing of it is called.</summary>
 	public static class Assert
 	{
-		public static void IsTrue(bool condition, string message = null)
-		{
-			if (!condition)
-				Debug.unityLogger.LogFormat(LogType.Assert, null, "{0}", message ?? "Assertion failed. Value was False");
-		}
 	}
 }

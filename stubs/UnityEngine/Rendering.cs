@@ -250,7 +250,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
 	}
 
 	public sealed class Camera : Behaviour
@@ -266,7 +265,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
@@ -307,7 +305,6 @@ namespace UnityEngine
 		public struct MainModule
 		{
 			internal ParticleSystem m_System;
-			public MinMaxGradient startColor { get { return m_System.m_StartColor; } set { m_System.m_StartColor = value; } }
 			public float duration { get { return m_System.m_Duration; } }
 		}
 
@@ -328,7 +325,6 @@ namespace UnityEngine
 			public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
 		}
 
-		internal MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
 		[SerializeField] internal float m_Duration = 5f;
 
 		public float startSize { get; set; } = 1f;
@@ -354,12 +350,6 @@ namespace UnityEngine
 	{
 		public GradientColorKey[] colorKeys = new GradientColorKey[0];
 		public GradientAlphaKey[] alphaKeys = new GradientAlphaKey[0];
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
 	}
 
 	public struct GradientColorKey
@@ -385,7 +375,6 @@ namespace UnityEngine
 		public void Play(string stateName) { currentState = stateName; }
 		public void Play(string stateName, int layer, float normalizedTime = 0f) { currentState = stateName; }
 		public void SetBool(string name, bool value) { m_Bools[name] = value; }
-		public bool GetBool(string name) { return m_Bools.TryGetValue(name, out bool v) && v; }
 	}
 
 	[Serializable]

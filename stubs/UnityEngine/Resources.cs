@@ -74,12 +74,6 @@ namespace UnityEngine
 				return Convert(doc.RootElement, type, null);
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			using (var doc = JsonDocument.Parse(json))
-				Populate(doc.RootElement, objectToOverwrite);
-		}
-
 		internal static Object LoadAsset(string json, string name)
 		{
 			using (var doc = JsonDocument.Parse(json))

@@ -25,11 +25,8 @@ namespace UnityEngine.SceneManagement
 		public string path { get { return Data == null ? null : "Assets/Scenes/" + Data.name + ".unity"; } }
 		public int buildIndex { get { return Data == null ? -1 : Data.buildIndex; } }
 		public bool isLoaded { get { return Data != null && Data.loaded; } }
-		public int rootCount { get { return Data == null ? 0 : Data.roots.Count; } }
 
 		public bool IsValid() { return Data != null; }
-
-		public GameObject[] GetRootGameObjects() { return Data == null ? new GameObject[0] : Data.roots.Where(g => !g.m_Destroyed).ToArray(); }
 
 		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
 		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
@@ -55,8 +52,6 @@ namespace UnityEngine.SceneManagement
 		internal static void RaiseSceneUnloaded(Scene scene) { sceneUnloaded?.Invoke(scene); }
 		internal static void RaiseActiveSceneChanged(Scene previous, Scene current) { activeSceneChanged?.Invoke(previous, current); }
 
-		public static int sceneCount { get { return Engine.LoadedScenes.Count(); } }
-
 		public static Scene GetActiveScene() { return new Scene(Engine.ActiveScene); }
 
 		public static bool SetActiveScene(Scene scene)
@@ -67,8 +62,6 @@ namespace UnityEngine.SceneManagement
 			Engine.SetActiveScene(data);
 			return true;
 		}
-
-		public static Scene GetSceneAt(int index) { return new Scene(Engine.LoadedScenes.ElementAt(index)); }
 
 		public static Scene GetSceneByName(string name) { return new Scene(Engine.LoadedScenes.FirstOrDefault(s => s.name == name)); }
 

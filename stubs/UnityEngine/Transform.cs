@@ -70,7 +70,6 @@ namespace UnityEngine
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
 
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
 		IList<Transform> Siblings() { return Engine.SiblingsOf(this); }
@@ -92,20 +91,6 @@ namespace UnityEngine
 				current = next;
 			}
 			return current;
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (var t = this; t != null; t = t.m_Parent)
-				if (t == p)
-					return true;
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (var c in m_Children.ToArray())
-				c.SetParent(null);
 		}
 
 		public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
@@ -188,9 +173,6 @@ namespace UnityEngine
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-		public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		public void Translate(Vector3 translation) { localPosition += m_LocalRotation * translation; }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
@@ -206,14 +188,6 @@ namespace UnityEngine
 		{
 			Horizontal = 0,
 			Vertical = 1
-		}
-
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
 		}
 
 		[NonSerialized] internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);

@@ -29,12 +29,9 @@ namespace UnityEngine
 	public sealed class Canvas : Behaviour
 	{
 		public RenderMode renderMode { get; set; }
-		public Camera worldCamera { get; set; }
 		public bool overrideSorting { get; set; }
 		public int sortingOrder { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-
-		public static void ForceUpdateCanvases() { }
 	}
 
 	public sealed class CanvasRenderer : Component
@@ -43,7 +40,6 @@ namespace UnityEngine
 		Color m_Color = Color.white;
 
 		public void SetAlpha(float alpha) { m_Alpha = alpha; }
-		public float GetAlpha() { return m_Alpha; }
 		public void SetColor(Color color) { m_Color = color; }
 		public Color GetColor() { return m_Color; }
 	}
@@ -59,11 +55,6 @@ namespace UnityEngine
 	{
 		public Vector3 position;
 		public Color32 color;
-		public Vector2 uv0;
-	}
-
-	public class Font : Object
-	{
 	}
 }
 
@@ -83,17 +74,11 @@ namespace UnityEngine.UI
 		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-
-		/// <summary>No fading is drawn: the target values apply at once.</summary>
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { canvasRenderer.SetColor(targetColor); }
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class Text : MaskableGraphic
@@ -101,12 +86,8 @@ namespace UnityEngine.UI
 		[SerializeField] string m_Text = string.Empty;
 
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
-		public Font font { get; set; }
 		public int fontSize { get; set; } = 14;
 		public TextAnchor alignment { get; set; }
-		public bool supportRichText { get; set; } = true;
-		public bool resizeTextForBestFit { get; set; }
-		public float lineSpacing { get; set; } = 1f;
 	}
 
 	public class Image : MaskableGraphic
@@ -125,18 +106,12 @@ namespace UnityEngine.UI
 		public Sprite overrideSprite { get; set; }
 		public Type type { get; set; }
 		public float fillAmount { get; set; } = 1f;
-		public bool preserveAspect { get; set; }
 
 		public void SetNativeSize()
 		{
 			if (m_Sprite != null)
 				rectTransform.sizeDelta = m_Sprite.rect.size;
 		}
-	}
-
-	public class RawImage : MaskableGraphic
-	{
-		public Texture texture { get; set; }
 	}
 
 	[Serializable]
@@ -169,9 +144,7 @@ namespace UnityEngine.UI
 	[Serializable]
 	public struct SpriteState
 	{
-		public Sprite highlightedSprite { get; set; }
 		public Sprite pressedSprite { get; set; }
-		public Sprite disabledSprite { get; set; }
 	}
 
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
@@ -403,16 +376,6 @@ namespace UnityEngine.UI
 		}
 
 		public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
-		public bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
-
-		public void SetAllTogglesOff()
-		{
-			bool old = allowSwitchOff;
-			allowSwitchOff = true;
-			foreach (var t in m_Toggles.ToArray())
-				t.isOn = false;
-			allowSwitchOff = old;
-		}
 	}
 
 	public class InputField : Selectable
@@ -425,22 +388,17 @@ namespace UnityEngine.UI
 		}
 
 		[Serializable]
-		public class SubmitEvent : UnityEvent<string> { }
-
-		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] string m_Text = string.Empty;
 		[SerializeField] Text m_TextComponent;
 
-		public SubmitEvent onEndEdit = new SubmitEvent();
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 
 		public ContentType contentType { get; set; }
 		public int characterLimit { get; set; }
 		public Graphic placeholder { get; set; }
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
-		public bool isFocused { get; private set; }
 
 		public string text
 		{
@@ -459,19 +417,9 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public void ActivateInputField() { isFocused = true; }
-
 		public int caretPosition { get; set; }
 
 		public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
-
-		public void DeactivateInputField()
-		{
-			if (!isFocused)
-				return;
-			isFocused = false;
-			onEndEdit.Invoke(m_Text);
-		}
 	}
 
 	public class Slider : Selectable
@@ -499,12 +447,6 @@ namespace UnityEngine.UI
 				m_Value = v;
 				onValueChanged.Invoke(v);
 			}
-		}
-
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
-			set { this.value = Mathf.Lerp(minValue, maxValue, value); }
 		}
 	}
 
@@ -548,7 +490,6 @@ namespace UnityEngine.UI
 				captionText.text = options[m_Value].text;
 		}
 
-		public void ClearOptions() { options.Clear(); m_Value = 0; }
 		public void AddOptions(List<string> texts) { options.AddRange(texts.Select(t => new OptionData(t))); }
 		public void AddOptions(List<OptionData> data) { options.AddRange(data); }
 	}
@@ -557,13 +498,6 @@ namespace UnityEngine.UI
 	{
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
-
-		public enum MovementType
-		{
-			Unrestricted = 0,
-			Elastic = 1,
-			Clamped = 2
-		}
 
 		[SerializeField] RectTransform m_Content;
 		[SerializeField] RectTransform m_Viewport;
@@ -574,8 +508,6 @@ namespace UnityEngine.UI
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
-		public bool inertia { get; set; } = true;
-		public MovementType movementType { get; set; } = MovementType.Elastic;
 		public Vector2 velocity { get; set; }
 
 		RectTransform ViewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
@@ -621,8 +553,6 @@ namespace UnityEngine.UI
 			m_OnValueChanged.Invoke(normalizedPosition);
 		}
 
-		public void StopMovement() { velocity = Vector2.zero; }
-
 		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
 		public virtual void OnBeginDrag(PointerEventData eventData) { }
 
@@ -666,13 +596,11 @@ namespace UnityEngine.UI
 		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 		public Vector2 spacing { get; set; }
 		public Constraint constraint { get; set; }
-		public int constraintCount { get; set; } = 2;
 	}
 
 	public class CanvasScaler : UIBehaviour
 	{
 		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-		public float matchWidthOrHeight { get; set; }
 		public float scaleFactor { get; set; } = 1f;
 	}
 
@@ -684,7 +612,6 @@ namespace UnityEngine.UI
 		public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(m_Vertices); }
 		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Vertices[i]; }
 		public void SetUIVertex(UIVertex vertex, int i) { m_Vertices[i] = vertex; }
-		public void AddVert(UIVertex v) { m_Vertices.Add(v); }
 	}
 
 	public abstract class BaseMeshEffect : UIBehaviour

@@ -249,11 +249,12 @@ namespace WelriTra.Tests
 			DisplayEvents.CallInChildren<IShowEvent>(Find<RectTransform>("Debug Panel"));
 			Assert.Contains(Find<RectTransform>("Entries").GetComponentsInChildren<Text>(), t => t.text.StartsWith("[Warning] A warning for the console"));
 
-			var language = Find<Dropdown>("Language");
-			language.value = language.options.FindIndex(o => o.text == "French");
-			Assert.Equal("French", Localisation.Language);
+			// The switch goes from English to the next language; the dropdown to the one chosen.
 			Find<DebugOptions>("Debug Options").SwitchLanguage();
 			Assert.Equal("French", Localisation.Language);
+			var language = Find<Dropdown>("Language");
+			language.value = language.options.FindIndex(o => o.text == "German");
+			Assert.Equal("German", Localisation.Language);
 
 			using (var other = GameServer.Server.Start(FreePort()))
 			{

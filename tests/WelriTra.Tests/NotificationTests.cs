@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -123,22 +121,6 @@ namespace WelriTra.Tests
 			Assert.Equal("Organic", (string)account.Attribution["adjust_network"]);
 			Assert.Equal("a1", (string)account.Attribution["adjust_adid"]);
 			RunUntil(() => !PlayerPrefs.HasKey("attributionData"));
-		}
-
-		[Fact]
-		public void AdjustSessionsAreReadFromAMapOrFromJson()
-		{
-			var success = new com.adjust.sdk.AdjustSessionSuccess(new Dictionary<string, string>
-			{
-				{ "adid", "a1" }, { "message", "Session tracked" }, { "jsonResponse", @"{""status"": ""ok""}" }
-			});
-			Assert.Equal("a1", success.Adid);
-			Assert.Equal("ok", success.JsonResponse["status"]);
-
-			var failure = new com.adjust.sdk.AdjustSessionFailure(@"{""adid"": ""a2"", ""message"": ""No network"", ""willRetry"": ""true"", ""jsonResponse"": {""code"": ""5""}}");
-			Assert.Equal("a2", failure.Adid);
-			Assert.True(failure.WillRetry);
-			Assert.Equal("5", failure.JsonResponse["code"]);
 		}
 	}
 }

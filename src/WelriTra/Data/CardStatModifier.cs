@@ -1,4 +1,3 @@
-
 namespace WelriTra.Data {
    /// <summary>
    /// A stat modifier for the card instance
