@@ -26,6 +26,8 @@ namespace WelriTra.Tests
 			((IList)typeof(Loading).GetField("_prolematicWaiters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			typeof(Loading).GetField("_lastLoadedScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(Loading).GetField("OnSceneActivated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			// Requests that an earlier test's world left in flight.
+			ServerConnection.ServerRequests.Clear();
 		}
 
 		public virtual void Dispose()

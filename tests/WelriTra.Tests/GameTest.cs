@@ -39,7 +39,6 @@ namespace WelriTra.Tests
 			CampaignPanel.LastPlayedLevelId = -100;
 			Game.LastLevelId = -1000;
 			typeof(Game).GetField("_selectedOpponent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
-			ServerConnection.ServerRequests.Clear();
 			ServerConnection.LogoutAndStartNewLazy();
 			ServerConnection.SetMap(null);
 			Login.initialized = false;
