@@ -83,11 +83,11 @@ namespace Host
 			Set(screen, "_freeGemsAdPopups", Shop.NewFreeGemsAdPopup(displayer.transform));
 			NewRateMe(canvas, displayer.transform);
 			Tutorial.NewTutorialPlayer(canvas, (ButtonName.Settings, settingsButton), (ButtonName.MapPage, mapButton), (ButtonName.TeamPage, teamButton),
-				(ButtonName.ShopPage, shopButton), (ButtonName.PlayerPage, Button(bar, "Player Button")), (ButtonName.CrystaliseButton, Button(teamPage, "Crystallize Button")),
-				(ButtonName.TopGold, Button(bar, "TopGold")), (ButtonName.TopGems, Button(bar, "TopGems")), (ButtonName.TopCrystals, Button(bar, "TopCrystals")));
+				(ButtonName.ShopPage, shopButton), (ButtonName.PlayerPage, FindButton(bar, "Player Button")), (ButtonName.CrystaliseButton, FindButton(teamPage, "Crystallize Button")),
+				(ButtonName.TopGold, FindButton(bar, "TopGold")), (ButtonName.TopGems, FindButton(bar, "TopGems")), (ButtonName.TopCrystals, FindButton(bar, "TopCrystals")));
 		}
 
-		static Button Button(Component parent, string name)
+		static Button FindButton(Component parent, string name)
 		{
 			return parent.transform.Find(name).GetComponent<Button>();
 		}

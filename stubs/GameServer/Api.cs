@@ -104,12 +104,12 @@ namespace GameServer
 		public sealed class Battle
 		{
 			public int LevelId;
-			public int Waves;
 			public int WavesCompleted;
 			public int Gold;
 			/// <summary>The gold of each wave, and of the victory, as the level the client plays gives them.</summary>
 			public int[] WaveGold;
 			public int Reward;
+			public int Waves { get { return WaveGold.Length; } }
 			/// <summary>A duel's opponent; null for the other battles.</summary>
 			public JsonObject Opponent;
 		}
@@ -594,6 +594,11 @@ namespace GameServer
 			return map;
 		}
 
+		static int[] WavesGold(JsonNode level)
+		{
+			return level["waves"].AsArray().Select(w => Int(w, "goldReward")).ToArray();
+		}
+
 		/// <summary>
 		/// Whether the player has reached the level, by the map's rule (MapUtility, MapFactory): a
 		/// campaign opens once the first star of the one before is completed and, behind a
@@ -742,7 +747,7 @@ namespace GameServer
 				if (!Reached(account, levelId))
 					return Error("Level not reached");
 				stamina = Int(level, "stamina");
-				battle.WaveGold = level["waves"].AsArray().Select(w => Int(w, "goldReward")).ToArray();
+				battle.WaveGold = WavesGold(level);
 				battle.Reward = Int(level, "goldReward");
 			}
 			else if (levelId == -2)
@@ -766,7 +771,7 @@ namespace GameServer
 				if (battle.Opponent != null)
 				{
 					var level = PvpLevel(battle.Opponent);
-					battle.WaveGold = level["waves"].AsArray().Select(w => Int(w, "goldReward")).ToArray();
+					battle.WaveGold = WavesGold(level);
 					battle.Reward = Int(level, "goldReward");
 				}
 				else
@@ -798,7 +803,6 @@ namespace GameServer
 				token = _random.Next(1, int.MaxValue);
 			}
 			while (account.Battles.ContainsKey(token));
-			battle.Waves = battle.WaveGold.Length;
 			account.Battles[token] = battle;
 			return new JsonObject { ["levelToken"] = token };
 		}
