@@ -121,7 +121,7 @@ namespace GameServer
 			public string PasswordHash;
 			public string Email;
 			public bool Lazy;
-			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts, ExperienceLevel, PvpRank;
+			public int Gold, Gems, Crystals, Stamina, MaxStamina, Scouts, MaxScouts, ExperienceLevel, PvpRank, PvpRankRewarded;
 			public int SummonGoldCost, SummonGemsCost, MpVictoryGoldReward;
 			public DateTime StaminaTime = DateTime.UtcNow, ScoutsTime = DateTime.UtcNow, BlockchainizeRefill;
 			public readonly List<int> CompletedLevels = new List<int>();
@@ -143,10 +143,10 @@ namespace GameServer
 		/// <summary>The accounts, by user name.</summary>
 		public Dictionary<string, Account> Accounts { get; } = new Dictionary<string, Account>();
 
-		/// <summary>When set, every answer tells the client to use this API address instead.</summary>
+		/// <summary>When set, every request is answered with this API address to use instead, and nothing else.</summary>
 		public string RedirectTo { get; set; }
 
-		/// <summary>An account's request from a client older than this is answered UPDATE_APP.</summary>
+		/// <summary>A request from a client older than this is answered UPDATE_APP, but for the texts.</summary>
 		public double MinClientVersion { get; set; }
 
 		/// <summary>
@@ -163,12 +163,16 @@ namespace GameServer
 
 		public JsonObject Handle(string method, Dictionary<string, string> form)
 		{
+			// The address has moved: the game is only told where to.
+			if (RedirectTo != null)
+				return new JsonObject { ["data"] = new JsonObject { ["apiEndpointRedirection"] = RedirectTo } };
 			Func<Dictionary<string, string>, Account, JsonObject> handler;
 			if (!_methods.TryGetValue(method, out handler))
 				return Error("Unknown method " + method);
 
+			// An older game is told to update, whatever it asks but the texts that tell the player so.
 			double version;
-			if (!_withoutCredentials.Contains(method) && double.TryParse(Param(form, "client_version"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out version)
+			if (method != "get_all_localised_text" && double.TryParse(Param(form, "client_version"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out version)
 			    && version < MinClientVersion)
 				return Error("UPDATE_APP");
 
@@ -190,12 +194,7 @@ namespace GameServer
 
 			JsonObject answer = handler(form, account);
 			if (!answer.ContainsKey("error"))
-			{
-				var data = new JsonObject { ["serverStatus"] = _world["serverStatus"].DeepClone() };
-				if (RedirectTo != null)
-					data["apiEndpointRedirection"] = RedirectTo;
-				answer["data"] = data;
-			}
+				answer["data"] = new JsonObject { ["serverStatus"] = _world["serverStatus"].DeepClone() };
 			return answer;
 		}
 
@@ -380,7 +379,8 @@ namespace GameServer
 			if (rank != account.PvpRank)
 			{
 				var rewards = new JsonArray();
-				for (int r = account.PvpRank; r < rank; r++)
+				// Each rank's card is given once, the first time the rank is reached.
+				for (; account.PvpRankRewarded < rank; account.PvpRankRewarded++)
 					foreach (var reward in Grant(account, (string)_world["pvpRankReward"]["type"], Int(_world["pvpRankReward"], "value")).ToList())
 						rewards.Add(reward);
 				claims.Add(new JsonObject { ["achievement"] = "pvpExperienceAchievement", ["levelPassed"] = rank, ["lostRank"] = rank < account.PvpRank, ["rewards"] = rewards });
@@ -406,8 +406,9 @@ namespace GameServer
 			return new JsonObject
 			{
 				["collection"] = new JsonArray(account.Collection.Select(c => (JsonNode)OwnedCardJson(c)).ToArray()),
-				["deck"] = new JsonArray(account.Deck.Select(id => account.Collection.FirstOrDefault(c => c.Id == id)).Where(c => c != null)
-				                                    .Select(c => (JsonNode)OwnedCardJson(c)).ToArray())
+				// One entry per team slot, an empty object for an empty slot.
+				["deck"] = new JsonArray(account.Deck.Select(id => account.Collection.FirstOrDefault(c => c.Id == id))
+				                                    .Select(c => (JsonNode)(c == null ? new JsonObject() : OwnedCardJson(c))).ToArray())
 			};
 		}
 
@@ -1044,6 +1045,9 @@ namespace GameServer
 		JsonObject ViewedAd(Dictionary<string, string> form, Account account)
 		{
 			account.Add("ads:" + Param(form, "ad_user_action"), 1);
+			// An offer the player answered is not made again.
+			if (new[] { "Viewed", "Canceled", "Refused" }.Contains(Param(form, "ad_user_action")))
+				account.DisplayAd = false;
 			var rewards = Param(form, "ad_user_action") == "Viewed" ? GrantOffer(account, Offer("Ad Reward")) : new JsonArray();
 			return WithPlayer(new JsonObject { ["rewards"] = rewards }, account);
 		}

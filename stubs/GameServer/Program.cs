@@ -16,7 +16,7 @@ namespace GameServer
 				if (args[i] == "--port" && i + 1 < args.Length)
 					port = int.Parse(args[++i]);
 				else if (args[i] == "--redirect" && i + 1 < args.Length)
-					redirect = args[++i];
+					redirect = args[++i].EndsWith("/") ? args[i] : args[i] + "/";
 				else if (args[i] == "--client-version" && i + 1 < args.Length)
 					clientVersion = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
 				else

@@ -312,7 +312,14 @@ namespace WelriTra.Tests
 			StartGame("Main");
 
 			RunUntil(() => account.Deck[0] == star.Id);
+			// The player opens the third level from the map: the team keeps the card.
+			var factory = Object.FindObjectOfType<MapFactory>();
+			RunUntil(() => factory.MapPoints.Length > 0);
+			Click(factory.MapPoints[0].Button);
+			RunUntil(() => Find<Text>("storyTitle") != null && Find<Text>("storyTitle").text == "The Imp Nest");
+			Run(30);
 			var team = ServerConnection.PlayerCollection.TeamCards;
+			Assert.Equal(star.Id, account.Deck[0]);
 			Assert.Equal(Data.Spell.SpellName.Freeze, team[0].CardLevel.Spell.Name);
 			// The team had no spell before.
 			Assert.All(team.Skip(1).Where(c => c != null), c => Assert.Null(c.CardLevel.Spell));
@@ -366,7 +373,7 @@ namespace WelriTra.Tests
 			var account = StartAsPlayer(1, 2, 3, 4, 5);
 			// Of the first duel rank.
 			account.Add("pvpPoints", 50);
-			account.PvpRank = 1;
+			account.PvpRank = account.PvpRankRewarded = 1;
 			Run(1);
 			Assert.True(Find<Button>("Raid Button").gameObject.activeInHierarchy);
 			Click(Find<Button>("Raid Button"));
@@ -422,6 +429,13 @@ namespace WelriTra.Tests
 			MainScreen.Instance.ShowPageByName("Multiplayer Page");
 			RunUntil(() => Find<RectTransform>("Scout Timer").GetComponentInChildren<Text>().text.StartsWith("02:59:"));
 			Assert.Equal("2/3", Find<RectTransform>("Scout Counter").GetComponentInChildren<Text>().text);
+
+			// The first rank won back brings no second card.
+			int cards = account.Collection.Count;
+			account.Add("pvpPoints", 10);
+			ServerConnection.RefreshPlayerInfo();
+			RunUntil(() => account.PvpRank == 1);
+			Assert.Equal(cards, account.Collection.Count);
 		}
 
 		[Fact]

@@ -114,8 +114,16 @@ namespace WelriTra.Tests
 			Assert.False(PopupDisplayer.Instance.IsDisplayingPopup);
 			Assert.Equal(1, account.Count("ads:Viewed"));
 			Assert.Equal(0, account.Count("ads:Refused"));
+			// The offer answered, it is not made again.
+			FyberService.Instance.RequestAd(null);
+			Open("Main");
+			Run(30);
+			Assert.False(PopupDisplayer.Instance.CurrentPopup is FreeGemsAdPopup);
 
-			// The next ad is closed before its end: no gems.
+			// The next offer's ad is closed before its end: no gems.
+			account.DisplayAd = true;
+			ServerConnection.RefreshPlayerInfo();
+			RunUntil(() => ServerConnection.PlayerInfo.DisplayAd);
 			FyberService.Instance.RequestAd(null);
 			Open("Main");
 			RunUntil(() => PopupDisplayer.Instance != null && PopupDisplayer.Instance.CurrentPopup is FreeGemsAdPopup);

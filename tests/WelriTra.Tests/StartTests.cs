@@ -175,20 +175,26 @@ namespace WelriTra.Tests
 		[Fact]
 		public void ServerStatusIsReadFromAnswersAndARedirectionRestartsOnTheNewServer()
 		{
-			StartGame("Play");
-			Assert.Equal("stand-in", ServerConnection.ServerStatus.InstanceName);
-
-			// The battle has started: no answer of the start is left to come after the redirection's.
-			RunUntil(() => Game.Instance.CurrentPlayArea != null && ServerConnection.ServerRequests.Count == 0);
 			using (var other = GameServer.Server.Start(FreePort()))
 			{
+				// The address has moved: the new player is made on the new server, the old one keeps no account.
 				Server.Api.RedirectTo = other.Url;
+				StartGame("Play");
+				Assert.Equal(other.Url, ServerConnection.ApiPath);
+				Assert.Empty(Server.Api.Accounts);
+				var guest = Assert.Single(other.Api.Accounts.Values);
+				Assert.Equal(guest.Username, ServerConnection.EmailOrUsername);
+				Assert.Equal("stand-in", ServerConnection.ServerStatus.InstanceName);
+
+				// Asked at the old address again, the game starts again on the new one, which knows the guest.
+				RunUntil(() => Game.Instance.CurrentPlayArea != null && ServerConnection.ServerRequests.Count == 0);
+				ServerConnection.ApiPath = Server.Url;
 				ServerConnection.RefreshPlayerInfo();
 				RunUntil(() => ServerConnection.ApiPath == other.Url);
 				Assert.Null(ServerConnection.PlayerInfo);
 				RunUntil(() => Loading.CurrentScene == "Start");
-				// The saved guest is unknown to the new server, which refuses it.
-				RunUntil(() => Find<RectTransform>("Error Panel").gameObject.activeSelf);
+				RunUntil(() => Loading.CurrentScene == "Play" && ServerConnection.PlayerInfo != null);
+				Assert.Same(guest, Assert.Single(other.Api.Accounts.Values));
 			}
 		}
 
