@@ -74,6 +74,7 @@ namespace Host
 			Set(panel, "_speed", NewStatSlot("Speed", graphic));
 			Set(panel, "_rarity", NewRaritySlot(graphic));
 			Set(panel, "_crystalliseValueText", NewText("Crystallise Value", graphic));
+			Set(panel, "_flag", NewImage("Flag", graphic));
 			Set(panel, "_selectedFrame", NewUI("Selected Frame", root));
 			Set(panel, "_crystalliseFrame", NewUI("Crystallise Frame", root));
 			return panel;

@@ -31,9 +31,14 @@ namespace Host
 			var subPages = new[] { playerPage, leaderboard, evolutionPage, multiplayerPage, infinityPage };
 			foreach (var page in mainPages.Concat(subPages))
 				page.gameObject.AddComponent<ShowHidePageEventReciever>();
-			// The sub pages wait above the screen, where they drop from.
+			// The sub pages wait above the screen, where they drop from, and go back to their main page.
 			foreach (var page in subPages)
+			{
 				page.anchoredPosition = new Vector2(0f, 2559f);
+				Cards.NewButton("Back Button", page, screen, "BackToCurrentMainPage");
+			}
+			// A blank placeholder of the tools shown with the debug options' "Show Debug UIs".
+			NewUI("Debug UI", canvas).gameObject.AddComponent<DebugUiElement>();
 
 			var evolution = Cards.NewEvolutionScreen(evolutionPage);
 			((UnityEngine.Events.UnityEvent)Get(evolutionPage.GetComponent<ShowHidePageEventReciever>(), "_onShowPage")).AddPersistentListener(evolution, "Show");
@@ -102,6 +107,10 @@ namespace Host
 			rateMe.playStoreAppBundleId = Application.identifier;
 			rateMe.askForCampaigns = new[] { 1, 2, 3 };
 			rateMe.rateMePopup = Popups.NewDialogPopup("Rate Me Popup", displayer);
+			Label(rateMe.rateMePopup.transform.Find("Title"), "Rate the game");
+			Label(rateMe.rateMePopup.transform.Find("Message"), "Congratulations! Would you help us by rating the game?");
+			Label(rateMe.rateMePopup.transform.Find("okButton/Text"), "Rate");
+			Label(rateMe.rateMePopup.transform.Find("cancelButton/Text"), "Later");
 			foreach (var button in rateMe.rateMePopup.GetComponentsInChildren<Button>(true))
 				button.onClick.AddPersistentListener(rateMe.rateMePopup, "Close");
 		}
@@ -219,7 +228,7 @@ namespace Host
 			Set(options, "newPath", pathText);
 			var changePath = NewUI("Change Path", panel).gameObject.AddComponent<Button>();
 			changePath.onClick.AddPersistentListener(options, "ChangePath");
-			foreach (var action in new[] { "LogOut", "ClearCache", "DebugText", "SwitchLanguage", "TestListNotification", "NotificationSpamTest", "ReplayLastGame" })
+			foreach (var action in new[] { "LogOut", "ClearCache", "DebugText", "SwitchLanguage", "TestListNotification", "NotificationSpamTest", "ReplayLastGame", "Close" })
 				NewUI(action + " Button", panel).gameObject.AddComponent<Button>().onClick.AddPersistentListener(options, action);
 			var switchLanguage = panel.Find("SwitchLanguage Button").gameObject;
 			switchLanguage.SetActive(false);

@@ -20,10 +20,12 @@ namespace Host
 			viewport.sizeDelta = new Vector2(1080f, 1920f);
 			scroll.viewport = viewport;
 			var content = NewUI("Content", viewport);
-			content.sizeDelta = new Vector2(1080f, 3000f);
+			content.sizeDelta = new Vector2(1080f, 5200f);
 			scroll.content = content;
 
+			// The campaigns' pins stand at their heights above the bottom of the map.
 			var factory = NewUI("Map", content).gameObject.AddComponent<MapFactory>();
+			factory.GetComponent<RectTransform>().anchorMin = factory.GetComponent<RectTransform>().anchorMax = new Vector2(0.5f, 0f);
 			factory.gameObject.AddComponent<AudioSource>();
 			Set(factory, "_mapPointPrefab", NewMapPoint());
 			Set(factory, "_pointsPrefab", Engine.NewPrefab("Path Point").AddComponent<RectTransform>().gameObject);

@@ -46,8 +46,9 @@ namespace Host
 			var askRoot = Popups.NewPopupRoot("Notification Permission Popup", displayer.transform);
 			var ask = askRoot.gameObject.AddComponent<NotifPermissionPopup>();
 			Set(ask, "_notifSettingsPopup", settings);
-			NewButton("Yes Button", askRoot, ask, "OpenSettingsInfos");
-			NewButton("No Button", askRoot, ask, "OpenCloseInfos");
+			Label(NewUI("Message", askRoot), "Do you want to be told when your stamina is full and your scouts are back?");
+			Localise(NewButton("Yes Button", askRoot, ask, "OpenSettingsInfos").transform.Find("Text"), "std_yes");
+			Localise(NewButton("No Button", askRoot, ask, "OpenCloseInfos").transform.Find("Text"), "std_no");
 			Set(displayer, "_notifPermissionPopup", ask);
 			return settings;
 		}
@@ -58,8 +59,10 @@ namespace Host
 			var menu = Popups.NewPopupRoot("Link Wallet Menu Popup", null);
 			var menuPopup = menu.gameObject.AddComponent<LinkWalletMenuPopup>();
 			Set(menuPopup, "_bookOfOrbGroup", NewUI("Book Of Orbs", menu).gameObject);
-			Set(menuPopup, "_bookOfOrbButton", NewButton("Book Of Orbs Button", menu, menuPopup, "LinkToBoo"));
-			NewButton("Indiesquare Button", menu, menuPopup, "LinkToIndis");
+			var bookOfOrbs = NewButton("Book Of Orbs Button", menu, menuPopup, "LinkToBoo");
+			Label(bookOfOrbs.transform.Find("Text"), "Book of Orbs");
+			Set(menuPopup, "_bookOfOrbButton", bookOfOrbs);
+			Label(NewButton("Indiesquare Button", menu, menuPopup, "LinkToIndis").transform.Find("Text"), "IndieSquare Wallet");
 			Popups.NewCloseButton(menuPopup);
 			Set(displayer, "_linkWalletMenuPopup", menuPopup);
 

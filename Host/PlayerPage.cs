@@ -122,6 +122,7 @@ namespace Host
 			var root = Popups.NewPopupRoot("Quest Popup", null);
 			var quest = NewQuestPanel(root);
 			Popups.NewCloseButton(quest);
+			quest.ClaimButton.onClick.AddPersistentListener(quest, "Close");
 			return quest;
 		}
 

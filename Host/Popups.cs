@@ -20,6 +20,8 @@ namespace Host
 			Set(displayer, "_connectionErrorPopup", NewConnexionIssuePopup());
 			Set(displayer, "_dialogPopopPrefab", NewDialogPopup("Dialog Popup", null));
 			var quit = NewDialogPopup("Quit Popup", parent);
+			Label(quit.transform.Find("Title"), "Quit");
+			Label(quit.transform.Find("Message"), "Do you want to quit the game?");
 			Localise(quit.transform.Find("okButton/Text"), "std_ok");
 			Localise(quit.transform.Find("cancelButton/Text"), "std_cancel");
 			((Button)Get(quit, "_okButton")).onClick.AddPersistentListener(parent.GetComponentsInParent<HelperEventMethods>(true)[0], "QuitApplication");

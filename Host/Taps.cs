@@ -1,11 +1,12 @@
 // The player's finger, a plain stand-in for the touch screen and the device's keys: each line of the
 // standard input is a tap on the object of that name (or path, "Parent/Child", or "Name#N/Child" for
 // the Nth object of that name), sent as the event system sends a click once the object is on screen;
-// "Field=text" types the text into that input field, as the on-screen keyboard does; "back" presses
-// the device's back key; "pause" and "resume" leave the game and come back to it; "wait N" waits N
-// frames.
+// "Field=text" types the text into that input field, as the on-screen keyboard does, leaves a slider
+// at that value, as a drag does, or picks the dropdown's option of that text; "back" presses the
+// device's back key; "pause" and "resume" leave the game and come back to it; "wait N" waits N frames.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -22,6 +23,8 @@ namespace Host
 		readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
 		string _tap;
 		int _frames;
+		/// <summary>The tap's object, when it was on screen before the last frame.</summary>
+		GameObject _shown;
 
 		public Taps()
 		{
@@ -63,14 +66,17 @@ namespace Host
 				}
 				_tap = line;
 				_frames = 0;
+				_shown = null;
 			}
 			int equals = _tap.IndexOf('=');
 			var target = Find(equals < 0 ? _tap : _tap.Substring(0, equals));
-			var field = target == null || equals < 0 ? null : target.GetComponent<InputField>();
-			if (field != null)
+			// A finger reaches what was already on screen a frame ago, its components started.
+			var shown = _shown;
+			_shown = target != null && OnScreen(target.transform) ? target : null;
+			if (_shown == null || _shown != shown)
+				target = null;
+			if (target != null && equals >= 0 && Set(target, _tap.Substring(0, equals), _tap.Substring(equals + 1)))
 			{
-				Debug.Log("[Host] Type: " + _tap.Substring(0, equals));
-				field.text = _tap.Substring(equals + 1);
 				_tap = null;
 			}
 			else if (target != null && equals < 0 && EventSystem.current != null)
@@ -85,6 +91,48 @@ namespace Host
 				_tap = null;
 				_frames = 0;
 			}
+		}
+
+		/// <summary>Types into the input field, leaves the slider at the value or picks the dropdown's option of that text.</summary>
+		static bool Set(GameObject target, string name, string value)
+		{
+			var field = target.GetComponent<InputField>();
+			var slider = target.GetComponent<Slider>();
+			var dropdown = target.GetComponent<Dropdown>();
+			int option = dropdown == null ? -1 : dropdown.options.FindIndex(o => o.text == value);
+			if (field != null)
+				field.text = value;
+			else if (slider != null)
+				slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+			else if (option >= 0)
+				dropdown.value = option;
+			else
+				return false;
+			Debug.Log("[Host] " + (field != null ? "Type" : slider != null ? "Drag" : "Pick") + ": " + name);
+			return true;
+		}
+
+		/// <summary>
+		/// Whether a finger reaches the object: no UI object on its way up lies outside its parent, as
+		/// Main's pages slid away do; what lies in a scroll view's content is reached by scrolling there.
+		/// </summary>
+		static bool OnScreen(Transform target)
+		{
+			bool off = false;
+			for (var t = target; t.parent != null; t = t.parent)
+			{
+				var scroll = t.parent.GetComponentInParent<ScrollRect>();
+				var rect = t as RectTransform;
+				var parent = t.parent as RectTransform;
+				if (scroll != null && scroll.content == t)
+					off = false;
+				else if (rect != null && parent != null)
+				{
+					Vector2 min = (Vector2)rect.localPosition + rect.rect.min, max = (Vector2)rect.localPosition + rect.rect.max;
+					off |= min.x > parent.rect.xMax || max.x < parent.rect.xMin || min.y > parent.rect.yMax || max.y < parent.rect.yMin;
+				}
+			}
+			return !off;
 		}
 
 		/// <summary>The object on screen at that path; "Name#N" is the Nth object of that name.</summary>

@@ -21,7 +21,7 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public bool isPlaying { get { return m_Playing && !m_Paused; } }
+		public bool isPlaying { get { return m_Playing && !m_Paused && clip != null; } }
 
 		public void Play() { m_Playing = true; m_Paused = false; }
 		public void Stop() { m_Playing = false; m_Paused = false; }

@@ -353,8 +353,12 @@ namespace UnityEngine.UI
 		{
 			if (!IsActive() || !IsInteractable())
 				return;
+			// The last toggle on in its group stays on, and still reports it.
 			if (m_IsOn && m_Group != null && !m_Group.allowSwitchOff && m_Group.ActiveToggles().Count() <= 1)
+			{
+				onValueChanged.Invoke(true);
 				return;
+			}
 			isOn = !isOn;
 		}
 	}

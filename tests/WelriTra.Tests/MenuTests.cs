@@ -99,19 +99,39 @@ namespace WelriTra.Tests
 			}
 			new GameObject("Tutorial Manager").AddComponent<Tutorial.TutorialManager>();
 
-			Click(Find<Toggle>("Team Button"));
+			// The player's finger reaches no button of a sub page waiting above the screen, and taps
+			// what is on screen from the frame after it is found there.
+			var taps = new Host.Taps();
+			var lines = (System.Collections.Concurrent.ConcurrentQueue<string>)typeof(Host.Taps).GetField("_lines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(taps);
+			lines.Enqueue("Multiplayer Page/Duels Button");
+			lines.Enqueue("Team Button");
+			for (int i = 0; i <= 600; i++)
+			{
+				taps.Next();
+				Engine.RunFrame();
+			}
+			Assert.False(Find<PvpPopup>("Pvp Popup").gameObject.activeInHierarchy);
+			taps.Next();
+			Engine.RunFrame();
+			Assert.Empty(events);
+			taps.Next();
 			RunUntil(() => events.Contains("Map Page hidden"));
 			Assert.Equal("Team Page shown", events.First());
 			Assert.Equal("Team Page", screen.CurrentPage.name);
 			Assert.Equal(Vector2.zero, Find<RectTransform>("Team Page").anchoredPosition);
-			// One page's toggle is on, and tapping it again keeps it on.
+			events.Clear();
+			screen.ShowPageByName("Player Page");
+			RunUntil(() => events.Contains("Team Page hidden"));
+			Assert.Equal(Vector2.zero, Find<RectTransform>("Player Page").anchoredPosition);
+			// One page's toggle is on, and tapping it again from a sub page keeps it on and shows its page.
 			Click(Find<Toggle>("Team Button"));
+			RunUntil(() => events.Contains("Player Page hidden"));
+			Assert.Equal("Team Page", screen.CurrentPage.name);
 			Assert.Equal(new[] { "Team Button" }, Object.FindObjectsOfType<Toggle>().Where(t => t.isOn && t.group != null).Select(t => t.name));
 
 			events.Clear();
 			screen.ShowPageByName("Player Page");
 			RunUntil(() => events.Contains("Team Page hidden"));
-			Assert.Equal(Vector2.zero, Find<RectTransform>("Player Page").anchoredPosition);
 
 			// The back key goes from a sub page to its main page, then to the start page, where it
 			// asks to quit.
