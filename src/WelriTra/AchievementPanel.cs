@@ -174,12 +174,12 @@ namespace WelriTra
 				{
 					// Level fraction scaled to star count, less 0.2 so a tier shows a full star
 					// only once clearly passed. E.g. level 3 of 5 with 3 stars: 1.8-0.2=1.6, one
-					// full star, then sprite index round(0.6*sprite count).
+					// full star, then sprite index round(0.6*(sprite count-1)), the last being whole.
 					float f = (float)achievProgress.Level / (float)achievProgress.LevelMax * _stars.Length;
 					f -= 0.2f;
 					int i = Mathf.FloorToInt(Mathf.Max(0f, f));
 					// n can be negative only when f is negative, which skips the partial star.
-					int n = Mathf.RoundToInt((f - i) * _starSprites.Length);
+					int n = Mathf.RoundToInt((f - i) * (_starSprites.Length - 1));
 
 					int s;
 					for (s = 0; s < i; s++)

@@ -17,7 +17,6 @@ namespace com.adjust.sdk
 		public string campaign { get; set; }
 		public string adgroup { get; set; }
 		public string creative { get; set; }
-		public string clickLabel { get; set; }
 		public string adid { get; set; }
 	}
 

@@ -31,8 +31,6 @@ namespace PaperPlaneTools
 		public string Title { get; set; }
 		public string Message { get; set; }
 		public AlertButton PositiveButton { get; set; }
-		public AlertButton NeutralButton { get; set; }
-		public AlertButton NegativeButton { get; set; }
 	}
 
 	public class RateBoxStatistics
@@ -90,9 +88,7 @@ namespace PaperPlaneTools
 				{
 					Statistics.DialogIsRated = true;
 					Application.OpenURL(AppUrl);
-				}),
-				NeutralButton = new AlertButton(postponeButtonTitle, () => { }),
-				NegativeButton = rejectButtonTitle == null ? null : new AlertButton(rejectButtonTitle, () => { })
+				})
 			};
 			AlertAdapter.Show(alert);
 		}

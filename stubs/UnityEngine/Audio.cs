@@ -17,9 +17,6 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
-		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 		public bool isPlaying { get { return m_Playing && !m_Paused && clip != null; } }
 

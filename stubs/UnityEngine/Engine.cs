@@ -819,18 +819,6 @@ namespace UnityEngine
 			return op;
 		}
 
-		internal static AsyncOperation QueueUnload(SceneData scene)
-		{
-			var op = new AsyncOperation();
-			s_PendingSceneOps.Add(() =>
-			{
-				UnloadNow(scene);
-				op.Complete();
-				return true;
-			});
-			return op;
-		}
-
 		static void RunSceneOps()
 		{
 			var ops = s_PendingSceneOps.ToArray();
@@ -981,7 +969,6 @@ namespace UnityEngine
 		public bool isDone { get { return m_Done; } }
 		public float progress { get { return m_Done ? 1f : m_Progress; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
 
 		internal void Complete()

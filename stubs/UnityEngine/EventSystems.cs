@@ -67,10 +67,6 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		/// <summary>No pointer is over anything: there is no pointer.</summary>
-		public bool IsPointerOverGameObject() { return false; }
-		public bool IsPointerOverGameObject(int pointerId) { return false; }
-
 		protected override void OnEnable() { s_Systems.Add(this); }
 		protected override void OnDisable() { s_Systems.Remove(this); }
 	}
@@ -102,7 +98,6 @@ namespace UnityEngine.EventSystems
 		public Vector2 delta { get; set; }
 		public InputButton button { get; set; }
 		public int pointerId { get; set; }
-		public bool dragging { get; set; }
 	}
 
 	public static class ExecuteEvents

@@ -38,8 +38,6 @@ namespace UnityEngine.Events
 		}
 
 		protected void AddCall(Delegate call) { m_Calls.Add(call); }
-		protected void RemoveCall(Delegate call) { m_Calls.Remove(call); }
-
 		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		protected void InvokeCalls(params object[] args)
@@ -83,7 +81,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
-		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 		public void Invoke() { InvokeCalls(); }
 	}
 
@@ -91,7 +88,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0) { InvokeCalls(arg0); }
 	}
 
@@ -99,7 +95,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0, T1 arg1) { InvokeCalls(arg0, arg1); }
 	}
 }

@@ -67,7 +67,6 @@ namespace UnityEngine
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
 		public bool isKinematic { get; set; }
-		public bool simulated { get; set; } = true;
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 
 		/// <summary>A force changes the velocity as one physics step would (impulse: at once).</summary>
@@ -128,7 +127,6 @@ namespace UnityEngine
 	public struct ContactPoint2D
 	{
 		public Vector2 point { get; internal set; }
-		public Vector2 normal { get; internal set; }
 	}
 
 	/// <summary>What the physics engine hands to OnCollisionEnter2D; built by whoever calls the message.</summary>
@@ -148,7 +146,6 @@ namespace UnityEngine
 		public ContactPoint2D[] contacts { get; private set; }
 		public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	public class Collider : Component

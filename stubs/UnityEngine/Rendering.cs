@@ -370,10 +370,8 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
 
-		public string currentState { get; private set; }
-
-		public void Play(string stateName) { currentState = stateName; }
-		public void Play(string stateName, int layer, float normalizedTime = 0f) { currentState = stateName; }
+		public void Play(string stateName) { }
+		public void Play(string stateName, int layer, float normalizedTime = 0f) { }
 		public void SetBool(string name, bool value) { m_Bools[name] = value; }
 	}
 

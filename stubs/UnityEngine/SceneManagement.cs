@@ -83,9 +83,5 @@ namespace UnityEngine.SceneManagement
 
 		[Obsolete("Use SceneManager.UnloadSceneAsync.")]
 		public static bool UnloadScene(string sceneName) { return UnloadScene(GetSceneByName(sceneName)); }
-
-		public static AsyncOperation UnloadSceneAsync(Scene scene) { return Engine.QueueUnload(Engine.FindScene(scene.handle)); }
-
-		public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
 	}
 }

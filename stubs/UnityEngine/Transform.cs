@@ -14,7 +14,6 @@ namespace UnityEngine
 		[NonSerialized] internal Quaternion m_LocalRotation = Quaternion.identity;
 		[NonSerialized] internal Vector3 m_LocalScale = Vector3.one;
 
-		public bool hasChanged { get; set; }
 
 		#region Hierarchy
 
@@ -102,19 +101,19 @@ namespace UnityEngine
 		public Vector3 localPosition
 		{
 			get { return m_LocalPosition; }
-			set { m_LocalPosition = value; hasChanged = true; }
+			set { m_LocalPosition = value; }
 		}
 
 		public Quaternion localRotation
 		{
 			get { return m_LocalRotation; }
-			set { m_LocalRotation = value; hasChanged = true; }
+			set { m_LocalRotation = value; }
 		}
 
 		public Vector3 localScale
 		{
 			get { return m_LocalScale; }
-			set { m_LocalScale = value; hasChanged = true; }
+			set { m_LocalScale = value; }
 		}
 
 		public Vector3 localEulerAngles
@@ -174,8 +173,6 @@ namespace UnityEngine
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
 
-		public void Translate(Vector3 translation) { localPosition += m_LocalRotation * translation; }
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 		public void Rotate(Vector3 eulers) { localRotation = m_LocalRotation * Quaternion.Euler(eulers); }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 
@@ -242,28 +239,6 @@ namespace UnityEngine
 			{
 				Vector2 size = Vector2.Scale(ParentRect.size, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
 				return new Rect(-Vector2.Scale(m_Pivot, size), size);
-			}
-		}
-
-		public Vector2 offsetMin
-		{
-			get { return anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				m_SizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-			}
-		}
-
-		public Vector2 offsetMax
-		{
-			get { return anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMax;
-				m_SizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, m_Pivot);
 			}
 		}
 

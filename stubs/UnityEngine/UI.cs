@@ -15,7 +15,6 @@ namespace UnityEngine
 		public float alpha { get; set; } = 1f;
 		public bool interactable { get; set; } = true;
 		public bool blocksRaycasts { get; set; } = true;
-		public bool ignoreParentGroups { get; set; }
 	}
 
 	public enum RenderMode
@@ -31,7 +30,6 @@ namespace UnityEngine
 		public RenderMode renderMode { get; set; }
 		public bool overrideSorting { get; set; }
 		public int sortingOrder { get; set; }
-		public float scaleFactor { get; set; } = 1f;
 	}
 
 	public sealed class CanvasRenderer : Component
@@ -245,8 +243,6 @@ namespace UnityEngine.UI
 				{
 					if (!group.interactable)
 						return false;
-					if (group.ignoreParentGroups)
-						break;
 				}
 			}
 			return true;
@@ -384,13 +380,6 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public enum ContentType
-		{
-			Standard = 0,
-			Password = 7,
-			EmailAddress = 6
-		}
-
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
@@ -399,8 +388,6 @@ namespace UnityEngine.UI
 
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 
-		public ContentType contentType { get; set; }
-		public int characterLimit { get; set; }
 		public Graphic placeholder { get; set; }
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
 
@@ -410,20 +397,16 @@ namespace UnityEngine.UI
 			set
 			{
 				value = value ?? string.Empty;
-				if (characterLimit > 0 && value.Length > characterLimit)
-					value = value.Substring(0, characterLimit);
 				if (m_Text == value)
 					return;
 				m_Text = value;
 				if (m_TextComponent != null)
-					m_TextComponent.text = contentType == ContentType.Password ? new string('*', value.Length) : value;
+					m_TextComponent.text = value;
 				onValueChanged.Invoke(m_Text);
 			}
 		}
 
-		public int caretPosition { get; set; }
-
-		public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
+		public void MoveTextEnd(bool shift) { }
 	}
 
 	public class Slider : Selectable
@@ -471,7 +454,6 @@ namespace UnityEngine.UI
 		[SerializeField] int m_Value;
 		public DropdownEvent onValueChanged = new DropdownEvent();
 		public List<OptionData> options = new List<OptionData>();
-		public Text captionText { get; set; }
 
 		public int value
 		{
@@ -483,19 +465,9 @@ namespace UnityEngine.UI
 				if (m_Value == value)
 					return;
 				m_Value = value;
-				RefreshShownValue();
 				onValueChanged.Invoke(m_Value);
 			}
 		}
-
-		public void RefreshShownValue()
-		{
-			if (captionText != null && m_Value < options.Count)
-				captionText.text = options[m_Value].text;
-		}
-
-		public void AddOptions(List<string> texts) { options.AddRange(texts.Select(t => new OptionData(t))); }
-		public void AddOptions(List<OptionData> data) { options.AddRange(data); }
 	}
 
 	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -590,22 +562,13 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint
-		{
-			Flexible = 0,
-			FixedColumnCount = 1,
-			FixedRowCount = 2
-		}
-
 		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 		public Vector2 spacing { get; set; }
-		public Constraint constraint { get; set; }
 	}
 
 	public class CanvasScaler : UIBehaviour
 	{
 		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-		public float scaleFactor { get; set; } = 1f;
 	}
 
 	public class VertexHelper

@@ -44,6 +44,7 @@ namespace WelriTra.Tests
 			RunUntil(() => !info.gameObject.activeSelf);
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is AchievementInfoPopup);
 			Assert.Equal("Questing", PopupDisplayer.Instance.CurrentPopup.transform.Find("Popup Title").GetComponent<Text>().text);
+			Assert.Equal("Complete 1 more quest.", PopupDisplayer.Instance.CurrentPopup.transform.Find("Info").GetComponent<Text>().text);
 		}
 
 		[Fact]

@@ -54,8 +54,13 @@ namespace WelriTra.Tests
 		/// </summary>
 		static void PlayTurn(params Enemy[] targets)
 		{
+			Roll(Shoot(Vector2.up * 100f), targets);
+		}
+
+		/// <summary>The turn of a ball shot: it hits the enemies and rolls to a stop, then the enemies' balls come.</summary>
+		static void Roll(Projectile ball, params Enemy[] targets)
+		{
 			var game = Game.Instance;
-			var ball = Shoot(Vector2.up * 100f);
 			Hit(ball, targets);
 			// It rolls for a while, then stops.
 			Run(40);
@@ -371,6 +376,7 @@ namespace WelriTra.Tests
 		public void ADuelIsFoughtAgainstTheChosenOpponentAndTheRaidAfterItAgainstScoutedOnes()
 		{
 			var account = StartAsPlayer(1, 2, 3, 4, 5);
+			var rival = Server.Api.NewAccount("rival", "secret", false);
 			// Of the first duel rank.
 			account.Add("pvpPoints", 50);
 			account.PvpRank = account.PvpRankRewarded = 1;
@@ -380,11 +386,10 @@ namespace WelriTra.Tests
 			Click(Find<Button>("Duels Button"));
 			RunUntil(() => Find<PvpOpponentPanel>("Duel Opponent 0").gameObject.activeInHierarchy);
 			// The opponents are drawn from the data set's and the other players, never the player:
-			// here only two, and the third place tells about the scouts.
-			var duels = new[] { 0, 1 }.Select(i => Find<PvpOpponentPanel>("Duel Opponent " + i)).ToArray();
-			Assert.Equal(new[] { "Adventurer", "Aria" }, duels.Select(d => d.transform.Find("name").GetComponent<Text>().text).OrderBy(n => n));
-			Assert.False(Find<PvpOpponentPanel>("Duel Opponent 2").gameObject.activeSelf);
-			Assert.True(Find<RectTransform>("Scout Panel").gameObject.activeSelf);
+			// here three, so that no place is left to tell about the scouts.
+			var duels = new[] { 0, 1, 2 }.Select(i => Find<PvpOpponentPanel>("Duel Opponent " + i)).ToArray();
+			Assert.Equal(new[] { "Adventurer", "Aria", "rival" }, duels.Select(d => d.transform.Find("name").GetComponent<Text>().text).OrderBy(n => n));
+			Assert.False(Find<RectTransform>("Scout Panel").gameObject.activeSelf);
 			// The next rank brings a card.
 			Assert.Equal("1", Find<RewardDisplay>("Next Rewards").transform.Find("Value").GetComponent<Text>().text);
 
@@ -402,7 +407,9 @@ namespace WelriTra.Tests
 			RunUntil(() => Find<PvpPopup>("Pvp Popup").gameObject.activeInHierarchy);
 			Assert.Equal(3, account.Scouts);
 
-			// A raid spends a scout on one of the two scouted opponents, whose cards its waves hold.
+			// The other player's team is emptied: a player with no team is no opponent. A raid
+			// spends a scout on one of the two scouted opponents, whose cards its waves hold.
+			rival.Deck = new int[4];
 			Click(Find<PvpPopup>("Pvp Popup").transform.Find("Close Button"));
 			MainScreen.Instance.ShowPageByName("Multiplayer Page");
 			var raids = new[] { 1, 2 }.Select(i => Find<RectTransform>("Raid Opponent " + i)).ToArray();
@@ -480,22 +487,37 @@ namespace WelriTra.Tests
 		public void AReplayKeepsTheShotsThroughJsonAndShootsThemAgain()
 		{
 			PlayFromMain(1, 1, 2, 3, 4, 5);
-			PlayTurn(Game.Instance.LivingEnemies);
-			PlayTurn(Game.Instance.LivingEnemies);
-			LoseAndGoBack();
+			Win();
+			RunUntil(() => Find<Text>("Title").text == "Victory!");
+			Click(Find<Button>("Continue Button"));
+			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
 			var recorded = GameRecorder.LastReplay;
-			Assert.Equal(new[] { 90f, 90f }, recorded.StrokesAngles);
+			Assert.NotEmpty(recorded.StrokesAngles);
+			Assert.All(recorded.StrokesAngles, angle => Assert.Equal(90f, angle));
 
 			var replay = Data.Replay.FromJson(recorded.SerializeToJson());
 			Assert.Equal(1, replay.levelId);
 			Assert.Equal(recorded.StrokesAngles, replay.StrokesAngles);
 			Assert.Equal(recorded.Deck.Select(c => c.LevelUnid), replay.Deck.Select(c => c.LevelUnid));
 
-			// Played back from the debug options, the first shot leaves the cannon with no touch.
+			// Played back from the debug options, each shot leaves the cannon with no touch, to the
+			// same victory.
 			DebugOptions.UnlockDebugMode();
 			Click(Find<Button>("ReplayLastGame Button"));
-			RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && Game.Instance.CurrentPhase == Game.Phase.PlayerProjectiles);
-			Assert.Single(Game.Instance.ActiveProjectiles);
+			int shots = 0;
+			while (true)
+			{
+				RunUntil(() => Loading.CurrentScene == "Play" && Game.Instance != null && (Game.Instance.CurrentPhase == Game.Phase.PlayerProjectiles || Game.LastLevelWasWon));
+				if (Game.LastLevelWasWon)
+					break;
+				var ball = Assert.Single(Game.Instance.ActiveProjectiles);
+				shots++;
+				foreach (var enemy in Game.Instance.LivingEnemies)
+					enemy.TakeDamage(enemy.Health - 1);
+				Roll(ball, Game.Instance.LivingEnemies);
+			}
+			RunUntil(() => Find<Text>("Title").text == "Victory!");
+			Assert.Equal(recorded.StrokesAngles.Count, shots);
 		}
 	
 		[Fact]

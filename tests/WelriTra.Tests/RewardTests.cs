@@ -19,8 +19,12 @@ namespace WelriTra.Tests
 			var account = StartAsPlayer(1, 2, 3, 4, 5);
 			// Three battles won with a fire card since the menu opened: the fire quest is done.
 			account.Add("victories", 3);
+			// Seven stars of ten, claimed: a whole star and a second nearly whole, shown whole.
+			account.Add("stars", 7);
+			account.ClaimedLevels["mountainMinersAchievement"] = 7;
 			MainScreen.Instance.ShowPageByName("Player Page");
 			RunUntil(() => !Find<RectTransform>("Player Page").Find("Loading").gameObject.activeSelf);
+			RunUntil(() => Find<AchievementPanel>("MountainMiners").transform.Find("Stars/Star 1").GetComponent<Image>().sprite?.name == "Star part 2");
 			Assert.Equal("Fire day", TextOf("Quest 0", "Main Panel/Name").text);
 			Assert.Equal("Win 3 battles with a fire card.", TextOf("Quest 0", "Main Panel/Description").text);
 			Assert.Equal("3/3", TextOf("Quest 0", "Main Panel/Progress").text);

@@ -132,6 +132,10 @@ namespace WelriTra.Tests
 			Click(GameObject.Find("Ad/Close Button").transform);
 			RunUntil(() => account.Count("ads:Canceled") == 1);
 			Assert.Equal(50 + 5, account.Gems);
+			// Past the ad's end, nothing more is reported.
+			Run(360);
+			Assert.Equal(1, account.Count("ads:Canceled"));
+			Assert.Equal(1, account.Count("ads:Viewed"));
 		}
 	}
 }

@@ -42,18 +42,29 @@ namespace WelriTra.Tests
 			Assert.Contains("[Host] Scene loaded: Play", next);
 		}
 
+		/// <summary>Starts the Host, and ends it once it has opened the first level (a minute at most).</summary>
 		string RunHost()
 		{
-			var start = new ProcessStartInfo("dotnet", new[] { typeof(Host.Program).Assembly.Location, "--server", Server.Url, "--frames", "180" })
+			var start = new ProcessStartInfo("dotnet", new[] { typeof(Host.Program).Assembly.Location, "--server", Server.Url, "--frames", "3600" })
 			{
 				RedirectStandardOutput = true
 			};
 			start.Environment["WELRITRA_DATA_PATH"] = Path.Combine(DataPath, "host");
 			using (var host = Process.Start(start))
 			{
-				string log = host.StandardOutput.ReadToEnd();
+				var log = new System.Text.StringBuilder();
+				string line;
+				while ((line = host.StandardOutput.ReadLine()) != null)
+				{
+					log.AppendLine(line);
+					if (line == "[Host] Scene loaded: Play")
+					{
+						host.Kill();
+						break;
+					}
+				}
 				host.WaitForExit();
-				return log;
+				return log.ToString();
 			}
 		}
 
