@@ -24,8 +24,9 @@ namespace Host
 			scroll.content = content;
 
 			// The campaigns' pins stand at their heights above the bottom of the map.
-			var factory = NewUI("Map", content).gameObject.AddComponent<MapFactory>();
-			factory.GetComponent<RectTransform>().anchorMin = factory.GetComponent<RectTransform>().anchorMax = new Vector2(0.5f, 0f);
+			var map = NewUI("Map", content);
+			map.anchorMin = map.anchorMax = new Vector2(0.5f, 0f);
+			var factory = map.gameObject.AddComponent<MapFactory>();
 			factory.gameObject.AddComponent<AudioSource>();
 			Set(factory, "_mapPointPrefab", NewMapPoint());
 			Set(factory, "_pointsPrefab", Engine.NewPrefab("Path Point").AddComponent<RectTransform>().gameObject);
