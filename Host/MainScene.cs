@@ -23,6 +23,8 @@ namespace Host
 			var teamPage = NewPage("Team Page", canvas);
 			var shopPage = NewPage("Shop Page", canvas);
 			var mainPages = new[] { mapPage, teamPage, shopPage };
+			// The main pages but the start page wait beside the screen, on the right, where they slide in from.
+			teamPage.anchoredPosition = shopPage.anchoredPosition = new Vector2(1080.1f, 0f);
 			var leaderboard = NewPage("Leaderboard Page", canvas);
 			var evolutionPage = NewPage("Evolution Page", canvas);
 			var multiplayerPage = NewPage("Multiplayer Page", canvas);

@@ -26,6 +26,7 @@ namespace Host
 			// The campaigns' pins stand at their heights above the bottom of the map.
 			var map = NewUI("Map", content);
 			map.anchorMin = map.anchorMax = new Vector2(0.5f, 0f);
+			map.anchoredPosition = Vector2.zero;
 			var factory = map.gameObject.AddComponent<MapFactory>();
 			factory.gameObject.AddComponent<AudioSource>();
 			Set(factory, "_mapPointPrefab", NewMapPoint());

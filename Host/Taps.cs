@@ -100,10 +100,11 @@ namespace Host
 			var slider = target.GetComponent<Slider>();
 			var dropdown = target.GetComponent<Dropdown>();
 			int option = dropdown == null ? -1 : dropdown.options.FindIndex(o => o.text == value);
+			float number;
 			if (field != null)
 				field.text = value;
-			else if (slider != null)
-				slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+			else if (slider != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+				slider.value = number;
 			else if (option >= 0)
 				dropdown.value = option;
 			else

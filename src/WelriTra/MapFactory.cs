@@ -53,10 +53,11 @@ namespace WelriTra
 			var pathTransform = pathRoot.transform;
 			pathTransform.SetParent(this.transform, false);
 
-			_mapRoot = new GameObject("Levels").transform;
-			var rootRect = _mapRoot.gameObject.AddComponent<RectTransform>();
+			var levelsRoot = new GameObject("Levels");
+			var rootRect = levelsRoot.AddComponent<RectTransform>();
 			rootRect.anchorMin = new Vector2(0f, 0f);
 			rootRect.anchorMax = new Vector2(1f, 0f);
+			_mapRoot = levelsRoot.transform;
 			_mapRoot.SetParent(this.transform, false);
 
 			// A campaign's stars are earned in order: a star counts only if every star before it

@@ -100,18 +100,22 @@ namespace WelriTra.Tests
 			}
 			new GameObject("Tutorial Manager").AddComponent<Tutorial.TutorialManager>();
 
-			// The player's finger reaches no button of a sub page waiting above the screen, and taps
-			// what is on screen from the frame after it is found there.
+			// The player's finger reaches no button of a sub page waiting above the screen, nor of a
+			// main page never shown beside it, and taps what is on screen from the frame after it is
+			// found there.
+			int gold = ServerConnection.PlayerInfo.Gold;
 			var taps = new Host.Taps();
 			var lines = (System.Collections.Concurrent.ConcurrentQueue<string>)typeof(Host.Taps).GetField("_lines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(taps);
 			lines.Enqueue("Multiplayer Page/Duels Button");
+			lines.Enqueue("Gold Summon Button");
 			lines.Enqueue("Team Button");
-			for (int i = 0; i <= 600; i++)
+			for (int i = 0; i <= 1201; i++)
 			{
 				taps.Next();
 				Engine.RunFrame();
 			}
 			Assert.False(Find<PvpPopup>("Pvp Popup").gameObject.activeInHierarchy);
+			Assert.Equal(gold, ServerConnection.PlayerInfo.Gold);
 			taps.Next();
 			Engine.RunFrame();
 			Assert.Empty(events);

@@ -165,6 +165,7 @@ namespace WelriTra.Tests
 			// The second campaign needs two stars: its pin is the last, behind a roadblock.
 			var pins = factory.MapPoints;
 			Assert.Equal(2, pins.Length);
+			Assert.All(pins, p => Assert.Same(factory.transform, p.transform.parent?.parent));
 			var stars = pins[0].transform.Find("Stars");
 			Assert.True(stars.GetChild(0).gameObject.activeSelf);
 			Assert.False(stars.GetChild(1).gameObject.activeSelf);
