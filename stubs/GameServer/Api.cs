@@ -949,9 +949,9 @@ namespace GameServer
 
 		/// <summary>
 		/// Credits a reward of the given type and returns what the client is shown of it. Cards are
-		/// drawn at random.
+		/// drawn at random, unless the card's level is given.
 		/// </summary>
-		IEnumerable<JsonObject> Grant(Account account, string type, int quantity)
+		IEnumerable<JsonObject> Grant(Account account, string type, int quantity, int cardLevel = 0)
 		{
 			switch (type)
 			{
@@ -973,7 +973,7 @@ namespace GameServer
 				case "CARD":
 					for (int i = 0; i < quantity; i++)
 					{
-						var card = GiveCard(account, RandomCardLevel());
+						var card = GiveCard(account, cardLevel > 0 ? cardLevel : RandomCardLevel());
 						var level = _cardLevelByUnid[card.LevelUnid];
 						yield return new JsonObject { ["type"] = "CARD", ["value"] = card.LevelUnid, ["ownedCardId"] = card.Id, ["card_type"] = (string)level.Item1["rarity"] };
 					}
@@ -991,7 +991,7 @@ namespace GameServer
 		{
 			var rewards = new JsonArray();
 			foreach (var gain in offer["gains"].AsArray())
-				foreach (var reward in Grant(account, (string)gain["type"], Int(gain, "quantity")).ToList())
+				foreach (var reward in Grant(account, (string)gain["type"], Int(gain, "quantity"), Int(gain, "cardLevel")).ToList())
 					rewards.Add(reward);
 			return rewards;
 		}

@@ -837,8 +837,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static bool HasScene(string name) { return s_SceneBuilders.ContainsKey(name); }
-
 		static void LoadNow(string name, LoadSceneMode mode)
 		{
 			if (!s_SceneBuilders.TryGetValue(name, out var build))

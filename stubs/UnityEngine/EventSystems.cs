@@ -97,7 +97,6 @@ namespace UnityEngine.EventSystems
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 		public InputButton button { get; set; }
-		public int pointerId { get; set; }
 	}
 
 	public static class ExecuteEvents

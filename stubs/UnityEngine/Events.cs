@@ -38,6 +38,7 @@ namespace UnityEngine.Events
 		}
 
 		protected void AddCall(Delegate call) { m_Calls.Add(call); }
+
 		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		protected void InvokeCalls(params object[] args)

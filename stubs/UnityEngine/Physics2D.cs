@@ -85,7 +85,6 @@ namespace UnityEngine
 	{
 		public bool isTrigger { get; set; }
 		public Vector2 offset { get; set; }
-		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
 		internal Vector2 WorldCenter { get { return transform.TransformPoint(offset); } }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
 		[NonSerialized] internal Quaternion m_LocalRotation = Quaternion.identity;
 		[NonSerialized] internal Vector3 m_LocalScale = Vector3.one;
 
-
 		#region Hierarchy
 
 		public Transform parent

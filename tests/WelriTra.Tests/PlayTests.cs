@@ -306,29 +306,45 @@ namespace WelriTra.Tests
 		}
 	
 		[Fact]
-		public void TheFirstStarsCardBringsTheTutorialsSpellToTheTeamForTheThirdLevel()
+		public void TheTutorialsOfferPutsItsSpellCardInTheFirstSlotForTheThirdLevel()
 		{
-			// A new player has won the first two levels and the first star's card.
+			// A new player has won the first two levels and left the second at once: the game
+			// knows only the data set's team, not the star's card.
 			var account = Server.Api.NewAccount("player", "password", true);
 			account.CompletedLevels.AddRange(new[] { 1, 2 });
-			var star = Server.Api.GiveCard(account, 1071);
+			account.ClaimedLevels["completeFirstTwoLevelsAchievement"] = 1;
 			account.TutorialProgression = new System.Text.Json.Nodes.JsonObject { ["initilized"] = true, ["introComplete"] = true, ["viewCardComplete"] = true };
 			ServerConnection.EmailOrUsername = "player";
 			ServerConnection.Password = "password";
 			StartGame("Main");
+			var tutorial = Object.FindObjectOfType<Tutorial.TutorialPlayer>();
+			void TapStep(Tutorial.TutorialSequence sequence)
+			{
+				RunUntil(() => Tutorial.TutorialManager.CurrentSequence == sequence && tutorial.CurrentStep != null);
+				Click(tutorial.transform.Find("Background"));
+			}
 
-			RunUntil(() => account.Deck[0] == star.Id);
-			// The player opens the third level from the map: the team keeps the card.
+			// The tutorial leads to the shop, where the player buys its offer, and back to the map.
+			TapStep(Tutorial.TutorialSequence.MapOpenShop);
+			Click(Find<Toggle>("Shop Button"));
+			Click(Find<Button>("Cards Button"));
+			TapStep(Tutorial.TutorialSequence.ShopBuyCard);
+			Click(ShopPanel.tutorialOfferSlot.buyButton);
+			RunUntil(() => account.Collection.Count == 3 && Find<RectTransform>("Summon Popup").gameObject.activeInHierarchy);
+			Click(Find<RectTransform>("Summon Popup").Find("Close Button"));
+			TapStep(Tutorial.TutorialSequence.ShopOpenMap);
+			Click(Find<Toggle>("Map Button"));
+			TapStep(Tutorial.TutorialSequence.MapGoToCamp1Lvl3);
+
+			// The third level's panel: the offer's card, Frost Wisp and its spell, leads the team.
 			var factory = Object.FindObjectOfType<MapFactory>();
-			RunUntil(() => factory.MapPoints.Length > 0);
 			Click(factory.MapPoints[0].Button);
 			RunUntil(() => Find<Text>("storyTitle") != null && Find<Text>("storyTitle").text == "The Imp Nest");
 			Run(30);
-			var team = ServerConnection.PlayerCollection.TeamCards;
-			Assert.Equal(star.Id, account.Deck[0]);
-			Assert.Equal(Data.Spell.SpellName.Freeze, team[0].CardLevel.Spell.Name);
-			// The team had no spell before.
-			Assert.All(team.Skip(1).Where(c => c != null), c => Assert.Null(c.CardLevel.Spell));
+			var first = ServerConnection.PlayerCollection.TeamCards[0];
+			Assert.Equal(1071, first.LevelUnid);
+			RunUntil(() => account.Deck[0] == first.InstanceId);
+			Assert.Equal(Data.Spell.SpellName.Freeze, first.CardLevel.Spell.Name);
 		}
 
 		[Fact]

@@ -216,6 +216,8 @@ namespace WelriTra.Tests
 			Host.Program.Start(Server.Url);
 			RunUntil(() => Find<Text>("Error Message") != null && Find<Text>("Error Message").text == "A new version of the game is available. Please update it.");
 			Assert.Equal("Update", Find<Button>("Retry Button").GetComponentInChildren<Text>().text);
+			// The server registered no guest: its registration was answered with the update too.
+			Assert.Empty(Server.Api.Accounts);
 		}
 
 		[Fact]
