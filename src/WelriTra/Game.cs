@@ -321,6 +321,9 @@ namespace WelriTra {
                 ServerConnection.GetLevel(level.Id, (loadedLevel) => {
                     _levelToPlay = loadedLevel;
                     waiter.Complete();
+                    if (loadedLevel == null) {
+                        Loading.LoadScene("Main");
+                    }
                 });
             }
             CampaignPanel.LastPlayedLevelId = level.Id;

@@ -39,7 +39,7 @@ namespace WelriTra
 		public const string ListNotifications = "list_notifications";
 		public const string ConsumeNotification = "consume_notification";
 		public const string ListScheduledNotifications = "list_scheduled_notifications";
-		public const string GetMapList = "map_list ";
+		public const string GetMapList = "map_list";
 		public const string AdjustAttributionChanged = "adjust_attribution_changed";
 	}
 }

@@ -51,7 +51,7 @@ namespace WelriTra
 			// A copy, so the caller's dictionary does not keep the credentials of this moment.
 			parameters = parameters == null ? new Dictionary <string, object> () : new Dictionary <string, object> (parameters);
 			
-			if (!parameters.ContainsKey ("username")) {
+			if (!parameters.ContainsKey ("username") && !parameters.ContainsKey ("password")) {
 				parameters.Add ("username", ServerConnection.EmailOrUsername);
 				parameters.Add ("password", ServerConnection.Password);
 			}

@@ -575,6 +575,7 @@ namespace WelriTra
                 },
                 (string errorMsg) =>
                 {
+                    successCallback(null);
                 }
             )); 
         }
@@ -596,6 +597,7 @@ namespace WelriTra
                 },
                 (string errorMsg) =>
                 {
+                    callback(null);
                 }
             ));
         }
@@ -1823,7 +1825,7 @@ namespace WelriTra
             }
 
             WWW request = CreateRequest(requestArgs);
-            while (!request.isDone)
+            while (request != null && !request.isDone)
             {
                 yield return null;
             }
@@ -1832,7 +1834,11 @@ namespace WelriTra
 
             string errorMsg = null;
             Dictionary<string, object> jsonDict = null;
-            if(request.error != null && request.error != string.Empty)
+            if(request == null)
+            {
+                errorMsg = "Not logged in";
+            }
+            else if(request.error != null && request.error != string.Empty)
             {
                 errorMsg = request.error;
 

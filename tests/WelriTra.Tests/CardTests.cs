@@ -69,6 +69,14 @@ namespace WelriTra.Tests
 			Assert.Equal(4, _account.Collection.Count);
 			Assert.Equal(50, ServerConnection.PlayerInfo.Gold);
 			Assert.False(PopupDisplayer.Instance.IsDisplayingPopup);
+
+			// Logged out, a summon waits for a login, and is refused once the wait ends.
+			ServerConnection.LogoutAndStartNewLazy();
+			string error = null;
+			ServerConnection.SummonCard((card, message) => error = message);
+			RunUntil(() => error != null, 60);
+			Assert.Equal("Not logged in", error);
+			Assert.Equal(4, _account.Collection.Count);
 		}
 
 		CardSmallPanel[] CollectionPanels()

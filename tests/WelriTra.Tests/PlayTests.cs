@@ -152,6 +152,12 @@ namespace WelriTra.Tests
 			RunUntil(() => Loading.CurrentScene == "Play");
 			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
 			Assert.Empty(account.Battles);
+
+			// So is a level whose waves can't be had, the server being out of reach.
+			ServerConnection.ApiPath = ClosedServer();
+			Game.PlayLevel(MapUtility.GetLevelFromId(7));
+			Run(2);
+			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
 		}
 	
 		[Fact]
@@ -460,6 +466,13 @@ namespace WelriTra.Tests
 			ServerConnection.RefreshPlayerInfo();
 			RunUntil(() => account.PvpRank == 1);
 			Assert.Equal(cards, account.Collection.Count);
+
+			// A duel the server refuses, such as one against a player who has emptied his team
+			// since, takes the game back to the menu.
+			Game.PlayPvp(rival.PlayerId);
+			Run(2);
+			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
+			Assert.Empty(account.Battles);
 		}
 
 		[Fact]

@@ -125,10 +125,8 @@ namespace WelriTra.Data {
             (Levels != null && Levels.Count > 0 && Levels.All(l => l != null && l.IsValid));
 
             if(!valid) {
-               // Same as the campaign check: a null Levels list throws here while building the
-               // message.
-               Debug.LogError("some star - cardReward:" + (CardRewardUnid >= 0) + " levels:" + (Levels != null) + " levelCount:" + (Levels.Count > 0)
-                              + " levelsValid:" + (Levels.All(l => l != null && l.IsValid)));
+               Debug.LogError("some star - cardReward:" + (CardRewardUnid >= 0) + " levels:" + (Levels != null) + " levelCount:" + (Levels != null && Levels.Count > 0)
+                              + " levelsValid:" + (Levels != null && Levels.All(l => l != null && l.IsValid)));
             }
             return valid;
          }

@@ -114,7 +114,7 @@ namespace WelriTra.Data {
 
          string path = Path.Combine(dir, cardDesc + ".jpg");
 
-         WWW loadIM = new WWW(path);
+         WWW loadIM = new WWW(path.Contains("://") ? path : "file://" + path);
 
          // Fixed 20 second limit in unscaled time, so pausing with a time scale of 0 does not
          // stall it.
