@@ -267,8 +267,9 @@ IEndDragHandler, IBeginDragHandler{
 				_velocity = Mathf.Lerp (_velocity, targetVelocity, _overflowBack);
 			} else {
 				// While dragging past an edge, the velocity is divided by overflow times
-				// resistance. At 0.5 past with resistance 6, the drag is cut to a third.
-				_velocity = _velocity / (dist * _overflowResistance);
+				// resistance, never by less than one. At 0.5 past with resistance 6, the drag is cut
+				// to a third.
+				_velocity = _velocity / Mathf.Max (1.0f, dist * _overflowResistance);
 			}
 		}
 

@@ -80,9 +80,8 @@ public class MapPage : MonoBehaviour, IShowEvent, IShowFinishedEvent, IHideStart
         float currentValue = GetComponentInChildren<ScrollRect>().verticalNormalizedPosition;
         // Moves 10% of the remaining gap each frame, so the slide eases out.
         float toReturn = Mathf.Lerp(currentValue, _targetNormalizedScrollPos, 0.1f);
-        // This is a one-sided test: if the target is below the current position, the difference is
-        // negative and it snaps on the first frame.
-        if(_targetNormalizedScrollPos - toReturn < .001f)
+        // Ends once within 0.001 of the target, from either side.
+        if(Mathf.Abs(_targetNormalizedScrollPos - toReturn) < .001f)
         {
             toReturn = _targetNormalizedScrollPos;
             _startSlide = false;
@@ -166,7 +165,7 @@ public class MapPage : MonoBehaviour, IShowEvent, IShowFinishedEvent, IHideStart
     {
         bool raidUnlocked = WelriTra.MapUtility.IsRaidUnlocked();
 
-        _multiplayerButton.gameObject.SetActive(raidUnlocked);
+        _multiplayerButton.gameObject.SetActive(raidUnlocked && GameConstants.EnableMultiplayer);
     }
 
     private void UpdateUnlockInfinity()

@@ -21,7 +21,7 @@ public class MoveCardTween : SmoothDampTween
 	public override void Start()
 	{
 		// Distance is measured once at the start, so the scale pulse runs over the whole trip.
-		_totalDistance = Vector2.Distance(_transform.position, _targetTransform.position);
+		_totalDistance = Vector2.Distance(ShouldUseAnchoredPos ? _transform.anchoredPosition3D : _transform.position, TargetPosCurrent);
 		base.Start();
 	}
 
@@ -29,9 +29,9 @@ public class MoveCardTween : SmoothDampTween
 	{
 		base.Evaluate(deltaTime);
 
-		float currentDistance = Vector2.Distance(_transform.position, _targetTransform.position);
-		// Goes from 1 at the start to 0 on arrival. A zero start distance divides by zero.
-		float progress = currentDistance / _totalDistance;
+		float currentDistance = Vector2.Distance(ShouldUseAnchoredPos ? _transform.anchoredPosition3D : _transform.position, TargetPosCurrent);
+		// Goes from 1 at the start to 0 on arrival; a zero start distance counts as arrived.
+		float progress = _totalDistance > 0f ? currentDistance / _totalDistance : 0f;
 
 		// Grows the card to double size halfway, then back to normal at both ends.
 		float scale = 1f + Mathf.Sin(progress * Mathf.PI);
@@ -59,7 +59,7 @@ public class MoveCardTween : SmoothDampTween
 		if(targetRectTransform == null)
 		{
 			// Only the RectTransform overload needs a target. The position overload passes a null
-			// transform, but Start and Evaluate still read _targetTransform.position from it.
+			// transform, and its target is then an anchored position.
 			throw new ArgumentNullException("targetRectTransform");
 		}
 

@@ -230,16 +230,16 @@ public class MusicManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// With a clip, the current music fades out and then switches. With null, the already pending
-	/// clip fades in.
+	/// With a new clip, the current music fades out and then switches; with the clip already
+	/// playing, it fades back in. With null, the already pending clip fades in.
 	/// </summary>
 	public void FadeInMusic(AudioClip newClip = null)
 	{
 		if(newClip != null)
 		{
 			_nextClip = newClip;
-			_fadeOut = true;
-			_fadeIn = false;
+			_fadeOut = newClip != _source.clip;
+			_fadeIn = !_fadeOut;
 		}
 		else if(_nextClip != null)
 		{

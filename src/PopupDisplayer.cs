@@ -337,7 +337,7 @@ public class PopupDisplayer : MonoBehaviour
         StarterQuestPopupRequest starterQuestPopupResquest = _starterQuestPopupRequestQueue.Peek();
         QuestPanel starterQuestPanel = DisplayNewPopup<QuestPanel>(_questPopupPrefab);
         starterQuestPanel.RefreshStarterQuest(starterQuestPopupResquest.Status, starterQuestPopupResquest.Progress);
-        starterQuestPanel.OnCloseCallback.AddListener(() => { _starterQuestPopupRequestQueue.Dequeue(); });
+        starterQuestPanel.OnCloseCallback.AddListener(() => { if (_starterQuestPopupRequestQueue.Count > 0) _starterQuestPopupRequestQueue.Dequeue(); });
     }
 
     void CallNextQuestPopup()
@@ -585,23 +585,26 @@ public class PopupDisplayer : MonoBehaviour
     [SerializeField] NotifPermissionPopup _notifPermissionPopup;
 
     [SerializeField] CanvasGroup _background;
+    Coroutine _fadeRoutine;
     
     /// <summary>
-    /// StopAllCoroutines also cancels any pending CallPopupEvent coroutine on this component, not
-    /// just an earlier fade.
+    /// Only the earlier fade is stopped, so a pending CallPopupEvent or delayed destroy on this
+    /// component still runs.
     /// </summary>
     void BackgroundIn()
     {
         _background.blocksRaycasts = true;
-        StopAllCoroutines();
-        StartCoroutine(FadeBackground(1f, 0.2f));
+        if (_fadeRoutine != null)
+            StopCoroutine(_fadeRoutine);
+        _fadeRoutine = StartCoroutine(FadeBackground(1f, 0.2f));
     }
 
     void BackgroundOut()
     {
         _background.blocksRaycasts = false;
-        StopAllCoroutines();
-        StartCoroutine(FadeBackground(0f, 0.2f));
+        if (_fadeRoutine != null)
+            StopCoroutine(_fadeRoutine);
+        _fadeRoutine = StartCoroutine(FadeBackground(0f, 0.2f));
     }
 
     IEnumerator FadeBackground(float toAlpha, float duration)

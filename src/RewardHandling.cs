@@ -40,10 +40,9 @@ public static class RewardHandling {
             if (PopupDisplayer.Instance.SummonPopup == null) {
                 Debug.LogError("summon popup not found (popup displayer)");
             } else {
-                // This is lazy. Each enumeration runs Create again, so the popup gets different
-                // objects from the ones added to the collection.
+                // Made once, so the popup shows the same objects as those added to the collection.
                 IEnumerable<PlayerCardLevel> cards = 
-                    cardRewards.Select(cardReward => PlayerCardLevel.Create(cardReward.OwnedCardId,cardReward.Value, false));
+                    cardRewards.Select(cardReward => PlayerCardLevel.Create(cardReward.OwnedCardId,cardReward.Value, false)).ToArray();
                 foreach(PlayerCardLevel card in cards)
                     ServerConnection.PlayerCollection.AddCard(card);
                 SummonPopup summonPopup = PopupDisplayer.Instance.SummonPopup;

@@ -4,7 +4,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 [RequireComponent(typeof(Toggle))]
-public class ToggleSwapSprite : MonoBehaviour, IPointerDownHandler
+public class ToggleSwapSprite : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 {
     [SerializeField]
     Sprite _selectedSprite;
@@ -33,6 +33,14 @@ public class ToggleSwapSprite : MonoBehaviour, IPointerDownHandler
     public void OnPointerDown(PointerEventData eventData)
     {
         _toggle.image.overrideSprite = _selectedSprite;
+    }
+
+    /// <summary>
+    /// Shows the toggle's value again when the pointer is lifted; a click that follows changes it.
+    /// </summary>
+    public void OnPointerUp(PointerEventData eventData)
+    {
+        ToggleUpdate(_toggle.isOn);
     }
 
 

@@ -28,7 +28,7 @@ public class TranslationTween : TweenAnimation
 	protected override void Evaluate(float deltaTime)
 	{
 		// MoveTowards never overshoots, so the exact equality check in ShouldEnd is reached.
-		_transform.position = Vector3.MoveTowards(_transform.position, _targetPos, Time.deltaTime * _speed);
+		_transform.position = Vector3.MoveTowards(_transform.position, _targetPos, deltaTime * _speed);
 	}
 
 	protected override bool ShouldEnd()

@@ -84,6 +84,8 @@ public class WidgetMovement : MonoBehaviour
 
     void OnDestroy()
     {
+        if (WelriTra.Game.Instance != null)
+            WelriTra.Game.Instance.NewWave.RemoveListener(StartMovement);
         var rigid = gameObject.GetComponent<Rigidbody2D>();
         if (rigid != null)
             Destroy(rigid);

@@ -131,9 +131,8 @@ namespace Tools
 
     public static UnityEngine.Vector2 ReadVector2NoThrow(Dictionary<string, object> jsonDict, string keyName, UnityEngine.Vector2 defaultValue = new UnityEngine.Vector2())
     {
-      // The indexer throws KeyNotFoundException when keyName is absent; only a present value that
-      // is not an object falls back to defaultValue.
-      Dictionary<string, object> jsonSubDict = jsonDict[keyName] as Dictionary<string, object>;
+      // An absent key, like a present value that is not an object, falls back to defaultValue.
+      Dictionary<string, object> jsonSubDict = jsonDict.GetDictionnaryValue(keyName);
       if(jsonSubDict == null) return defaultValue;
       else return ReadVector2NoThrow(jsonSubDict, defaultValue);
     }
@@ -147,7 +146,7 @@ namespace Tools
 
     public static UnityEngine.Vector3 ReadVector3NoThrow(Dictionary<string, object> jsonDict, string keyName, UnityEngine.Vector3 defaultValue = new UnityEngine.Vector3())
     {
-      Dictionary<string, object> jsonSubDict = jsonDict[keyName] as Dictionary<string, object>;
+      Dictionary<string, object> jsonSubDict = jsonDict.GetDictionnaryValue(keyName);
       if(jsonSubDict == null) return defaultValue;
       else return ReadVector3NoThrow(jsonSubDict, defaultValue);
     }
@@ -300,9 +299,9 @@ namespace Tools
       return jsonDict;
     }
 
-    public static List<Dictionary<string, object>> SerializeFlaggedProperties(System.Collections.IEnumerable obj)
+    public static List<object> SerializeFlaggedProperties(System.Collections.IEnumerable obj)
     {
-      List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
+      List<object> results = new List<object>();
       
       // Null items stay null so positions match the source.
       foreach(object o in obj)
@@ -310,6 +309,11 @@ namespace Tools
         if(o == null)
         {
           results.Add(null);
+        }
+        else if(o is string || o.GetType().IsPrimitive || o.GetType().IsEnum)
+        {
+          // Strings, numbers and enums are written as members are, enums in upper snake case.
+          results.Add(o.GetType().IsEnum ? ToSnakeCaseUpper(o.ToString()) : o);
         }
         else
         {

@@ -24,7 +24,8 @@ namespace Tools {
       {
         byte[] texData = System.IO.File.ReadAllBytes(pathname);
         Sprite res = CreateSprite(TextureHelper.CreateTextureFromData(texData));
-        res.name = System.IO.Path.GetFileNameWithoutExtension(pathname);
+        if(res != null)
+          res.name = System.IO.Path.GetFileNameWithoutExtension(pathname);
         return res;
       }
       

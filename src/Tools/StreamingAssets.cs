@@ -17,10 +17,10 @@ namespace Tools
         UnityEngine.Debug.LogWarningFormat("fixed pathname: {0}", pathName);
 
         WWW www = new WWW(pathName);
-        float timeOut = Time.unscaledTime + wwwTimeout;
+        float timeOut = Time.realtimeSinceStartup + wwwTimeout;
         while(!www.isDone)
         {
-          if(Time.unscaledTime >= timeOut)
+          if(Time.realtimeSinceStartup >= timeOut)
           {
             UnityEngine.Debug.LogError("Time out loading streaming asset file " + pathName);
             return null;

@@ -39,6 +39,8 @@ namespace UnityEngine.Events
 
 		protected void AddCall(Delegate call) { m_Calls.Add(call); }
 
+		protected void RemoveCall(Delegate call) { m_Calls.Remove(call); }
+
 		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		protected void InvokeCalls(params object[] args)
@@ -82,6 +84,7 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
+		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 		public void Invoke() { InvokeCalls(); }
 	}
 

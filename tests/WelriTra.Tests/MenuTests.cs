@@ -45,6 +45,15 @@ namespace WelriTra.Tests
 			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is AchievementInfoPopup);
 			Assert.Equal("Questing", PopupDisplayer.Instance.CurrentPopup.transform.Find("Popup Title").GetComponent<Text>().text);
 			Assert.Equal("Complete 1 more quest.", PopupDisplayer.Instance.CurrentPopup.transform.Find("Info").GetComponent<Text>().text);
+			// An achievement's details are heard though another popup opens in the same frame, and a
+			// closed popup goes two seconds later.
+			bool achievementOpened = false;
+			GameEvents.AchievPopupOpened += () => achievementOpened = true;
+			PopupDisplayer.Instance.DisplayNewPopup((Popup)Host.Scenes.Get(PopupDisplayer.Instance, "_achievementPopupPrefab"));
+			PopupMessageManager.NewInfoPopup("Hello again");
+			Run(2);
+			Assert.True(achievementOpened);
+			RunUntil(() => info == null);
 		}
 
 		[Fact]
@@ -133,6 +142,16 @@ namespace WelriTra.Tests
 			RunUntil(() => events.Contains("Player Page hidden"));
 			Assert.Equal("Team Page", screen.CurrentPage.name);
 			Assert.Equal(new[] { "Team Button" }, Object.FindObjectsOfType<Toggle>().Where(t => t.isOn && t.group != null).Select(t => t.name));
+			// Another page's toggle, pressed and left without a click, shows its value again.
+			var shop = Find<Toggle>("Shop Button");
+			var selected = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+			Host.Scenes.Set(shop.GetComponent<ToggleSwapSprite>(), "_selectedSprite", selected);
+			var press = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+			UnityEngine.EventSystems.ExecuteEvents.Execute(shop.gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+			Assert.Same(selected, shop.image.overrideSprite);
+			UnityEngine.EventSystems.ExecuteEvents.Execute(shop.gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+			Assert.False(shop.isOn);
+			Assert.Null(shop.image.overrideSprite);
 
 			events.Clear();
 			screen.ShowPageByName("Player Page");
@@ -188,6 +207,42 @@ namespace WelriTra.Tests
 		}
 
 		[Fact]
+		public void WithMultiplayerOffTheRaidButtonStaysHiddenOnceTheRaidIsReached()
+		{
+			GameSettings.GameConstants._enableMultiplayer = false;
+			try
+			{
+				// The third campaign's first star opens the raids.
+				StartAsPlayer(1, 2, 3, 4, 5, 6, 7, 8);
+				Run(2);
+				Assert.True(MapUtility.IsRaidUnlocked());
+				// The map page shown again looks at the unlocks again.
+				MainScreen.Instance.ShowPageByName("Shop Page");
+				Run(60);
+				MainScreen.Instance.ShowPageByName("Map Page");
+				Run(60);
+				Assert.False(((Transform)Host.Scenes.Get(Object.FindObjectOfType<MapPage>(), "_multiplayerButton")).gameObject.activeSelf);
+			}
+			finally
+			{
+				GameSettings.GameConstants._enableMultiplayer = true;
+			}
+		}
+
+		[Fact]
+		public void TheMenuMusicPlaysOnWhenTheMenuIsOpenedAgain()
+		{
+			OpenMain();
+			var mixer = (AudioMixer)Resources.Load("AudioMixer");
+			float db = -80f;
+			RunUntil(() => MusicManager.Instance.GetComponent<AudioSource>().clip.name == "Menu Music" && mixer.GetFloat("MusicVolume", out db) && db == 0f);
+			Open("Main");
+			Run(200);
+			Assert.True(mixer.GetFloat("MusicVolume", out db));
+			Assert.Equal(0f, db);
+		}
+
+		[Fact]
 		public void TweensReachTheirTargetAndCallBack()
 		{
 			var host = new GameObject("Host").AddComponent<RectTransform>();
@@ -207,6 +262,19 @@ namespace WelriTra.Tests
 			Assert.Equal(new Vector2(300f, 200f), moved.anchoredPosition);
 			Assert.Equal(Vector3.one * 2f, moved.localScale);
 			Assert.Equal(0f, group.alpha);
+
+			// A card moved to a position is back to its size there; so is one that starts where its
+			// target stands but for the depth.
+			var card = Host.Scenes.NewUI("Card", host);
+			MoveCardTween.StartNew(runner, card, new Vector3(300f, 200f, 0f), 0.05f, float.PositiveInfinity, true, () => callbacks++);
+			RunUntil(() => callbacks == 4);
+			Assert.Equal(new Vector2(300f, 200f), card.anchoredPosition);
+			Assert.Equal(1f, card.localScale.x, 3);
+			var target = Host.Scenes.NewUI("Target", host);
+			target.position = card.position + Vector3.forward * 10f;
+			MoveCardTween.StartNew(runner, card, target, 0.05f, float.PositiveInfinity, true, () => callbacks++);
+			RunUntil(() => callbacks == 5);
+			Assert.Equal(1f, card.localScale.x, 3);
 		}
 
 		[Fact]
@@ -222,6 +290,14 @@ namespace WelriTra.Tests
 			int selected = -1;
 			carousel._selectedItemChange.AddListener(i => selected = i);
 			Run(1);
+
+			// Dragged a little past its first item, it moves no faster than the finger.
+			var drag = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(0.3f, 0f) };
+			((UnityEngine.EventSystems.IBeginDragHandler)carousel).OnBeginDrag(drag);
+			((UnityEngine.EventSystems.IDragHandler)carousel).OnDrag(drag);
+			Run(2);
+			Assert.InRange((float)Host.Scenes.Get(carousel, "_position"), 0f, 0.041f);
+			((UnityEngine.EventSystems.IPointerUpHandler)carousel).OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
 
 			Click(carousel.transform.GetChild(2).GetComponent<Button>());
 			RunUntil(() => Mathf.Abs(carousel.transform.GetChild(2).localPosition.x) < 0.05f);
