@@ -14,7 +14,7 @@ namespace WelriTra
 		private int _repeatIterationCount;
 
 		private float _startTime;
-		private Graphic[] _graphics;
+		private Graphic[] _graphics = new Graphic[0];
 
 		public void Restart()
 		{

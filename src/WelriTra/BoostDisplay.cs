@@ -12,15 +12,26 @@ namespace WelriTra
 		private void OnEnable()
 		{
 			Refresh();
-			// The listener is added on each enable and never removed here, so each re-enable adds
-			// another Refresh handler.
-			Game.Instance.NewWave.AddListener(Refresh);
+			// The listener is removed before it is added and on disable, so there is one Refresh
+			// handler while the display is enabled, in whatever order the game and the display
+			// were disabled.
+			if (Game.Instance != null)
+			{
+				Game.Instance.NewWave.RemoveListener(Refresh);
+				Game.Instance.NewWave.AddListener(Refresh);
+			}
+		}
+
+		private void OnDisable()
+		{
+			if (Game.Instance != null)
+			{
+				Game.Instance.NewWave.RemoveListener(Refresh);
+			}
 		}
 
 		private void Refresh()
 		{
-			// This null check does not protect OnEnable, which uses Game.Instance right after
-			// calling Refresh.
 			if (Game.Instance == null || Game.Instance.Wave == null)
 			{
 				_text.text	= string.Empty;

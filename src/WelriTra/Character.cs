@@ -96,7 +96,7 @@ namespace WelriTra
                         _lastDamages += damage;
 
                         if (OnHealthGain != null)
-                            OnHealthGain.Invoke(damage);
+                            OnHealthGain.Invoke(-damage);
                     }
 
                     // Died is raised before OnDead, so handlers on the C# event run before the

@@ -218,7 +218,7 @@ namespace WelriTra
                     _deathRegistered = true;
 
                     // Switch to the dead layer
-                    GetComponents<Transform>().ForEach(t => t.gameObject.layer = Game.DeadEnemyLayer);
+                    GetComponentsInChildren<Transform>().ForEach(t => t.gameObject.layer = Game.DeadEnemyLayer);
 
                     // Spawn the death effect
                     Game.Instance.InstantiateEffect(_explosionPrefab, transform.position);
@@ -603,6 +603,13 @@ namespace WelriTra
                 _countdownMaterial = null;
             }
 
+            // The game's events no longer call this enemy once it is gone.
+            if (Game.Instance != null)
+            {
+                Game.Instance.NewTurn.RemoveListener(OnNewTurn);
+                Game.Instance.EnemyPhaseEnd.RemoveListener(OnPreNewTurn);
+                Game.Instance.EnemyPhaseEnd.RemoveListener(OnEnemyPhaseEnd);
+            }
         }
 
         void Start()

@@ -792,6 +792,7 @@ namespace WelriTra {
         void CreatePlayArea(Level level, int waveIndex) {
             WaveTurnsCounter = 0;
             _enemyDamagesThisWave = 0;
+            HasFinishedLoading = false;
             Level = level;
             _waveIndex = waveIndex;
             Debug.Log("Instantiating play area for " + level + ", wave #" + (waveIndex + 1) + " of " + level.Waves.Count);
@@ -829,8 +830,10 @@ namespace WelriTra {
                 // however many areas move.
                 action = null;
 
-                WelritraAnalytics.LevelStart(Level);
-                GameEvents.TriggerLevelStarted(Level.Id);
+                if (waveIndex == 0) {
+                    WelritraAnalytics.LevelStart(Level);
+                    GameEvents.TriggerLevelStarted(Level.Id);
+                }
             }
 
             // With no area to move the callback runs at once, so play still starts.

@@ -170,7 +170,7 @@ namespace WelriTra
 
         public bool UseNewSpeedSystem { get { return _useNewSpeedSystem; } }
 
-        public Publisher Publisher { get { return WelriTra.Publisher.Veltelio; } set { _publisher = value; } }
+        public Publisher Publisher { get { return _publisher; } set { _publisher = value; } }
 
         public int MaxTeamSpeed { get { return _maxTeamSpeed; } }
 

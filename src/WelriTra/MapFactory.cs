@@ -141,9 +141,9 @@ namespace WelriTra
 						pointTrans.gameObject.SetActive(false);
 
 						AnimationCurve curve = new AnimationCurve(new Keyframe(0, -0.5f), new Keyframe(0.5f, 1f), new Keyframe(1, -0.5f));
-						// Random.Range with ints excludes the upper bound, so the last clip in
-						// _mapPointAudio is never picked. An empty array would throw here.
-						StartCoroutine(AnimatePathPoint(pointTrans, delay+count*separationDelay, animDuration, 1f, curve, _mapPointAudio[Random.Range(0, _mapPointAudio.Length-1)]));
+						// Random.Range with ints excludes the upper bound, so the length picks any
+						// clip in _mapPointAudio. An empty array would throw here.
+						StartCoroutine(AnimatePathPoint(pointTrans, delay+count*separationDelay, animDuration, 1f, curve, _mapPointAudio[Random.Range(0, _mapPointAudio.Length)]));
 
 
 						// Staggers the dots: the first appears after 3 s, then one every 0.25 s.

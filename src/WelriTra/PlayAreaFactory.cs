@@ -56,10 +56,10 @@ namespace WelriTra
             playArea.transform.parent = _container;
             playArea.Initialize();
 
-            // After the first background has loaded, later play areas reuse the cached sprite
-            // instead of reading the file again. Until that load completes, the name stays null,
-            // so each call starts another load.
-            if (_currentBackgroundName != null)
+            // After a background has loaded, later play areas with the same background reuse the
+            // cached sprite instead of reading the file again. Until that load completes, the name
+            // is not yet the wave's, so each call starts another load.
+            if (_currentBackgroundName == wave.Background)
             {
                 playArea.SetBackgroundSprite(_spriteToDestroy);
             }

@@ -66,6 +66,7 @@ namespace WelriTra
         // time before then end of life if not hit once (decreased for each player turn)
         private int _lifetimeLeft;
         private bool _beingDestroyed;
+        private UnityAction _onNewTurn;
 
         private float _startDrag;
         private float _dragTime;
@@ -115,7 +116,7 @@ namespace WelriTra
             if (!IsEnemy)
             {
                 // define end-of-life on first player turn after shot (because time will be frozen)
-                UnityEventHelpers.SafeCreate(ref Game.Instance.NewTurn).AddListener(() =>
+                UnityEventHelpers.SafeCreate(ref Game.Instance.NewTurn).AddListener(_onNewTurn = () =>
                 {
                     // Counts down per player turn from _bonusLifeTime (set in Start); with the
                     // default 4, the ball explodes on the fourth NewTurn after the shot.
@@ -336,6 +337,14 @@ namespace WelriTra
             {
                 _hitList = new List<Enemy>();
             }
+        }
+
+        private void OnDestroy()
+        {
+            // The ball may go without exploding (off screen, or with its play area), so the turn
+            // listener is released here.
+            if (_onNewTurn != null && Game.Instance != null)
+                Game.Instance.NewTurn.RemoveListener(_onNewTurn);
         }
 
         private void FixedUpdate()

@@ -40,7 +40,7 @@ namespace WelriTra
 
 			// Rounds up to the next 0.4 step and caps the result at 3.6. Example: 0.5 gives 0.8,
 			// which becomes key suffix "08".
-			float rounded = boostAmount % boostStep > 0
+			float rounded = boostAmount % boostStep > 0.001f
 				? boostAmount + boostStep - (boostAmount % boostStep)
 				: boostAmount;
 

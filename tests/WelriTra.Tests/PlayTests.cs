@@ -60,11 +60,17 @@ namespace WelriTra.Tests
 		/// <summary>The turn of a ball shot: it hits the enemies and rolls to a stop, then the enemies' balls come.</summary>
 		static void Roll(Projectile ball, params Enemy[] targets)
 		{
-			var game = Game.Instance;
 			Hit(ball, targets);
 			// It rolls for a while, then stops.
 			Run(40);
 			ball.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+			EnemiesShoot();
+		}
+
+		/// <summary>The enemies' balls, which reach the team's hit zone, until the next turn.</summary>
+		static void EnemiesShoot()
+		{
+			var game = Game.Instance;
 			var hitZone = Object.FindObjectsOfType<Collider2D>().Single(c => c.name == "Hit Zone");
 			RunUntil(() =>
 			{
@@ -78,28 +84,57 @@ namespace WelriTra.Tests
 		public void ALevelIsWonWaveByWaveAndTheWinIsSentThenTheLastOfACampaignAsksToRate()
 		{
 			// The first campaign's last level.
+			var started = new List<int>();
+			GameEvents.LevelStarted += id => started.Add(id);
 			var account = PlayFromMain(2, 1, 2, 3, 4, 5);
 			var game = Game.Instance;
+			// The boost display, hidden meanwhile, is not refreshed by the next wave.
+			var boost = Find<BoostDisplay>("Boost");
+			boost.gameObject.SetActive(false);
+			boost.GetComponentInChildren<Text>(true).text = "hidden";
 			int gold = ServerConnection.PlayerInfo.Gold;
 			int wavesWon = 0;
 			game.WaveWon.AddListener(() => wavesWon++);
 			Assert.Equal(19, game.LivingEnemies.Single().Health);
-
-			while (true)
+			// A moving obstacle of the first wave goes with its play area, and the next wave doesn't move it.
+			var errors = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+			var mover = new GameObject("Moving Widget");
+			mover.transform.SetParent(game.CurrentPlayArea.WidgetsRoot, false);
+			mover.AddComponent<WidgetMovement>()._wayPoints = new[] { new Vector2(0f, 10f) };
+			// The second wave has a background of its own (a picture of 256 by 360).
+			var dusk = System.IO.Path.Combine(Application.streamingAssetsPath, "Backgrounds", "Test Dusk.jpg");
+			System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "card.png"), dusk, true);
+			game.Level.Waves[1].SetBackground("Test Dusk");
+			Application.logMessageReceived += log;
+			try
 			{
-				RunUntil(() => game.CurrentPhase == Game.Phase.Canon || Game.LastLevelWasWon);
-				if (Game.LastLevelWasWon)
-					break;
-				var enemy = game.LivingEnemies.First();
-				int health = enemy.Health;
-				var attacker = Game.Player.Deck.ActiveCharacter;
-				PlayTurn(game.LivingEnemies);
-				if (!enemy.IsDead)
-					Assert.Equal(health - attacker.Attack, enemy.Health);
+				while (true)
+				{
+					RunUntil(() => game.CurrentPhase == Game.Phase.Canon || Game.LastLevelWasWon);
+					if (Game.LastLevelWasWon)
+						break;
+					var enemy = game.LivingEnemies.First();
+					int health = enemy.Health;
+					var attacker = Game.Player.Deck.ActiveCharacter;
+					PlayTurn(game.LivingEnemies);
+					if (!enemy.IsDead)
+						Assert.Equal(health - attacker.Attack, enemy.Health);
+				}
 			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+				System.IO.File.Delete(dusk);
+			}
+			Assert.Equal(256, game.CurrentPlayArea.transform.Find("Background").GetComponent<SpriteRenderer>().sprite.texture.width);
+			Assert.True(mover == null);
+			Assert.Empty(errors);
 			RunUntil(() => Find<Text>("Title").text == "Victory!");
 
 			Assert.Equal(2, wavesWon);
+			Assert.Equal(new[] { 2 }, started);
+			Assert.Equal("hidden", boost.GetComponentInChildren<Text>(true).text);
 			Assert.True(Game.LastLevelWasWon);
 			Assert.Contains(2, account.CompletedLevels);
 			// The waves' gold and the level's.
@@ -158,6 +193,49 @@ namespace WelriTra.Tests
 			Game.PlayLevel(MapUtility.GetLevelFromId(7));
 			Run(2);
 			RunUntil(() => Loading.CurrentScene == "Main" && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
+		}
+
+		[Fact]
+		public void ABoostIsNamedAfterTheStepItReaches()
+		{
+			// The data set has no boost texts: the key asked for is in the log.
+			var keys = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { int at = message.IndexOf("'gamevoc_boost_"); if (at >= 0) keys.Add(message.Substring(at + 15, 2)); };
+			Application.logMessageReceived += log;
+			try
+			{
+				foreach (var boost in new[] { 0.5f, 1.2f, 2.4f, 3.6f, 5f })
+					PvpUtil.GetBoostString(boost);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			Assert.Equal(new[] { "08", "12", "24", "36", "36" }, keys);
+		}
+
+		[Fact]
+		public void ABallThatLeavesTheScreenIsGoneFromTheNextTurns()
+		{
+			PlayFromMain(2, 1, 3, 4, 5, 6);
+			var errors = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error && !message.StartsWith("Destroying out of screen projectile")) errors.Add(message); };
+			Application.logMessageReceived += log;
+			try
+			{
+				var ball = Shoot(Vector2.up * 100f);
+				ball.transform.position = new Vector3(0f, 100000f, 0f);
+				RunUntil(() => ball == null);
+				EnemiesShoot();
+				// The shots of the next turns miss, and the enemy's balls don't kill the team.
+				for (int turn = 0; turn < 4; turn++)
+					Roll(Shoot(Vector2.up * 100f));
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			Assert.Empty(errors);
 		}
 	
 		[Fact]
