@@ -26,7 +26,9 @@ public class PopupTransition : MonoBehaviour, IShowEvent, IHideEvent
         _canvasGroup.alpha = 0;
         _canvasGroup.blocksRaycasts = true;
 
-        _fadeRoutine.SafeStop();
+        // A fade-out still running is stopped without its end, which would deactivate the popup
+        // being shown again.
+        _fadeRoutine.SafeStop(true);
         _fadeRoutine = new CoroutineHandler(this, FadeBackground(1, _duration), () => { _canvasGroup.alpha = 1; }).Start();
 
         _scaleTween.SafeWrapToEnd();

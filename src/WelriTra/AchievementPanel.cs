@@ -134,7 +134,7 @@ namespace WelriTra
 				kindKey,
 				delegate (Data.Reward[] rewards, string errMsg)
 				{
-					if (rewards != null && claimRewardPopup != null && !claimRewardPopup.closed)
+					if (claimRewardPopup != null && !claimRewardPopup.closed)
 					{
 						claimRewardPopup.AllowClosing = true;
 						claimRewardPopup.Close();

@@ -140,7 +140,7 @@ namespace WelriTra
 			_level			= null;
 			_campaignStar	= null;
 
-			var completedLevels	= ServerConnection.PlayerInfo.CompletedLevels;
+			var completedLevels	= ServerConnection.PlayerInfo.CompletedLevels ?? new int[0];
 
 			// The loop keeps the last star visited. When nothing is left to play, that star is the
 			// last one, and the fallback after the loop uses it.
@@ -148,8 +148,8 @@ namespace WelriTra
 			{
 				_campaignStar	= star;
 
-				// When CompletedLevels is null, no level is picked in the loop, and the fallback
-				// gives the last level of the last star.
+				// A missing CompletedLevels counts as no level completed, so the first level of
+				// the first star is picked.
 				if (completedLevels != null)
 				{
 					_level	= star.Levels.FirstOrDefault(l => Array.IndexOf(completedLevels, l.Id) < 0);

@@ -113,7 +113,7 @@ namespace WelriTra
 
 		void Awake()
 		{
-			if (_instance != null) {
+			if (_instance != null && _instance != this) {
 				Destroy(gameObject);
 			} else {
 				_instance = this;

@@ -276,6 +276,12 @@ namespace WelriTra
 		private void OnCardFused(WelriTra.Data.PlayerCardLevel newCard, WelriTra.Data.PlayerCardLevel burntCard1, WelriTra.Data.PlayerCardLevel burntCard2, string message)
 		{
 			MonoBehaviour.print("Card has been fused. Message: " + message);
+			if (newCard == null)
+			{
+				PopupMessageManager.NewInfoPopup("Error while fusing card: " + message, false);
+				this._fuseButton.interactable = true;
+				return;
+			}
 			FusionAnimation anim = base.GetComponent<FusionAnimation>();
 			anim.Fuse(delegate
 			{
@@ -316,8 +322,8 @@ namespace WelriTra
 			if (ServerConnection.IsLoggedIn && this._selectedPlayerCardLevel != null && this._selectedPlayerCardLevel.CardLevel != null)
 			{
 				WelriTra.Data.PlayerCardLevel playerCardLevel = this._selectedPlayerCardLevel;
-				// The selection is cleared and, unlike OnCardFused, never restored here, so the
-				// screen is not refreshed for the fused card.
+				// The selection is cleared while the request is in flight, then set to the fused
+				// card, or back to this one on an error, and the screen is refreshed.
 				this._selectedPlayerCardLevel = null;
 				ServerConnection.FuseCard(playerCardLevel, delegate(WelriTra.Data.PlayerCardLevel fusedPlayerCardLevel, WelriTra.Data.PlayerCardLevel burntPlayerCardLevel1, WelriTra.Data.PlayerCardLevel burntPlayerCardLevel2, string errorMsg)
 				{
@@ -348,6 +354,8 @@ namespace WelriTra
 							Debug.Log(playerCardLevel + " fused");
 							WelritraAnalytics.CardsFused(playerCardLevel, fusedPlayerCardLevel);
 						}
+						this._selectedPlayerCardLevel = fusedPlayerCardLevel ?? playerCardLevel;
+						this.UpdateScreen();
 					}
 				});
 			}

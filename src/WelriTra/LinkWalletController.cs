@@ -116,7 +116,7 @@ namespace WelriTra
 			_currentPopup = PopupMessageManager.ShowPopupMessage(msg);
 
 			_onAppUnpause = successCallback;
-			CallUrlScheme(app == App.BookOfOrbs ? "orbbook" : "indiewallet", app == App.BookOfOrbs ? "inc.indiesquare.orbbook" : "inc.lireneosoft.counterparty", messageToSign, failCallback);
+			CallUrlScheme(app == App.BookOfOrbs ? "orbbook" : "indiewallet", app == App.BookOfOrbs ? "inc.indiesquare.orbbook" : "inc.lireneosoft.counterparty", messageToSign, () => { _onAppUnpause = null; failCallback(); });
 		}
 
 		public void CallUrlScheme(string appScheme, string appID, string message, Action failCallback)

@@ -370,7 +370,7 @@ namespace WelriTra
                     string buildString = string.Empty;
                     for (int i = 0; i < subTexts.Length; i++)
                     {
-                        if (colorIndexes.Contains(i))
+                        if (colorIndexes.Contains(subTexts.Length - 1 - i))
                         {
                             // The closing tag was pushed last, so it pops before its opening tag.
                             string closingTag = tagStack.Pop();

@@ -26,7 +26,7 @@ namespace WelriTra
 			if (Localisation.LoadingData)
 				txt = string.Empty;
 	        else if (txt == null || txt == string.Empty)
-				txt = "$" + GetComponent<Text> ().text;
+				txt = "$" + GetComponent<Text> ().text.TrimStart('$');
 	        GetComponent<Text>().text = txt;
 		}
 	}

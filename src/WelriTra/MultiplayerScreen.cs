@@ -75,8 +75,9 @@ namespace WelriTra
         }
         
         /// <summary>
-        /// Collects every failing condition for logging instead of stopping at the first. Being
-        /// logged out is only logged and does not block the game.
+        /// Collects every failing condition for logging instead of stopping at the first, the scout
+        /// last and only when the rest pass. Being logged out is only logged and does not block
+        /// the game.
         /// </summary>
         private bool CheckIfNoIssue(int scoutId)
         {
@@ -100,9 +101,9 @@ namespace WelriTra
                 Debug.LogError("No player's set");
                 gameCanGo = false;
             }
-            // Runs even when an earlier check has already failed, so a scout can be spent on a
-            // game that never starts. Keep this check last if that must not happen.
-            if (!ServerConnection.PlayerInfo.TryUseScout())
+            // Runs only when every earlier check passed, so no scout is spent on a game that
+            // never starts.
+            if (gameCanGo && !ServerConnection.PlayerInfo.TryUseScout())
             {
                 Debug.LogError("No available scout");
                 gameCanGo = false;

@@ -24,7 +24,7 @@ namespace WelriTra
             SetLeaderboardNotif(false);
         }
 
-        private void OnAppliationFocus(bool isFocused)
+        private void OnApplicationFocus(bool isFocused)
         {
             if (isFocused)
             {

@@ -64,8 +64,8 @@ namespace WelriTra
                         _pvpProgress.Refresh(achievStatus.PvpExperienceAchievement);
                     }
                     var achievementPanels =
-                        _regionAchievements.GetComponentsInChildren<AchievementPanel>()
-                            .Concat(_generalAchievements.GetComponentsInChildren<AchievementPanel>());
+                        _regionAchievements.GetComponentsInChildren<AchievementPanel>(true)
+                            .Concat(_generalAchievements.GetComponentsInChildren<AchievementPanel>(true));
                     foreach (var achievementPanel in achievementPanels)
                     {
                         AchievementProgressClaimable achievementProgress = null;

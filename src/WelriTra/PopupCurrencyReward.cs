@@ -54,6 +54,8 @@ namespace WelriTra
                 return;
             }
             _rewards[i].SetActive(true);
+            // A stamina refill shown earlier in this slot hid its text.
+            _rewards[i].GetComponentInChildren<Text>(true).gameObject.SetActive(true);
             // With no sprite, the icon is hidden and the localised type name is shown with the
             // value.
             if (sprite == null)

@@ -17,6 +17,7 @@ namespace WelriTra
         
         Data.ServerNotification notification;
         int messageTracker = 0;
+        bool seasonEndShown;
 
 
         /// <summary>
@@ -37,7 +38,7 @@ namespace WelriTra
         /// there are any, otherwise the notification is consumed.
         /// </summary>
         public void ShowNextMessageOrClaimReward() {
-            if (notification.Type == Data.NotificationType.LeaderboardEnd && messageTracker == 0)
+            if (notification.Type == Data.NotificationType.LeaderboardEnd && !seasonEndShown)
             {
                 Data.PopupData popupData = new Data.PopupData();
                 popupData.ImageUrl = "placeholder";
@@ -47,7 +48,7 @@ namespace WelriTra
                 string x = Localisation.GetFormattedText(type, notification.LeaderboardRank);
                 popupData.InsertLocalisedMessage(Localisation.Language, x);
                 RefreshPopup(popupData);
-                messageTracker++;
+                seasonEndShown = true;
             } else if (notification.Messages.Count() > 0 && messageTracker < notification.Messages.Length) {
                 Data.PopupData popupData = notification.Messages[messageTracker];
                 messageTracker++;

@@ -65,6 +65,13 @@ namespace WelriTra
 			{
 				_opponents = opponents;
 
+				if(errorMsg != null)
+				{
+					Close();
+					PopupMessageManager.ShowPopupMessage(errorMsg);
+					return;
+				}
+
 				UpdateIfReady();
 			});
 

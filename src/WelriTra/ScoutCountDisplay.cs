@@ -10,8 +10,9 @@ namespace WelriTra
 		{
 			Refresh();
 
-			// Subscribed on every enable but removed only on destroy, so repeated enables add
-			// repeated handlers. The this == null check in Refresh covers calls after destruction.
+			// Removed first so that repeated enables keep a single handler; it is removed on
+			// destroy. The this == null check in Refresh covers calls after destruction.
+			ServerConnection.PlayerInfoUpdated -= this.Refresh;
 			ServerConnection.PlayerInfoUpdated += this.Refresh;
 		}
 

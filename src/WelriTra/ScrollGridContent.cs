@@ -146,7 +146,7 @@ namespace WelriTra {
 				bool disableLastCol = false;
 				if( NumPages <= 1 )
 					disableLastCol = true;
-				else if( ( _numColumns * _startColumn ) == NumPages )
+				else if( _startColumn == _numColumns * ( NumPages - 1 ) )
 					--_startColumn;
 
 				// check if list items should be enabled/disabled
@@ -168,7 +168,7 @@ namespace WelriTra {
 					}
 				}
 				if( OnPageChanged != null )
-					OnPageChanged.Invoke( _startColumn / _numColumns );
+					OnPageChanged.Invoke( pageIndex );
 			}
 		}
 		#endregion
@@ -231,7 +231,7 @@ namespace WelriTra {
 				else
 				{
 					RectTransform rightMostItemRT = _itemsList.Last().transform as RectTransform;
-					int numNewColumnsVisibleLeft = Mathf.FloorToInt( ( ( rightMostItemRT.localPosition.x - 0.5f * _spacing.x + contentRT.localPosition.x - _contentVisibleWidth.y ) ) / itemRT.rect.width );
+					int numNewColumnsVisibleLeft = Mathf.FloorToInt( ( ( rightMostItemRT.localPosition.x + 0.5f * _spacing.x + contentRT.localPosition.x - _contentVisibleWidth.x ) ) / itemRT.rect.width );
 					numNewColumnsVisibleLeft = Mathf.Min( _startColumn, numNewColumnsVisibleLeft );
 					if( numNewColumnsVisibleLeft > 0 )
 					{

@@ -62,7 +62,7 @@ namespace WelriTra
 				{
 					string suffix = Localisation.GetPluralSuffix(offerTimeLeft.Days);
 					timeText.text = Localisation.GetFormattedText("shop_offer_days_left" + suffix, offerTimeLeft.Days);
-					lastTimeSpan = offerTimeLeft;
+					lastTimeSpan = TimeSpan.FromDays(offerTimeLeft.Days);
 				}
 			}
 			else if (offerTimeLeft.Days < 1 && offerTimeLeft.Hours >= 1)
@@ -71,7 +71,7 @@ namespace WelriTra
 				{
 					string suffix = Localisation.GetPluralSuffix(offerTimeLeft.Hours);
 					timeText.text = Localisation.GetFormattedText("shop_offer_hours_left" + suffix, offerTimeLeft.Hours);
-					lastTimeSpan = offerTimeLeft;
+					lastTimeSpan = TimeSpan.FromHours(offerTimeLeft.Hours);
 				}
 			}
 			else if (offerTimeLeft.Hours < 1 && offerTimeLeft.Minutes >= 1)
@@ -80,7 +80,7 @@ namespace WelriTra
 				{
 					string suffix = Localisation.GetPluralSuffix(offerTimeLeft.Minutes);
 					timeText.text = Localisation.GetFormattedText("shop_offer_minutes_left" + suffix, offerTimeLeft.Minutes);
-					lastTimeSpan = offerTimeLeft;
+					lastTimeSpan = TimeSpan.FromMinutes(offerTimeLeft.Minutes);
 				}
 			}
 			else if (offerTimeLeft.Minutes < 1 && offerTimeLeft.Seconds >= 1)

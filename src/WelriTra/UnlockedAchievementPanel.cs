@@ -106,8 +106,8 @@ namespace WelriTra
 
 			if (achievementToClaim != null)
 			{
-				// The claimed handler gets true even when the server returns an error; the error
-				// is shown in a popup first.
+				// The claimed handler gets false when the server returns an error; the error is
+				// shown in a popup first.
 				ServerConnection.ClaimUnlockedReward(achievementToClaim, (rewards, errMsg) =>
 				{
 					if (errMsg != null)
@@ -117,7 +117,7 @@ namespace WelriTra
 
 					if (claimedHandler != null)
 					{
-						claimedHandler(true);
+						claimedHandler(errMsg == null);
 					}
 					if (closedHandler != null)
 					{

@@ -140,6 +140,9 @@ namespace WelriTra.Tests
 			Run(1);
 			Assert.Equal(-800f, grid.transform.localPosition.x);
 			Assert.Equal(2, CollectionPanels().Count(p => p.transform.localPosition.x + grid.transform.localPosition.x >= 0f));
+			// The spare column of cells waits before the last page, not past its end, and the last box is ticked.
+			Assert.All(Object.FindObjectsOfType<CardSmallPanel>().Where(p => p.name.StartsWith("Collection Card")), p => Assert.InRange(p.transform.localPosition.x, 0f, 1600f));
+			Assert.True(boxes[1].isOn);
 
 			// Dragging back to the first page brings its cards back into the cells.
 			var drag = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { delta = new Vector2(800f, 0f) };
@@ -211,6 +214,16 @@ namespace WelriTra.Tests
 			OpenEvolution(first);
 			Assert.True(Find<Button>("Fuse Button").interactable);
 			RunUntil(() => Find<Image>("Evolve Card").sprite != null && Find<Image>("Evolve Card").gameObject.activeInHierarchy);
+			// The other copy, crystallized meanwhile on another device: the fusion is refused, and
+			// the card stays chosen for another try.
+			var other = _account.Collection.Single(c => c.LevelUnid == 1013 && c.Id != first.InstanceId);
+			_account.Collection.Remove(other);
+			Click(Find<Button>("Fuse Button"));
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupInfo info && info.Message == "Error while fusing card: A second copy of the card is needed");
+			Assert.Same(first, Object.FindObjectOfType<EvolutionScreen>().SelectedPlayerCardLevel);
+			Assert.True(Find<Button>("Fuse Button").interactable);
+			Click(PopupDisplayer.Instance.CurrentPopup.GetComponentInChildren<Button>());
+			_account.Collection.Add(other);
 			Click(Find<Button>("Fuse Button"));
 			RunUntil(() => ServerConnection.PlayerCollection.TeamCards[1] != null && ServerConnection.PlayerCollection.TeamCards[1].LevelUnid == 1021);
 			Assert.Equal(ServerConnection.PlayerCollection.TeamCards[1].InstanceId, _account.Deck[1]);

@@ -41,6 +41,25 @@ namespace WelriTra.Tests
 		}
 
 		[Fact]
+		public void TheSeasonsEndIsToldBeforeTheMessagesThatComeWithIt()
+		{
+			var account = NewPlayer(1, 2, 3, 4, 5);
+			account.Notifications.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"id\": 7, \"type\": \"LEADERBOARD_END\", \"leaderboardRank\": 3, \"messages\": [{\"localizedTitle\": {\"English\": \"A new season\"}, \"localizedMessage\": {\"English\": \"The duels start again.\"}}]}").AsObject());
+			StartGame("Main");
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupServerNotification);
+			var popup = PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("End of the season", popup.transform.Find("Title").GetComponent<Text>().text);
+
+			Run(1);
+			Click(popup.transform.Find("OK Button"));
+			Assert.False(popup.closed);
+			Assert.Equal("A new season", popup.transform.Find("Title").GetComponent<Text>().text);
+			Assert.Equal("The duels start again.", popup.transform.Find("Text").GetComponent<Text>().text);
+			Click(popup.transform.Find("OK Button"));
+			RunUntil(() => account.Notifications.Count == 0);
+		}
+
+		[Fact]
 		public void TheDevicesNotificationsAreScheduledOnPauseAsTheSettingsAllow()
 		{
 			var account = NewPlayer(1, 2, 3, 4, 5);

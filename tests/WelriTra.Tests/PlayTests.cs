@@ -484,6 +484,9 @@ namespace WelriTra.Tests
 			Run(1);
 			Assert.True(Find<Button>("Raid Button").gameObject.activeInHierarchy);
 			Click(Find<Button>("Raid Button"));
+			// A raid tapped before its scouted opponents are known doesn't start and spends no scout.
+			Click(Find<RectTransform>("Raid Opponent 1").Find("Raid Button"));
+			Assert.Equal(3, ServerConnection.PlayerInfo.Scouts);
 			Click(Find<Button>("Duels Button"));
 			RunUntil(() => Find<PvpOpponentPanel>("Duel Opponent 0").gameObject.activeInHierarchy);
 			// The opponents are drawn from the data set's and the other players, never the player:
@@ -544,6 +547,13 @@ namespace WelriTra.Tests
 			ServerConnection.RefreshPlayerInfo();
 			RunUntil(() => account.PvpRank == 1);
 			Assert.Equal(cards, account.Collection.Count);
+
+			// With the server out of reach, the duels' popup closes and says why.
+			ServerConnection.ApiPath = ClosedServer();
+			Click(Find<Button>("Duels Button"));
+			RunUntil(() => Find<PvpPopup>("Pvp Popup").closed && PopupDisplayer.Instance.CurrentPopup is PopupInfo);
+			Click(PopupDisplayer.Instance.CurrentPopup.GetComponentInChildren<Button>());
+			ServerConnection.ApiPath = Server.Url;
 
 			// A duel the server refuses, such as one against a player who has emptied his team
 			// since, takes the game back to the menu.

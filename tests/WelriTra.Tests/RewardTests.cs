@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,6 +20,16 @@ namespace WelriTra.Tests
 			var account = StartAsPlayer(1, 2, 3, 4, 5);
 			// Three battles won with a fire card since the menu opened: the fire quest is done.
 			account.Add("victories", 3);
+			// A stamina refill bought first shows the refill's message and no amount.
+			MainScreen.Instance.ShowShopCardsPage();
+			RunUntil(() => Object.FindObjectOfType<ShopScreen>().Shop != null);
+			Object.FindObjectOfType<HelperEventMethods>().RefillStaminaPurchase();
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupCurrencyReward);
+			var refill = PopupDisplayer.Instance.CurrentPopup;
+			Assert.Equal("Your stamina is full again.", refill.transform.Find("Message").GetComponent<Text>().text);
+			Assert.False(refill.transform.Find("Reward 0/Amount").gameObject.activeSelf);
+			Click(refill.transform.Find("Close Button"));
+			RunUntil(() => !refill.gameObject.activeSelf);
 			// Seven stars of ten, claimed: a whole star and a second nearly whole, shown whole.
 			account.Add("stars", 7);
 			account.ClaimedLevels["mountainMinersAchievement"] = 7;
@@ -42,19 +53,32 @@ namespace WelriTra.Tests
 			var reward = PopupDisplayer.Instance.CurrentPopup;
 			Assert.Equal("You got a reward!", reward.transform.Find("Message").GetComponent<Text>().text);
 			Assert.Equal("150", reward.transform.Find("Reward 0/Amount").GetComponent<Text>().text);
+			Assert.True(reward.transform.Find("Reward 0/Amount").gameObject.activeInHierarchy);
 			Assert.Equal(1000 + 150, account.Gold);
 			RunUntil(() => ServerConnection.PlayerInfo.Gold == 1000 + 150);
+
+			// Another reward that comes while the popup fades out shows it again.
+			Click(reward.transform.Find("Close Button"));
+			RewardHandling.HandleRewards(Tools.JsonSerialization.DeserializeFlaggedPropertiesToArray<Data.Reward>(new List<object> { new Dictionary<string, object> { { "type", "GEMS" }, { "value", 5L } } }, true, true));
+			Run(30);
+			Assert.True(reward.gameObject.activeSelf);
+			Assert.Equal("5", reward.transform.Find("Reward 0/Amount").GetComponent<Text>().text);
+		}
+
+		/// <summary>The menu of a player who has earned a star: the mountain miners' first level waits to be claimed.</summary>
+		AchievementInfoPopup OpenMainWithAStarToClaim(GameServer.Api.Account account)
+		{
+			account.Add("stars", 1);
+			StartGame("Main");
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is AchievementInfoPopup);
+			return (AchievementInfoPopup)PopupDisplayer.Instance.CurrentPopup;
 		}
 
 		[Fact]
 		public void WaitingRewardsArePopupsOfTheMenuAndANewLevelShowsItsStamina()
 		{
 			var account = NewPlayer(1, 2, 3, 4, 5);
-			// A star earned: the mountain miners' first level waits to be claimed.
-			account.Add("stars", 1);
-			StartGame("Main");
-			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is AchievementInfoPopup);
-			var popup = (AchievementInfoPopup)PopupDisplayer.Instance.CurrentPopup;
+			var popup = OpenMainWithAStarToClaim(account);
 			Assert.Equal("Mountain miners", popup.transform.Find("Popup Title").GetComponent<Text>().text);
 			Assert.False(popup.transform.Find("OK Button").gameObject.activeSelf);
 
@@ -76,6 +100,22 @@ namespace WelriTra.Tests
 			Assert.Equal("21", levelUp.transform.Find("Stamina").GetComponent<Text>().text);
 			Assert.Equal(21, ServerConnection.PlayerInfo.MaxStamina);
 			Assert.Equal(21, account.MaxStamina);
+		}
+
+		[Fact]
+		public void AClaimTheServerRefusesClosesItsWaitMessage()
+		{
+			var account = NewPlayer(1, 2, 3, 4, 5);
+			var popup = OpenMainWithAStarToClaim(account);
+			// Claimed meanwhile on another device.
+			account.ClaimedLevels["mountainMinersAchievement"] = 1;
+
+			Run(1);
+			Click(popup.ClaimButton);
+			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupInfo info && info.Message == "Claiming...");
+			var claiming = PopupDisplayer.Instance.CurrentPopup;
+			RunUntil(() => claiming.closed);
+			Assert.Equal(1000, account.Gold);
 		}
 	}
 }

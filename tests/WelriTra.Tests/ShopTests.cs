@@ -58,6 +58,16 @@ namespace WelriTra.Tests
 			Buy("200 gold");
 			Assert.Equal(100 - 50, account.Crystals);
 			Assert.Equal(900 + 200, ServerConnection.PlayerInfo.Gold);
+
+			// An offer's time left goes from days to hours once under a day.
+			var slot = Slot("200 gold");
+			var timeLeft = slot.timeUpdater.GetComponent<Text>();
+			slot.timeLeftFlag.gameObject.SetActive(true);
+			slot.timeUpdater.EndDate = System.DateTime.Now.AddDays(2).AddSeconds(-30);
+			RunUntil(() => timeLeft.text == "1 day left");
+			slot.timeUpdater.EndDate = System.DateTime.Now.AddDays(1).AddSeconds(-30);
+			Run(1);
+			Assert.Equal("23 hours left", timeLeft.text);
 		}
 
 		[Fact]

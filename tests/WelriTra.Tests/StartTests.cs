@@ -181,6 +181,7 @@ namespace WelriTra.Tests
 			// Chunks between tags come in reverse order, the coloured one keeping its tags.
 			var fixText = typeof(Localisation).GetMethod("FixForArabic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 			Assert.Equal("c<color=red>b</color>a", fixText.Invoke(null, new object[] { "a<color=red>b</color>c" }));
+			Assert.Equal("c<color=red>b</color>", fixText.Invoke(null, new object[] { "<color=red>b</color>c" }));
 		}
 
 		[Fact]
