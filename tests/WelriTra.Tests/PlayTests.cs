@@ -462,6 +462,72 @@ namespace WelriTra.Tests
 			RunUntil(() => account.TutorialProgression != null && (bool)account.TutorialProgression["introComplete"]);
 			Assert.False((bool)account.TutorialProgression["viewCardComplete"]);
 		}
+
+		/// <summary>A step added after the sequence's own, that darkens the screen and asks for a tap.</summary>
+		static Tutorial.TutorialStep AddStep(Tutorial.TutorialSequence sequence)
+		{
+			var step = new GameObject("Next Step").AddComponent<Tutorial.TutorialStep>();
+			step.transform.SetParent(Tutorial.TutorialManager.Instance.transform.Find(sequence.ToString()), false);
+			Host.Scenes.Set(step, "_textKey", "tutorial_tap_to_continue");
+			Host.Scenes.Set(step, "_showBackground", true);
+			Host.Scenes.Set(step, "_interactable", true);
+			return step;
+		}
+
+		[Fact]
+		public void ATutorialStepPressedOrTappedAwayLeavesTheNextStepAsItShows()
+		{
+			StartGame("Play");
+			// No quest popup is open: no quest claim button for a step to show.
+			Assert.Null(Tutorial.TutorialSceneReferences.GetButton(Tutorial.ButtonName.CollectQuest));
+			// The second wave's step goes as soon as it is pressed; the third wave's comes back a
+			// little after a release, unless a tap has moved on. Each is followed by a step with a
+			// background and a character.
+			var pressed = Tutorial.TutorialManager.Instance.transform.Find("Camp1Lvl1W2Both").GetChild(0).GetComponent<Tutorial.TutorialStep>();
+			pressed.HideOnPointerDown = true;
+			var afterPress = AddStep(Tutorial.TutorialSequence.Camp1Lvl1W2Both);
+			var released = Tutorial.TutorialManager.Instance.transform.Find("Camp1Lvl1W3Timer").GetChild(0).GetComponent<Tutorial.TutorialStep>();
+			released.ShowBackOnPointerUp = true;
+			Host.Scenes.Set(released, "_delay", 0.5f);
+			var afterRelease = AddStep(Tutorial.TutorialSequence.Camp1Lvl1W3Timer);
+			Host.Scenes.Set(afterRelease, "_character", Tutorial.TutorialCharacter.ObeySmile);
+			var game = Game.Instance;
+			var tutorial = Object.FindObjectOfType<Tutorial.TutorialPlayer>();
+			var background = tutorial.transform.Find("Background");
+			var group = background.GetComponent<CanvasGroup>();
+			void PlayUntil(Tutorial.TutorialStep step)
+			{
+				while (true)
+				{
+					RunUntil(() => game.CurrentPhase == Game.Phase.Canon);
+					if (tutorial.CurrentStep == step)
+						return;
+					if (tutorial.CurrentStep != null)
+						Click(background);
+					PlayTurn(game.LivingEnemies);
+				}
+			}
+			void Send<T>(UnityEngine.EventSystems.ExecuteEvents.EventFunction<T> handler) where T : UnityEngine.EventSystems.IEventSystemHandler
+			{
+				UnityEngine.EventSystems.ExecuteEvents.Execute(background.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), handler);
+			}
+
+			PlayUntil(pressed);
+			RunUntil(() => group.alpha == 1f);
+			Send(UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+			Assert.Same(afterPress, tutorial.CurrentStep);
+			Run(30);
+			Assert.Equal(1f, group.alpha);
+
+			PlayUntil(released);
+			Send(UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+			Send(UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+			Send(UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+			Assert.Same(afterRelease, tutorial.CurrentStep);
+			Assert.True(tutorial.transform.Find("Characters").gameObject.activeSelf);
+			Run(60);
+			Assert.True(tutorial.transform.Find("Characters").gameObject.activeSelf);
+		}
 	
 		/// <summary>The team falls, the game over panel is shown and the player goes back to the menu.</summary>
 		void LoseAndGoBack()

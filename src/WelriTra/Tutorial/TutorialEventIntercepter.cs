@@ -56,10 +56,13 @@ namespace WelriTra.Tutorial {
 		}
 
 		/// <summary>
-		/// Forwards the release to the target and notifies the player.
+		/// Forwards the release to the settings button, or to the target and notifies the player.
 		/// </summary>
 		void IPointerUpHandler.OnPointerUp(PointerEventData eventData) {
-			if(IsOverTargetButton(eventData)) {
+			if(IsOverSettingsButton(eventData)) {
+				SendEvent(SendUpEvent, TutorialSceneReferences.GetButton(ButtonName.Settings).gameObject);
+			}
+			else if(IsOverTargetButton(eventData)) {
 				SendEvent(SendUpEvent, GetTargetObject());
 				Up();
 			}

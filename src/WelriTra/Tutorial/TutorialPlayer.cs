@@ -196,8 +196,9 @@ namespace WelriTra.Tutorial
         /// </summary>
         public IEnumerator ShowLastStateWithDelay(float time)
         {
+            var step = CurrentStep;
             yield return new WaitForSeconds(time);
-            if (_currentStepIdx < _stepsToPlay.Length && !StepIsComplete()) ShowAsLastState();
+            if (CurrentStep == step && _currentStepIdx < _stepsToPlay.Length && !StepIsComplete()) ShowAsLastState();
         }
 
         public IEnumerator PlayStepWithDelay(float time)
@@ -398,7 +399,7 @@ namespace WelriTra.Tutorial
                 // showed.
                 StoreCurrentState();
 
-                AlphaAnim(_backgroundGroup, show, _backgroundFadeDuration);
+                _fadeBackgroundTween = AlphaAnim(_fadeBackgroundTween, _backgroundGroup, show, _backgroundFadeDuration);
                 _backgroundGroup.blocksRaycasts = show;
                 _backgroundGroup.interactable = show;
                 _obeySerious.gameObject.SetActive(show);

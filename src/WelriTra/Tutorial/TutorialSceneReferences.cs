@@ -83,9 +83,10 @@ namespace WelriTra.Tutorial
                 Debug.LogError("No instance of TutorialSceneReferences.");
                 return null;
             }
-            // Looks only among active children for the panel; assumes both the popup displayer and
-            // the panel exist.
-            return FindObjectOfType<PopupDisplayer>().transform.GetComponentInChildren<QuestPanel>(false).ClaimButton;
+            // Looks only among active children for the panel; assumes the popup displayer exists,
+            // and returns null when no panel is active.
+            var panel = FindObjectOfType<PopupDisplayer>().transform.GetComponentInChildren<QuestPanel>(false);
+            return panel ? panel.ClaimButton : null;
         }
 
         private static Selectable FindAchievClaimButton()
