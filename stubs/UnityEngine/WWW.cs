@@ -31,6 +31,7 @@ namespace UnityEngine
 		static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
 		readonly Task m_Task;
+		readonly int m_Frame = Time.frameCount;
 		byte[] m_Bytes;
 		string m_Error;
 		Dictionary<string, string> m_Headers = new Dictionary<string, string>();
@@ -46,7 +47,8 @@ namespace UnityEngine
 		}
 
 		public string url { get; private set; }
-		public bool isDone { get { return m_Task.IsCompleted; } }
+		// As in Unity, an answer is seen from the frame after the request was made, never at once.
+		public bool isDone { get { return Time.frameCount != m_Frame && m_Task.IsCompleted; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public override bool keepWaiting { get { return !isDone; } }
 

@@ -107,13 +107,11 @@ namespace WelriTra.Tests
 		{
 			var account = NewPlayer(1, 2, 3, 4, 5);
 			var popup = OpenMainWithAStarToClaim(account);
+			Run(1);
 			// Claimed meanwhile on another device.
 			account.ClaimedLevels["mountainMinersAchievement"] = 1;
-
-			Run(1);
 			Click(popup.ClaimButton);
-			RunUntil(() => PopupDisplayer.Instance.CurrentPopup is PopupInfo info && info.Message == "Claiming...");
-			var claiming = PopupDisplayer.Instance.CurrentPopup;
+			var claiming = (PopupInfo)PopupDisplayer.Instance.CurrentPopup;
 			RunUntil(() => claiming.closed);
 			Assert.Equal(1000, account.Gold);
 		}
