@@ -179,7 +179,7 @@ namespace WelriTra.Tests
 			Click(Find<Button>("Settings Button"));
 			Run(1);
 			Click(Find<Button>("retreat Button"));
-			RunUntil(() => Loading.CurrentScene == "Main" && account.Battles.Count == 0);
+			RunUntil(() => Loading.CurrentScene == "Main" && account.Battles.Count == 0 && !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Loading").isLoaded);
 			Assert.DoesNotContain(2, account.CompletedLevels);
 
 			// A level that the map has not opened yet is refused, and the game goes back to the menu.

@@ -108,10 +108,11 @@ namespace WelriTra.Tests
 			var account = NewPlayer(1, 2, 3, 4, 5);
 			var popup = OpenMainWithAStarToClaim(account);
 			Run(1);
-			// Claimed meanwhile on another device.
+			// Claimed meanwhile on another device, once the menu has its answers.
+			RunUntil(() => ServerConnection.ServerRequests.Count == 0);
 			account.ClaimedLevels["mountainMinersAchievement"] = 1;
 			Click(popup.ClaimButton);
-			var claiming = (PopupInfo)PopupDisplayer.Instance.CurrentPopup;
+			var claiming = Resources.FindObjectsOfTypeAll<PopupInfo>().Single(p => p.Message == "Claiming...");
 			RunUntil(() => claiming.closed);
 			Assert.Equal(1000, account.Gold);
 		}

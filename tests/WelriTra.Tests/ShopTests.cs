@@ -23,7 +23,7 @@ namespace WelriTra.Tests
 		static void Buy(string description)
 		{
 			Click(Slot(description).buyButton);
-			RunUntil(() => !(PopupDisplayer.Instance.CurrentPopup is PopupInfo info && info.Message == "Please wait..."));
+			RunUntil(() => !(PopupDisplayer.Instance.CurrentPopup is PopupInfo info && (info.Message == "Please wait..." || info.Message == "Validating...")));
 		}
 
 		[Fact]
@@ -85,7 +85,6 @@ namespace WelriTra.Tests
 			UnityEngine.Purchasing.UnityPurchasing.SetPaidForTests(true);
 			PopupDisplayer.Instance.CloseCurrentPopup();
 			Buy("100 gems");
-			Run(10);
 			Assert.Equal(50, account.Gems);
 			Server.Api.StoreConfirmsReceiptsForTests = true;
 			PopupDisplayer.Instance.CloseCurrentPopup();
