@@ -140,6 +140,8 @@ namespace WelriTra
 			_level			= null;
 			_campaignStar	= null;
 
+			// A missing CompletedLevels counts as no level completed, so the first level of the
+			// first star is picked.
 			var completedLevels	= ServerConnection.PlayerInfo.CompletedLevels ?? new int[0];
 
 			// The loop keeps the last star visited. When nothing is left to play, that star is the
@@ -148,8 +150,6 @@ namespace WelriTra
 			{
 				_campaignStar	= star;
 
-				// A missing CompletedLevels counts as no level completed, so the first level of
-				// the first star is picked.
 				if (completedLevels != null)
 				{
 					_level	= star.Levels.FirstOrDefault(l => Array.IndexOf(completedLevels, l.Id) < 0);
