@@ -29,9 +29,9 @@ namespace WelriTra {
         public static ActionManager Instance {
             get {
                 if(_instance == null) {
-                    var im = new GameObject("ActionManager");
-                    GameObject.DontDestroyOnLoad(im);
-                    _instance = im.AddComponent<ActionManager>();
+                    var instanceGo = new GameObject("ActionManager");
+                    GameObject.DontDestroyOnLoad(instanceGo);
+                    _instance = instanceGo.AddComponent<ActionManager>();
                 }
                 return _instance;
             }

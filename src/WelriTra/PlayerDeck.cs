@@ -210,7 +210,6 @@ namespace WelriTra
                 // HasFinishedLoading becomes true only after every character image has loaded, or
                 // immediately when the team is empty.
                 var texCounter = new TextureCounterHelper(() => { HasFinishedLoading = true; });
-                float xPos = -(newCharacters.Count - 1) * _spacing / 2.0f;
                 foreach (Character character in newCharacters)
                 {
                     Character localCharacter = character;
@@ -221,8 +220,6 @@ namespace WelriTra
                         {
                             CardRendererHelper.SetSprite(localCharacter, tex);
                         }));
-
-                    xPos += _spacing;
                 }
 
                 Characters = newCharacters.AsReadOnly();

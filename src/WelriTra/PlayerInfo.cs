@@ -181,12 +181,12 @@ namespace WelriTra
             amount = Mathf.Max(0, amount);
             // Negative costs are clamped to 0 so a spend can never add currency. A failed spend
             // leaves the balance untouched.
-            bool enoughTokens = Gold - amount >= 0;
-            if (enoughTokens)
+            bool enoughGold = Gold - amount >= 0;
+            if (enoughGold)
             {
                 Gold -= amount;
             }
-            return enoughTokens;
+            return enoughGold;
         }
 
         public bool TrySpendGems(int amount)
@@ -304,8 +304,7 @@ namespace WelriTra
             System.DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
             // The result is truncated to whole seconds and stored in an int, matching the int
             // timestamps used by the server fields.
-            int cur_time = (int)(System.DateTime.UtcNow - epochStart).TotalSeconds;
-            return cur_time;
+            return (int)(System.DateTime.UtcNow - epochStart).TotalSeconds;
         }
     }
 }

@@ -6,7 +6,6 @@ namespace WelriTra
     using System.Collections;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.Diagnostics;
     using System.Linq;
     using System.Text;
     using UnityEngine;
@@ -505,8 +504,7 @@ namespace WelriTra
         {
             if(IsLoggedIn)
             {
-                var callback = optionalCallback;
-                StartCoroutineAlsoInEditor(DoGetPlayerInfo(optionalCallback: callback));
+                StartCoroutineAlsoInEditor(DoGetPlayerInfo(optionalCallback: optionalCallback));
             }
             else
             {
@@ -526,8 +524,7 @@ namespace WelriTra
         {
             if (IsLoggedIn)
             {
-                var callback = optionalCallback;
-                StartCoroutineAlsoInEditor(DoReadAndStorePlayerCollectionAndDeck(optionalCallback: callback));
+                StartCoroutineAlsoInEditor(DoReadAndStorePlayerCollectionAndDeck(optionalCallback: optionalCallback));
             }
             else
             {
@@ -1018,9 +1015,8 @@ namespace WelriTra
                 },
                 (Dictionary<string, object> jsonDict) =>
                 {
-                    LevelGeneratorParameters levelParameters = null;
                     var genParams = jsonDict.GetDictionnaryValue("levelGenParams");
-                    levelParameters = LevelGeneratorParameters.CreateFromJsonDict(genParams);
+                    LevelGeneratorParameters levelParameters = LevelGeneratorParameters.CreateFromJsonDict(genParams);
                     callback(levelParameters);
                 },
                 (string errorMsg) =>
@@ -1049,7 +1045,7 @@ namespace WelriTra
                     if(!string.IsNullOrEmpty(levelData))
                     {
                         var levelDict = Tools.JsonSerialization.DeserializeJson(levelData) as Dictionary<string, object>;
-                        levelDict["id"] = -3; // give an unique ID to the generated test level
+                        levelDict["id"] = Level.IdForCustomLevel; // give an unique ID to the generated test level
 
                         newLevel = Level.CreateFromJsonDict(levelDict);
                         if(newLevel == null)
@@ -1354,9 +1350,7 @@ namespace WelriTra
                 },
                 (Dictionary<string, object> jsonDict) =>
                 {
-                    var stopwatch = Stopwatch.StartNew();
                     Map map = Map.CreateFromJsonDict(jsonDict);
-                    stopwatch.Stop();
                     if (map != null)
                     {
                         callback(map, null);
@@ -1978,9 +1972,9 @@ namespace WelriTra
                     new RedirectionProcessor(),
                 };
 
-                foreach (var item in processors)
+                foreach (var processor in processors)
                 {
-                    item.Process(data);
+                    processor.Process(data);
                 }
             }
         }
@@ -2055,9 +2049,7 @@ namespace WelriTra
             {
                 form.AddField(kv.Key, kv.Value);
             }
-            WWW www = new WWW(serverUrl, form);
-
-            return www;
+            return new WWW(serverUrl, form);
         }
 
         public static void StartCoroutineAlsoInEditor(IEnumerator coroutine)
@@ -2108,8 +2100,7 @@ namespace WelriTra
 
         public static string HashPassword(string password)
         {
-            string hashedPassword = Tools.Sha1.ComputeHash(password, "PASSWORD_SALT_PLACEHOLDER", true);
-            return hashedPassword;
+            return Tools.Sha1.ComputeHash(password, "PASSWORD_SALT_PLACEHOLDER", true);
         }
 
         private static string EncodePlayData(string playDataStr, int levelToken)

@@ -83,8 +83,7 @@ namespace WelriTra.Data {
          _imageCache.TryGetValue(cardDesc, out texFromPersistentCache);
          if(texFromPersistentCache == null) {
             //not in cache, try loading from file
-            string imagesFolderPath = Path.Combine(Application.persistentDataPath, _imagesFolder);
-            string imageFilePath = Path.Combine(imagesFolderPath, cardDesc + ".jpg");
+            string imageFilePath = Path.Combine(ImagesFolderPath, cardDesc + ".jpg");
             texFromPersistentCache = TextureHelper.CreateTextureFromFile(imageFilePath);
 
             if(texFromPersistentCache != null) { _imageCache[cardDesc] = texFromPersistentCache; }

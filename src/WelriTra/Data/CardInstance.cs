@@ -13,8 +13,8 @@ namespace WelriTra.Data {
       }
 
       public CardInstance(int unid, int level, float x, float y) {
-         // This hard-coded range 1..6 matches Card.MaxLevel, not the card's own level count.
-         if(level < 1 || level > 6) {
+         // The range of every card, not the card's own level count.
+         if(level < Card.MinLevel || level > Card.MaxLevel) {
             throw new ArgumentException("level");
          }
          RefUnid = unid;
@@ -47,7 +47,7 @@ namespace WelriTra.Data {
 
       public bool IsValid {
          get {
-            return (RefUnid > 0) && (Level >= 1) && (Level <= Card.MaxLevel);
+            return (RefUnid > 0) && (Level >= Card.MinLevel) && (Level <= Card.MaxLevel);
          }
       }
 

@@ -43,8 +43,8 @@ namespace WelriTra.Data {
       /// Sentinel values in NumTurns, int.MaxValue and the one below it, so they never count down
       /// like a real turn number.
       /// </summary>
-      public const int ResetAfterShoot = 2147483647;
-      public const int ResetAfterNextShoot = 2147483646;
+      public const int ResetAfterShoot = int.MaxValue;
+      public const int ResetAfterNextShoot = int.MaxValue - 1;
       #endregion
       #region Constructors
 

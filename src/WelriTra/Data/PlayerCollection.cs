@@ -87,8 +87,8 @@ namespace WelriTra.Data
                 }
 
                 // Contains above already compares by InstanceId, so this repeats the same check.
-                int ensurePlayerCardInstancesAreNotDoubled = Cards.Where(c => c.InstanceId == playerCardLevel.InstanceId).Count();
-                if (ensurePlayerCardInstancesAreNotDoubled > 0)
+                int sameInstanceIdCount = Cards.Where(c => c.InstanceId == playerCardLevel.InstanceId).Count();
+                if (sameInstanceIdCount > 0)
                 {
                     Debug.LogWarning("Trying to add a card that has the same InstanceId as one in the team already. Returning to avoid double cards.");
                     return;

@@ -257,8 +257,7 @@ namespace WelriTra.Data
             // and values share an index because both come from the same enum in declaration order.
             if (_spellNames == null)
             {
-                var _names = Enum.GetNames(typeof(SpellName));
-                _spellNames = _names.Select(s => s.ToLowerInvariant()).ToArray();
+                _spellNames = Enum.GetNames(typeof(SpellName)).Select(s => s.ToLowerInvariant()).ToArray();
                 _spellEnumValues = Enum.GetValues(typeof(SpellName)) as SpellName[];
             }
 
@@ -341,8 +340,7 @@ namespace WelriTra.Data
         {
             var spellCasts = new List<SpellCast>();
 
-            List<IEntityWithStats> recipients = new List<IEntityWithStats>();
-            recipients = this.GetAlliedRecipients(spellTransf, invoker, allies);
+            List<IEntityWithStats> recipients = this.GetAlliedRecipients(spellTransf, invoker, allies);
 
             // How much can we heal the first ally?
             int extraHealLeft = Name.ToString().Contains("All")
@@ -407,9 +405,9 @@ namespace WelriTra.Data
         {
             var spellCasts = new List<SpellCast>();
 
-            // Level id -2 uses the infinite strength duration; Game.Instance can be null outside a
+            // The infinity level uses the infinite strength duration; Game.Instance can be null outside a
             // running game.
-            var duration = Game.Instance != null && Game.Instance.Level.Id == -2 ? GameSettings.GameConstants.StrenghtSpellDurationInfinity : GameSettings.GameConstants.StrenghtSpellDuration;
+            var duration = Game.Instance != null && Game.Instance.Level.Id == Level.IdForInfinityLevel ? GameSettings.GameConstants.StrenghtSpellDurationInfinity : GameSettings.GameConstants.StrenghtSpellDuration;
             spellCasts.AddRange(GetAlliedRecipients(spellTransf, invoker, allies).Select(r => new SpellCast
             {
                 Entity = r,
@@ -430,7 +428,7 @@ namespace WelriTra.Data
                 Entity = r,
                 Stat = CardStatModifier.CardStatChange.Shield,
                 Strength = _value,
-                NumTurns = int.MaxValue - 1
+                NumTurns = CardStatModifier.ResetAfterNextShoot
             }));
 
             return spellCasts;
@@ -446,7 +444,7 @@ namespace WelriTra.Data
                 Stat = CardStatModifier.CardStatChange.NegativeShield,
                 // if the invoker is an enemy, divide strength by three (conversion)
                 Strength = Mathf.CeilToInt((float)_value / (invoker is Enemy ? 3 : 1)),
-                NumTurns = int.MaxValue
+                NumTurns = CardStatModifier.ResetAfterShoot
             }));
 
             return spellCasts;
@@ -474,7 +472,7 @@ namespace WelriTra.Data
                 Entity = r,
                 Stat = r is Enemy ? CardStatModifier.CardStatChange.FreezeEnemy : CardStatModifier.CardStatChange.FreezeHero,
                 Strength = _value,
-                NumTurns = r is Enemy ? 0 : int.MaxValue // Enemies do not get numturns
+                NumTurns = r is Enemy ? 0 : CardStatModifier.ResetAfterShoot // Enemies do not get numturns
             }));
 
             return spellCasts;
@@ -517,7 +515,7 @@ namespace WelriTra.Data
                 Entity = r,
                 Stat = CardStatModifier.CardStatChange.Recoil,
                 Strength = Mathf.CeilToInt((float)_value / (invoker is Enemy ? 3 : 1)),
-                NumTurns = int.MaxValue - 1
+                NumTurns = CardStatModifier.ResetAfterNextShoot
             }));
 
             return spellCasts;

@@ -24,7 +24,7 @@ namespace WelriTra.Data
             // must eventually be invoked.
             this.pendingImagesCount++;
 
-            Action<Texture2D> cb = delegate (Texture2D t)
+            return delegate (Texture2D t)
             {
                 textureLoadedCallback(t);
                 this.pendingImagesCount--;
@@ -35,8 +35,6 @@ namespace WelriTra.Data
                     this.doneCallback();
                 }
             };
-
-            return cb;
         }
 
         /// <summary>
