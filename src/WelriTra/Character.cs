@@ -375,7 +375,7 @@ namespace WelriTra
                         // give null and never match.
                         if (spellName == CardLevel.Spells[0].Name && spellName != null)
                         {
-                            SPELL_BONUS += modRule.Bonus;
+                            _spellBonus += modRule.Bonus;
                         }
                     }
                 }
@@ -587,13 +587,13 @@ namespace WelriTra
                     orb.transform.parent = Game.Instance.CurrentPlayArea.SpellsRoot;
                     // Level rule bonuses from SetupStatModifiers are added to each spell's
                     // strength.
-                    orb.Initialize(new Spell(spell.Name, spell.Strength + this.SPELL_BONUS), () => SpellsCasted = true);
+                    orb.Initialize(new Spell(spell.Name, spell.Strength + this._spellBonus), () => SpellsCasted = true);
                 }
                 GameEvents.TriggerSpellCast();
             }
         }
 
-        int SPELL_BONUS = 0;
+        int _spellBonus = 0;
 
         void OnCharacterPhaseEnd()
         {

@@ -179,7 +179,7 @@ namespace WelriTra
             }
 
             // Keeps the requested amount for the log lines after the shield has changed damage.
-            float receivedDamages = (float)damage;
+            float receivedDamages = damage;
 
             // Dealt damage is mitigated by shield
             damage = Mathf.Max(0, damage + NegativeShield - Shield);
@@ -485,7 +485,7 @@ namespace WelriTra
                 _shootChargeEffect.Play();
                 StartCoroutine(ScaleAndFadeCountdown());
 
-                retProj = Instantiate(_projectilePrefab) as Projectile;
+                retProj = Instantiate(_projectilePrefab);
                 // The projectile exists at once so the caller can hold it, but it stays inactive
                 // and uninitialized until the delay ends.
                 retProj.gameObject.SetActive(false);
@@ -584,7 +584,7 @@ namespace WelriTra
                 PlayArea area = Game.Instance.CurrentPlayArea;
                 if (enemies != null && enemies.Length > 0 && area != null)
                 {
-                    Bonus bonus = Instantiate(_bonusToShowOnDestroy) as Bonus;
+                    Bonus bonus = Instantiate(_bonusToShowOnDestroy);
                     // The bonus ignores this enemy's collider so it is not pushed by the card it
                     // drops from.
                     bonus.IgnoreCollider(GetComponent<Collider2D>());
@@ -646,7 +646,7 @@ namespace WelriTra
             {
                 // Animations
                 UpdateColor();
-                _countdownSprite.sharedMaterial.SetFloat("_CooldownValue", (float)TurnsBeforeAttack);
+                _countdownSprite.sharedMaterial.SetFloat("_CooldownValue", TurnsBeforeAttack);
 
                 //UPDATE DISPLAY
                 int attackBonus = AttackBonus;

@@ -291,10 +291,10 @@ namespace WelriTra {
 
 
         public Transform InstantiateBufferEffect(Vector2 position) {
-            var go = Instantiate(_bufferEffectPrefab).transform;
-            go.parent = Instance.CurrentPlayArea.SpellsFxRoot;
-            go.position = position;
-            return go;
+            var effect = Instantiate(_bufferEffectPrefab).transform;
+            effect.parent = Instance.CurrentPlayArea.SpellsFxRoot;
+            effect.position = position;
+            return effect;
         }
 
         private static Level _levelToPlay;
@@ -339,10 +339,10 @@ namespace WelriTra {
             ServerConnection.GetPvpLevel(opponentId, (level) => {
                 if (level != null) {
                     LastLevelWasWon = false;
-                    LastLevelId = -1;
+                    LastLevelId = Level.IdForMultiplayerLevel;
                     _selectedOpponent = opponentId;
-                    CampaignPanel.LastPlayedLevelId = -1;
-                    level.Id = -1;
+                    CampaignPanel.LastPlayedLevelId = Level.IdForMultiplayerLevel;
+                    level.Id = Level.IdForMultiplayerLevel;
                     _levelToPlay = level;
                     waiter.Complete();
                 } else {
@@ -373,7 +373,7 @@ namespace WelriTra {
                 var emitter = Instantiate(_lootEmitterPrefab);
                 emitter.transform.parent = CurrentPlayArea.LootRoot;
                 emitter.transform.position = position;
-                Action den = null;
+                Action onCoinLanded = null;
                 switch (lootType) {
                 case LootType.Gold:
                     // The final total jumps by the whole amount at once while LevelEarnedGold
@@ -381,7 +381,7 @@ namespace WelriTra {
                     // arrived. With amount 5, the final total rises by 5 now and the shown total
                     // by 1 five times.
                     _finalLevelEarnedGold += amount;
-                    den = () => {
+                    onCoinLanded = () => {
                         LevelEarnedGold++;
                     };
                     break;
@@ -393,7 +393,7 @@ namespace WelriTra {
                     // is emitted.
                     throw new NotImplementedException();
                 }
-                emitter.Emit(lootType, amount, true, den);
+                emitter.Emit(lootType, amount, true, onCoinLanded);
             }
         }
 
@@ -627,19 +627,8 @@ namespace WelriTra {
             LastLevelWasWon = false;
             if (ServerConnection.IsLoggedIn && _LevelToken != 0) {
                 int waveNum = _waveIndex + 1;
-                // Every value is copied into locals before the request, so the report holds the
-                // state at this moment even if counters change before the reply.
-                int levelToken = _LevelToken;
-                bool _victory = victory;
-                bool _retreat = retreat;
-                int _waveNum = waveNum;
-                int _LevelTurnsCounter = LevelTurnsCounter;
-                int _killCount0 = _killCount;
-                int _bestShot0 = _bestShot;
-                int _finalLevelEarnedGold0 = _finalLevelEarnedGold;
-                int __selectedOpponent = _selectedOpponent;
-                ServerConnection.SendGameFinished(levelToken, _victory, _retreat, _waveNum, _LevelTurnsCounter, _killCount0,
-                                                    _bestShot0, _finalLevelEarnedGold0, (errorMsg) => {
+                ServerConnection.SendGameFinished(_LevelToken, victory, retreat, waveNum, LevelTurnsCounter, _killCount,
+                                                    _bestShot, _finalLevelEarnedGold, (errorMsg) => {
                                                         if (errorMsg == null) {
                                                             // LastLevelWasWon becomes true only when the server
                                                             // accepted the report for a victory that was not a
@@ -651,7 +640,7 @@ namespace WelriTra {
                                                             UnityEngine.Debug.LogWarning(errorMsg);
                                                             callBack(false);
                                                         }
-                                                    }, __selectedOpponent);
+                                                    }, _selectedOpponent);
             } else {
                 // With no login or no level token nothing is sent, yet the callback still reports
                 // success so any waiter is released.

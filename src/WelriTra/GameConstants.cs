@@ -263,8 +263,7 @@ namespace WelriTra
         /// </summary>
         public static float ParseVersion(string version)
         {
-            var tmp = version.Split('b', 'p');
-            var subversion = tmp[0];
+            var subversion = version.Split('b', 'p')[0];
             var values = subversion.Split('.');
             return float.Parse(values[0]) + 0.1f * float.Parse(values[1]) + 0.001f * float.Parse(values[2]);
         }

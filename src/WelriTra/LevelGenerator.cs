@@ -77,8 +77,8 @@ legendaryCardPerEvo
                 // Earlier waves take at most NumMandatoryCardsPerWave; the last wave takes every
                 // mandatory card still left, so none is lost. Example: 5 cards, 2 per wave, 3
                 // waves gives 2, 2, 1.
-                int num = nWave < nWaves - 1 ? Mathf.Min(genParams.NumMandatoryCardsPerWave, mandatoryCards.Count) : mandatoryCards.Count;
-                for (int nMandatoryCard = 0; nMandatoryCard < num; ++nMandatoryCard)
+                int mandatoryCardCount = nWave < nWaves - 1 ? Mathf.Min(genParams.NumMandatoryCardsPerWave, mandatoryCards.Count) : mandatoryCards.Count;
+                for (int nMandatoryCard = 0; nMandatoryCard < mandatoryCardCount; ++nMandatoryCard)
                 {
                     Vector2 position = GetRandomPos(genParams, cards);
                     Data.PlayerCardLevel playerCard = mandatoryCards.RandomPick();

@@ -80,9 +80,9 @@ new WaveGeneratorParameters() {
      GoldReward = 0,
      Enemies = new CardsParameters[]
      {
-new CardsParameters() { Rarities = new Data.CardRarity[1], EvolutionRanks = new int[] {2} },
-new CardsParameters() { Rarities = new Data.CardRarity[1], EvolutionRanks = new int[] {2} },
-new CardsParameters() { Rarities = new Data.CardRarity[1], EvolutionRanks = new int[] {3} }
+new CardsParameters() { Rarities = new Data.CardRarity[] {Data.CardRarity.Common}, EvolutionRanks = new int[] {2} },
+new CardsParameters() { Rarities = new Data.CardRarity[] {Data.CardRarity.Common}, EvolutionRanks = new int[] {2} },
+new CardsParameters() { Rarities = new Data.CardRarity[] {Data.CardRarity.Common}, EvolutionRanks = new int[] {3} }
      }
 },
 
@@ -90,9 +90,9 @@ new WaveGeneratorParameters() {
      GoldReward = gold,
      Enemies = new CardsParameters[]
      {
-new CardsParameters() { Rarities = new Data.CardRarity[1], EvolutionRanks = new int[] {2} },
-new CardsParameters() { Rarities = new Data.CardRarity[1], EvolutionRanks = new int[] {3} },
-new CardsParameters() { Rarities = new Data.CardRarity[1], EvolutionRanks = new int[] {3} }
+new CardsParameters() { Rarities = new Data.CardRarity[] {Data.CardRarity.Common}, EvolutionRanks = new int[] {2} },
+new CardsParameters() { Rarities = new Data.CardRarity[] {Data.CardRarity.Common}, EvolutionRanks = new int[] {3} },
+new CardsParameters() { Rarities = new Data.CardRarity[] {Data.CardRarity.Common}, EvolutionRanks = new int[] {3} }
      }
 }
             };

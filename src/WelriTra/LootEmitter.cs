@@ -56,7 +56,6 @@ namespace WelriTra
         private IEnumerator EmitLoot(Loot lootPrefab, int amount, Transform destination, bool autoDestroy = false, System.Action oneAnimDoneCallback = null)
         {
             var destroyedLoots = 0;
-            var lootObjs = new List<GameObject>();
             float minDelay = MinDelay;
             float maxDelay = MaxDelay;
 
@@ -76,7 +75,6 @@ namespace WelriTra
                 // in flight; autoDestroy therefore waits for all of them.
                 loot.transform.parent = transform;
                 loot.transform.localPosition = Vector3.zero;
-                lootObjs.Add(loot.gameObject);
                 // The default 60 to 120 degrees throws pieces upward, within 30 degrees of
                 // vertical.
                 float angle = Random.Range(MinAngle, MaxAngle) * Mathf.Deg2Rad;

@@ -175,14 +175,14 @@ namespace WelriTra
 
 			// The clouds start 0.3 units below the last reached campaign, or at the raid button if
 			// that is higher once raid is unlocked.
-			var campaignLocation = MapUtility.FindLastUnlockedCampaign().Location.y - 0.3f;
+			var cloudStartHeight = MapUtility.FindLastUnlockedCampaign().Location.y - 0.3f;
 
             if(MapUtility.IsRaidUnlocked())
             {
-                campaignLocation = Mathf.Max(campaignLocation, _raidButtonPos.localPosition.y);
+                cloudStartHeight = Mathf.Max(cloudStartHeight, _raidButtonPos.localPosition.y);
             }
             Debug.Log("raid: " + _raidButtonPos.localPosition.y + " highest: " + (MapUtility.FindLastUnlockedCampaign().Location.y - 0.3f));
-            _cloudManager.Configure(campaignLocation);
+            _cloudManager.Configure(cloudStartHeight);
 		}
 
 		private IEnumerator AnimatePathPoint(Transform point, float delay, float animDuration, float amplitdue, AnimationCurve curve, AudioClip clip = null)

@@ -26,8 +26,8 @@ namespace WelriTra {
 		}
 
 		/// <summary> Returns a bool indicating if the level is completed </summary>
-		public static bool IsCompleted(this Level star) {
-			return MapUtility.IsLevelCompleted(star);
+		public static bool IsCompleted(this Level level) {
+			return MapUtility.IsLevelCompleted(level);
 		}
 
 		public static int GetLevelIndex(Level level) {
@@ -108,7 +108,7 @@ namespace WelriTra {
 					var levelWithRules = levels.FirstOrDefault(l => l.Rules != null && l.Rules.Count > 0);
 					rules = levelWithRules != null ? levelWithRules.Rules.ToArray() : new Level.Rule[0];
 				}
-			} else if (level.Id == -1) {
+			} else if (level.Id == Level.IdForMultiplayerLevel) {
 				rules = level.Rules.ToArray();
 			}
 			return rules;
@@ -147,8 +147,7 @@ namespace WelriTra {
 		public static bool IsRaidUnlocked() {
 			// Raids open once the first star of the campaign at index 2 is completed.
 			var campaign = ServerConnection.Map.Campaigns.GetItemOrNull(2);
-			bool completed = campaign != null && campaign.Stars.First().IsCompleted();
-			return completed;
+			return campaign != null && campaign.Stars.First().IsCompleted();
 		}
 
 		/// <summary> 
@@ -162,10 +161,9 @@ namespace WelriTra {
 			var starLevelCount = lastPlayedLevel.GetStar().Levels.Count;
 			// True only for the last level of a campaign's first star, once that level is
 			// completed.
-			bool complete = lastPlayedLevel.GetStar().GetStarIndex() == 0 && 
+			return lastPlayedLevel.GetStar().GetStarIndex() == 0 && 
 							lastPlayedLevel.GetIndex() == starLevelCount - 1 &&
 							lastPlayedLevel.IsCompleted();
-			return complete;
 		}
 	}
 	#endregion

@@ -97,7 +97,7 @@ namespace WelriTra
                 bool unsupported = false;
                 // Damage and healing apply to the enemy itself, or to the character that fired the
                 // projectile.
-                IKillableEntity character = enemy as IKillableEntity ?? projectile.Character;
+                IKillableEntity target = enemy as IKillableEntity ?? projectile.Character;
                 switch (_action)
                 {
                     default:
@@ -127,20 +127,20 @@ namespace WelriTra
                         if (_action == Action.Heal || _action == Action.BreakableHeal)
                         {
                             // heal
-                            character.RestoreHealth(_mainValue);
+                            target.RestoreHealth(_mainValue);
                         }
                         else
                         {
                             // damage - calculate relative damage based on current max health
                             if (_action == Action.Spikes || _action == Action.BreakableSpikes)
                             {
-                                character.TakeDamage(GameSettings.GameConstants.SpikesDamage);
+                                target.TakeDamage(GameSettings.GameConstants.SpikesDamage);
                             }
                             else
                             {
                                 // Example: max health 6 with proportion 0.2 gives 1.2, rounded up
                                 // to 2.
-                                character.TakeDamage(Mathf.CeilToInt(character.MaxHealth * GameSettings.GameConstants.ObstacleDamageProportion));
+                                target.TakeDamage(Mathf.CeilToInt(target.MaxHealth * GameSettings.GameConstants.ObstacleDamageProportion));
                             }
                         }
                         if (_action == Action.BreakableHeal || _action == Action.BreakableDamage || _action == Action.BreakableSpikes)
@@ -195,7 +195,7 @@ namespace WelriTra
             if (enemy != null || projectile != null)
             {
                 bool unsupported = false;
-                IKillableEntity character = enemy as IKillableEntity ?? projectile.Character;
+                IKillableEntity target = enemy as IKillableEntity ?? projectile.Character;
                 switch (_action)
                 {
                     default:
@@ -210,7 +210,7 @@ namespace WelriTra
                     case Action.BushSpikes:
                         if (_action == Action.BushSpikes)
                         {
-                            character.TakeDamage(GameSettings.GameConstants.SpikesDamage);
+                            target.TakeDamage(GameSettings.GameConstants.SpikesDamage);
                         }
                         // Earth-element cards pass through bushes at full speed; the others keep 5
                         // percent.

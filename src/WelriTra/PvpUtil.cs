@@ -50,9 +50,9 @@ namespace WelriTra
 			}
 
 			// Tenths with two digits, so 3.6 becomes "36".
-			string hundred = Mathf.RoundToInt(rounded * 10).ToString("00");
+			string tenths = Mathf.RoundToInt(rounded * 10).ToString("00");
 
-			string key = boostKeyPrefix + hundred;
+			string key = boostKeyPrefix + tenths;
 
 			if(Localisation.HasKey(key))
 			{

@@ -22,10 +22,10 @@ namespace WelriTra
             var transforms = new Transform[quantity];
             for (var i = 0; i < quantity; i++)
             {
-                var obj = new GameObject();
-                var spriteRenderer = obj.AddComponent<SpriteRenderer>();
+                var orbObject = new GameObject();
+                var spriteRenderer = orbObject.AddComponent<SpriteRenderer>();
                 spriteRenderer.sprite = GameSettings.SpellsGuiData.GetBaseSprite(spellName);
-                var currentTransform = obj.transform;
+                var currentTransform = orbObject.transform;
                 currentTransform.localScale = scale;
                 currentTransform.parent = Game.Instance.CurrentPlayArea.SpellsFxRoot;
                 currentTransform.gameObject.SetActive(false);
@@ -95,7 +95,7 @@ namespace WelriTra
             {
                 var transf = animatedTransfs[i];
                 transf.gameObject.SetActive(true);
-                transf.transform.position = origin;
+                transf.position = origin;
 
                 foreach (var textMesh in transf.GetComponentsInChildren<TextMesh>())
                     textMesh.text = string.Empty;

@@ -49,7 +49,7 @@ namespace WelriTra
             var randomTries = 200;
             float randomPosX, randomPosY;
             Vector3 randomWorldPos;
-            bool areaIsFree = false;
+            bool areaIsOccupied = false;
             // Up to 200 tries. If none finds a free area, the last position tried is kept even
             // though it overlaps.
             do
@@ -64,10 +64,8 @@ namespace WelriTra
                 // The clearance shrinks as tries run out: 2.2x the base at 150 tries left, 0.16x
                 // at zero. Above 150 the lerp is clamped at 2.2x.
                 var currentBonusRadiusTreshold = Mathf.Lerp(bonusRadiusTreshold*.16f, bonusRadiusTreshold*2.2f, randomTries/150f);
-                // "areaIsFree" is true when something overlaps, so the loop keeps going while the
-                // spot is occupied.
-                areaIsFree = Physics2D.OverlapCircle(randomWorldPos, currentBonusRadiusTreshold, layerMask) != null;
-            } while (areaIsFree && randomTries > 0);
+                areaIsOccupied = Physics2D.OverlapCircle(randomWorldPos, currentBonusRadiusTreshold, layerMask) != null;
+            } while (areaIsOccupied && randomTries > 0);
 
             transform.localPosition = new Vector2(randomPosX, randomPosY);
             colliders.ForEach(c => c.enabled = true);

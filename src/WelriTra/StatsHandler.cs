@@ -149,13 +149,13 @@ namespace WelriTra
                     _statMods.Add(statMod);
                     if (transient)
                     {
-                        // Waves take priority over turns. int.MaxValue and int.MaxValue - 1 are
-                        // sentinel turn counts, not real durations.
+                        // Waves take priority over turns. ResetAfterShoot and ResetAfterNextShoot
+                        // are sentinel turn counts, not real durations.
                         if (statMod.NumWaves > 0)
                             _transientStatModsWaves[statMod] = statMod.NumWaves;
-                        else if (statMod.NumTurns == int.MaxValue) // Remove when shooting
+                        else if (statMod.NumTurns == CardStatModifier.ResetAfterShoot) // Remove when shooting
                             _removeAfterShoot.Add(statMod);
-                        else if (statMod.NumTurns == int.MaxValue - 1) // Remove after shooting of next player turn
+                        else if (statMod.NumTurns == CardStatModifier.ResetAfterNextShoot) // Remove after shooting of next player turn
                             _removeAfterNextShoot.Add(statMod);
                         else // Remove after a couple turns
                             _transientStatModsTurns[statMod] = statMod.NumTurns;
