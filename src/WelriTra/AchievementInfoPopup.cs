@@ -138,8 +138,7 @@ namespace WelriTra
 				// Key is built from the lowercased enum name, e.g. CardType Dragon gives
 				// "gamevoc_card_dragon".
 				string cardName = Localisation.GetRawText("gamevoc_card_" + reward.CardType.ToString().ToLower());
-				string message = Localisation.GetFormattedText("achiev_card_reward_message", cardName);
-				_rewardText.text = message;
+				_rewardText.text = Localisation.GetFormattedText("achiev_card_reward_message", cardName);
 			}
 			else
 			{

@@ -11,13 +11,13 @@ namespace WelriTra
 	{
 		public event Action onRefill;
 
-		private MonoBehaviour _coroutineTransform;
+		private MonoBehaviour _coroutineComponent;
         private DateTime _playerInfoCreationTime;
         private IEnumerator _routine;
 
         public AutoRefillResourceWatcher(MonoBehaviour coroutineComponent)
         {
-	        _coroutineTransform = coroutineComponent;
+	        _coroutineComponent = coroutineComponent;
         }
 
         /// <summary>
@@ -30,12 +30,12 @@ namespace WelriTra
             // Only one timer runs at a time; a new update replaces the pending wait.
             if (_routine != null)
             {
-                _coroutineTransform.StopCoroutine(_routine);
+                _coroutineComponent.StopCoroutine(_routine);
             }
             _routine = this.WaitForRefresh(OnRefresh);
             // The timer runs on the given component, so it ends without firing if that GameObject
             // is deactivated or destroyed.
-            _coroutineTransform.StartCoroutine(_routine);
+            _coroutineComponent.StartCoroutine(_routine);
         }
 
         private void OnRefresh()
@@ -67,13 +67,11 @@ namespace WelriTra
 	            return 0;
             }
                 
-            int totalCount = ServerConnection.PlayerInfo.ScoutsNextGain;
+            int secondsUntilGain = ServerConnection.PlayerInfo.ScoutsNextGain;
             // Truncated to whole seconds. Example: ScoutsNextGain 300 with 120.7 s elapsed leaves
             // 180 seconds.
             int secondsSincePlayerInfoUpdate = (int) (DateTime.UtcNow - _playerInfoCreationTime).TotalSeconds;
-            int secondsLeft = Mathf.Max(0, totalCount - secondsSincePlayerInfoUpdate);
-
-            return secondsLeft;
+            return Mathf.Max(0, secondsUntilGain - secondsSincePlayerInfoUpdate);
         }
 	}
 }

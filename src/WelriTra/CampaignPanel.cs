@@ -186,17 +186,17 @@ namespace WelriTra
 				{
 					for (var i = 0; i < bar.childCount; i++)
 					{
-						var c	= bar.GetChild(i).gameObject;
+						var connector	= bar.GetChild(i).gameObject;
 
 						// only display the connectors around (for transition animation) the current level
 
 						var shouldBeActive	= i == levelIndex || i + 1 == levelIndex;
-						c.SetActive(shouldBeActive);
+						connector.SetActive(shouldBeActive);
 
-						var blink = c.GetComponent<Blink>();
+						var blink = connector.GetComponent<Blink>();
 						if (blink == null)
 						{
-							blink = c.AddComponent<Blink>();
+							blink = connector.AddComponent<Blink>();
 						}
 						blink.Restart();
 						// Only the current connector blinks, and only while its level is still
@@ -348,9 +348,9 @@ namespace WelriTra
 			if (index == 1)
 			{
 				_panelSlider.MoveTo(2);
-				var star	= MapUtility.GetStarIndex(_campaignStar);
-				_carousel.GoToIndex(star);
-				_starsCompletiton.Completed	= star + 1;
+				var starIndex	= MapUtility.GetStarIndex(_campaignStar);
+				_carousel.GoToIndex(starIndex);
+				_starsCompletiton.Completed	= starIndex + 1;
 			}
 			else
 			{

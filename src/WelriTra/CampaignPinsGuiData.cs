@@ -11,17 +11,17 @@ namespace WelriTra
 		/// Returns the first sprite configured for the state, or null with a warning if none is
 		/// set.
 		/// </summary>
-		public Sprite GetSprite(MapPoint.State element)
+		public Sprite GetSprite(MapPoint.State state)
 		{
 			Sprite sprite = null;
-			CampaignPinsGuiData.CampaignPinSprite pinSprite = this._sprites.FirstOrDefault((CampaignPinsGuiData.CampaignPinSprite x) => x.CampaignState == element);
+			CampaignPinsGuiData.CampaignPinSprite pinSprite = this._sprites.FirstOrDefault((CampaignPinsGuiData.CampaignPinSprite x) => x.CampaignState == state);
 			if (pinSprite != null)
 			{
 				sprite = pinSprite.Sprite;
 			}
 			else
 			{
-				Debug.LogWarning("Missing sprite for campaign state " + element);
+				Debug.LogWarning("Missing sprite for campaign state " + state);
 			}
 			return sprite;
 		}

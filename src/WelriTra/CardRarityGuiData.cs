@@ -28,8 +28,8 @@ namespace WelriTra {
 		/// Maps both the minimum and exact reward tiers onto the same rarity sprite; any other
 		/// reward type yields null without a warning.
 		/// </summary>
-		public Sprite GetSprite(CardRewardType rarity) {
-			switch (rarity) {
+		public Sprite GetSprite(CardRewardType rewardType) {
+			switch (rewardType) {
 				case CardRewardType.MinCommon:
 				case CardRewardType.Common:
 					return this.GetSprite(CardRarity.Common);

@@ -115,13 +115,13 @@ namespace WelriTra
 			
 			var withCard = CardLevel != null;
 			
-			var button = GetComponentInChildren<Toggle>();
+			var toggle = GetComponentInChildren<Toggle>();
 
-			if (button != null)
+			if (toggle != null)
 			{
 				// Without a card the toggle stays clickable only if StayInteractableWihoutCard is
 				// set.
-				button.interactable = withCard || StayInteractableWihoutCard;
+				toggle.interactable = withCard || StayInteractableWihoutCard;
 			}
 
 			// The artwork parent is hidden for an empty slot. The placeholder is only turned on

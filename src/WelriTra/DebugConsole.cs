@@ -88,17 +88,17 @@ namespace WelriTra
 				entry.GetComponentInChildren<Text>().text = finalText;
 
 				// Child lookups by name tolerate prefabs that lack these children.
-				var LogEntryColorBar = entry.GetChild(0).Find("Logtype indicator");
-				if (LogEntryColorBar != null)
+				var logTypeIndicator = entry.GetChild(0).Find("Logtype indicator");
+				if (logTypeIndicator != null)
 				{
 					if (entryColor.HasValue)
 					{
-						LogEntryColorBar.gameObject.SetActive(true);
-						LogEntryColorBar.GetComponent<Image>().color = entryColor.Value;
+						logTypeIndicator.gameObject.SetActive(true);
+						logTypeIndicator.GetComponent<Image>().color = entryColor.Value;
 					}
 					else
 					{
-						LogEntryColorBar.gameObject.SetActive(false);
+						logTypeIndicator.gameObject.SetActive(false);
 					}
 				}
 

@@ -145,9 +145,9 @@ namespace WelriTra
 
 
 			_languageDropdown.options.Clear();
-			foreach(string languages in Localisation.GetLanguageList()){
+			foreach(string language in Localisation.GetLanguageList()){
 				Dropdown.OptionData optionData = new Dropdown.OptionData ();
-				optionData.text = languages;
+				optionData.text = language;
 				_languageDropdown.options.Add (optionData);
 			}
 

@@ -101,61 +101,61 @@ namespace WelriTra
 				this._cardInfo.UpdateForCard(this._selectedPlayerCardLevel);
 				// Fusing is offered only at max level for cards with an evolution target; an
 				// EvolveToId of zero or less means no evolution.
-				bool flag = cardLevel.LevelNumber < cardLevel.Card.GetMaxLevel();
-				bool flag2 = !flag && cardLevel.Card.EvolveToId > 0;
+				bool canLevelUp = cardLevel.LevelNumber < cardLevel.Card.GetMaxLevel();
+				bool canFuse = !canLevelUp && cardLevel.Card.EvolveToId > 0;
 				// Registering is the last resort: only at max level, with no evolution, not
 				// already registered, and only when the player has the feature enabled.
-				bool flag3 = !flag && !flag2 && !this._selectedPlayerCardLevel.IsBlockchainOwned && this.PlayerInfo.BlockchainizationEnabled;
+				bool canBlockchainize = !canLevelUp && !canFuse && !this._selectedPlayerCardLevel.IsBlockchainOwned && this.PlayerInfo.BlockchainizationEnabled;
 				// The max message shows only when none of the three actions is available.
-				this._cardAtMaxMessage.gameObject.SetActive(!flag && !flag2 && !flag3);
-				Debug.Log("can level up: " + flag);
-				Debug.Log("can fuse: " + flag2);
-				Debug.Log("can blockchainize: " + flag3);
-				this._costPanel.gameObject.SetActive(flag || flag3);
-				this._fuseCardImage.gameObject.SetActive(flag2);
-				this._upgradeButton.gameObject.SetActive(flag);
-				this._fuseButton.gameObject.SetActive(flag2);
-				this._blockchainizeButton.gameObject.SetActive(flag3);
-				this._helpButton.gameObject.SetActive(flag3);
-				if (flag || flag3)
+				this._cardAtMaxMessage.gameObject.SetActive(!canLevelUp && !canFuse && !canBlockchainize);
+				Debug.Log("can level up: " + canLevelUp);
+				Debug.Log("can fuse: " + canFuse);
+				Debug.Log("can blockchainize: " + canBlockchainize);
+				this._costPanel.gameObject.SetActive(canLevelUp || canBlockchainize);
+				this._fuseCardImage.gameObject.SetActive(canFuse);
+				this._upgradeButton.gameObject.SetActive(canLevelUp);
+				this._fuseButton.gameObject.SetActive(canFuse);
+				this._blockchainizeButton.gameObject.SetActive(canBlockchainize);
+				this._helpButton.gameObject.SetActive(canBlockchainize);
+				if (canLevelUp || canBlockchainize)
 				{
-					int num = 0;
+					int cost = 0;
 					// Level-up always costs crystals; registering uses a resource that depends on
 					// how many cards the player has already registered.
-					WelriTra.Data.ResourceType resourceType = flag ? WelriTra.Data.ResourceType.Crystals : this.Constants.GetBlockchainResource(this.PlayerInfo.CardBlockchainizedCount);
-					if (flag3)
+					WelriTra.Data.ResourceType resourceType = canLevelUp ? WelriTra.Data.ResourceType.Crystals : this.Constants.GetBlockchainResource(this.PlayerInfo.CardBlockchainizedCount);
+					if (canBlockchainize)
 					{
-						num = this.Constants.GetBlockchainCost(this.PlayerInfo.CardBlockchainizedCount);
+						cost = this.Constants.GetBlockchainCost(this.PlayerInfo.CardBlockchainizedCount);
 					}
 					else
 					{
-						num = cardLevel.GetLevelUpCrystalsCost(this._selectedPlayerCardLevel.IsBlockchainOwned);
+						cost = cardLevel.GetLevelUpCrystalsCost(this._selectedPlayerCardLevel.IsBlockchainOwned);
 					}
 					// Overrides the earlier visibility so that a free action shows no cost panel.
-					this._costPanel.gameObject.SetActive(num > 0);
-					this._cost.text = Localisation.Number(num);
+					this._costPanel.gameObject.SetActive(cost > 0);
+					this._cost.text = Localisation.Number(cost);
 					this._resourceIcon.sprite = GameSettings.CurrencyGuiData.GetSprite(resourceType);
-					bool flag4 = this.PlayerInfo.CanAfford(resourceType, num);
+					bool canAfford = this.PlayerInfo.CanAfford(resourceType, cost);
 					// At most one shortage warning shows, matching the resource in use; any other
 					// resource type shows neither.
-					this._notEnoughCrystals.gameObject.SetActive(resourceType == WelriTra.Data.ResourceType.Crystals && !flag4);
-					this._notEnoughGems.gameObject.SetActive(resourceType == WelriTra.Data.ResourceType.Gems && !flag4);
-					if (flag)
+					this._notEnoughCrystals.gameObject.SetActive(resourceType == WelriTra.Data.ResourceType.Crystals && !canAfford);
+					this._notEnoughGems.gameObject.SetActive(resourceType == WelriTra.Data.ResourceType.Gems && !canAfford);
+					if (canLevelUp)
 					{
-						this.UpdateButton(this._upgradeButton.transform, flag4);
+						this.UpdateButton(this._upgradeButton.transform, canAfford);
 					}
 					else
 					{
 						// Registering is blocked once the quota is used up even if the player can
 						// afford it.
-						bool flag5 = this.PlayerInfo.CardBlockchainizedCount >= this.PlayerInfo.CardBlockchainizeMax;
-						Debug.Log("Can afford: " + flag4);
-						Debug.Log("Limit reached: " + flag5);
-						this.UpdateButton(this._blockchainizeButton.transform, flag4 && !flag5);
+						bool limitReached = this.PlayerInfo.CardBlockchainizedCount >= this.PlayerInfo.CardBlockchainizeMax;
+						Debug.Log("Can afford: " + canAfford);
+						Debug.Log("Limit reached: " + limitReached);
+						this.UpdateButton(this._blockchainizeButton.transform, canAfford && !limitReached);
 						this.UpdateBlockchainPanel(this.PlayerInfo.CardBlockchainizedCount, this.PlayerInfo.CardBlockchainizeMax, this.PlayerInfo.CardBlockchainizeRefillTimeLeft);
 					}
 				}
-				if (flag2)
+				if (canFuse)
 				{
 					this.SetBurnCardImage(cardLevel);
 					// Fusing has no resource cost, so warnings left from a previous card are
@@ -215,7 +215,7 @@ namespace WelriTra
 
 		public void LevelUpCardWithAnimation()
 		{
-			this._cardInfo.GetComponent<CardInfoAnimation>().LevelUp(new CardInfoAnimation.OnFinished(this.LevelUpCard));
+			this._cardInfo.GetComponent<CardInfoAnimation>().LevelUp(this.LevelUpCard);
 			// Re-enabled in the server callback; if the login check or the crystal spend fails,
 			// nothing re-enables it here.
 			this._upgradeButton.interactable = false;
@@ -269,7 +269,7 @@ namespace WelriTra
 
 		public void FuseCardAnimation()
 		{
-			ServerConnection.FuseCard(this._selectedPlayerCardLevel, new Action<WelriTra.Data.PlayerCardLevel, WelriTra.Data.PlayerCardLevel, WelriTra.Data.PlayerCardLevel, string>(this.OnCardFused));
+			ServerConnection.FuseCard(this._selectedPlayerCardLevel, this.OnCardFused);
 			this._fuseButton.interactable = false;
 		}
 
@@ -374,22 +374,22 @@ namespace WelriTra
 
 		private void UpdateButton(Transform panel, bool enabled)
 		{
-			Button componentInChildren = panel.GetComponentInChildren<Button>();
-			componentInChildren.interactable = enabled;
-			Text componentInChildren2 = componentInChildren.GetComponentInChildren<Text>();
-			Color color = componentInChildren2.color;
+			Button button = panel.GetComponentInChildren<Button>();
+			button.interactable = enabled;
+			Text label = button.GetComponentInChildren<Text>();
+			Color color = label.color;
 			// Only the label's alpha follows the button's normal or disabled tint; its RGB stays
 			// as it is.
-			color.a = (enabled ? componentInChildren.colors.normalColor.a : componentInChildren.colors.disabledColor.a);
-			componentInChildren2.color = color;
+			color.a = (enabled ? button.colors.normalColor.a : button.colors.disabledColor.a);
+			label.color = color;
 		}
 
 		private void UpdateBlockchainPanel(int current, int max, float timeLeft)
 		{
 			this._blockchainizedCardCount.text = string.Format("{0}/{1} Card Blockchainized", current, max);
 			// Rounds up to whole days: 90000 seconds, a little over one day, shows as 2 days left.
-			int num = Mathf.CeilToInt(timeLeft / 86400f);
-			this._blockchainizedCardTimeLeft.text = string.Format("{0} days left", num);
+			int daysLeft = Mathf.CeilToInt(timeLeft / 86400f);
+			this._blockchainizedCardTimeLeft.text = string.Format("{0} days left", daysLeft);
 			Color color = (current < max) ? this._quotaColor : this._quotaColorFull;
 			this._blockchainizedCardCount.color = color;
 			this._blockchainizedCardTimeLeft.color = color;

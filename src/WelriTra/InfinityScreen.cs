@@ -80,7 +80,7 @@ namespace WelriTra {
 				LevelGenerator levelGenerator = new LevelGenerator(ServerConnection.GameCards);
 				// Generation can fail and return null; the wait panel then shows an error text and
 				// stays visible.
-				_level = levelGenerator.GenerateLevel(-2, _levelGenParams);
+				_level = levelGenerator.GenerateLevel(Data.Level.IdForInfinityLevel, _levelGenParams);
 				if (_level == null) {
 					_pleaseWaitUI.GetComponentInChildren<Text>().text = "Error generating infinity level!";
 				} else {

@@ -740,16 +740,16 @@ namespace WelriTra
             if (CampaignPanel.LastPlayedLevelId >= 0)
             {
                 Data.Level lastLevelPlayed = MapUtility.GetLevelFromId(CampaignPanel.LastPlayedLevelId);
-                int idLastLevelOfTheStar = MapUtility.GetStar(lastLevelPlayed).Levels.Count;
+                int levelCountInStar = MapUtility.GetStar(lastLevelPlayed).Levels.Count;
                 // Hide campaignPanel if player wons a star (= he is on the last level)
-                bool playerWonStar = (MapUtility.GetIndex(lastLevelPlayed) == idLastLevelOfTheStar - 1) && MapUtility.IsCompleted(lastLevelPlayed);
+                bool playerWonStar = (MapUtility.GetIndex(lastLevelPlayed) == levelCountInStar - 1) && MapUtility.IsCompleted(lastLevelPlayed);
 
                 if (!playerWonStar)
                 {
                     ShowCampaignPanel(MapUtility.GetCampaign(lastLevelPlayed), false);
                 }
             }
-            else if (Game.LastLevelId == -1)
+            else if (Game.LastLevelId == Data.Level.IdForMultiplayerLevel)
             {
                 _pvpPopup.ShowPopup();
             }

@@ -66,7 +66,7 @@ namespace WelriTra
                 }
                 var lg = new LevelGenerator(ServerConnection.GameCards);
 
-                Data.Level level = lg.GenerateLevel(-1, p);
+                Data.Level level = lg.GenerateLevel(Data.Level.IdForMultiplayerLevel, p);
                 if (level != null)
                 {
                     Game.PlayLevel(level);

@@ -141,8 +141,8 @@ namespace WelriTra {
 				return;
 			}
 
-			IList<object> obj = data["scheduledNotifications"] as IList<object>;
-			LocalNotification[] notifications = Tools.JsonSerialization.DeserializeFlaggedPropertiesToArray<LocalNotification>(obj, true, true);
+			IList<object> rawNotifications = data["scheduledNotifications"] as IList<object>;
+			LocalNotification[] notifications = Tools.JsonSerialization.DeserializeFlaggedPropertiesToArray<LocalNotification>(rawNotifications, true, true);
 
 			foreach (var notif in notifications) {
 				// Title and message arrive as localisation keys and are replaced by their text in
@@ -265,11 +265,10 @@ namespace WelriTra {
 
 		private bool IsEverythingDisabled() {
 			bool isStaminaOn = PlayerPrefs.GetInt(LocalNotificationType.stamina_notif.ToString(), 1) == 0 ? false : true;
-			// This flag controls the raid notification type.
-			var isNewsOn = PlayerPrefs.GetInt(LocalNotificationType.raid_notif.ToString(), 1) == 0 ? false : true;
+			var isRaidOn = PlayerPrefs.GetInt(LocalNotificationType.raid_notif.ToString(), 1) == 0 ? false : true;
 			var isSalesOn = PlayerPrefs.GetInt(LocalNotificationType.Sales.ToString(), 1) == 0 ? false : true;
 
-			return !isStaminaOn && !isNewsOn && !isSalesOn;
+			return !isStaminaOn && !isRaidOn && !isSalesOn;
 		}
 	}
 }

@@ -112,19 +112,13 @@ namespace WelriTra
                     }
 
                     var questPanels = _quests.GetComponentsInChildren<QuestPanel>();
-                    var numQuestPanelsToShrink = 0;
-                    // Panels beyond the quests received get a null status. numQuestPanelsToShrink
-                    // is counted but not read here.
+                    // Panels beyond the quests received get a null status.
                     for (var i = 0; i < questPanels.Length; i++)
                     {
                         QuestStatus questStatus = null;
                         if (questsStatuses != null && i < questsStatuses.Length)
                         {
                             questStatus = questsStatuses[i];
-                        }
-                        else
-                        {
-                            numQuestPanelsToShrink++;
                         }
                         // Only the first panel is refreshed with the flag set.
                         questPanels[i].Refresh(questStatus, i == 0);

@@ -42,11 +42,11 @@ namespace WelriTra
             {
                 Data.PopupData popupData = new Data.PopupData();
                 popupData.ImageUrl = "placeholder";
-                string rank = Localisation.GetFormattedText("notification_season_end_title");
-                popupData.InsertLocalisedTitle(Localisation.Language, rank);
-                string type = notification.Rewards.Count() > 0 ? "notification_season_end_rewards" : "notification_season_end_no_rewards";
-                string x = Localisation.GetFormattedText(type, notification.LeaderboardRank);
-                popupData.InsertLocalisedMessage(Localisation.Language, x);
+                string seasonEndTitle = Localisation.GetFormattedText("notification_season_end_title");
+                popupData.InsertLocalisedTitle(Localisation.Language, seasonEndTitle);
+                string messageKey = notification.Rewards.Count() > 0 ? "notification_season_end_rewards" : "notification_season_end_no_rewards";
+                string seasonEndMessage = Localisation.GetFormattedText(messageKey, notification.LeaderboardRank);
+                popupData.InsertLocalisedMessage(Localisation.Language, seasonEndMessage);
                 RefreshPopup(popupData);
                 seasonEndShown = true;
             } else if (notification.Messages.Count() > 0 && messageTracker < notification.Messages.Length) {

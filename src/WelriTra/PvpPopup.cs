@@ -138,7 +138,7 @@ namespace WelriTra
 			_opponentContainer.gameObject.SetActive(true);
 			_loadingMessage.gameObject.SetActive(false);
 
-			bool lazyOpponentExists = false;
+			bool emptySlotExists = false;
 
 			// Includes inactive panels so those hidden by an earlier refresh are reused.
 			PvpOpponentPanel[] panels = _opponentContainer.GetComponentsInChildren<PvpOpponentPanel>(true);
@@ -152,14 +152,14 @@ namespace WelriTra
 
 				if(opponent == null)
 				{
-					lazyOpponentExists = true;
+					emptySlotExists = true;
 				}
 
 				panel.Refresh(opponent);
 			}
 
 			// The scout panel shows whenever at least one panel slot has no opponent.
-			_scoutPanel.gameObject.SetActive(lazyOpponentExists);
+			_scoutPanel.gameObject.SetActive(emptySlotExists);
 		}
 	}
 }

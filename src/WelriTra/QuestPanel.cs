@@ -221,16 +221,16 @@ namespace WelriTra
 			{
 				// This copies the pending list. Removing from the copy leaves the original starter
 				// quest data unchanged.
-				var _pendingRewards = new List<ClaimableReward>();
-				_pendingRewards.AddRange(_startQuestProgress.PendingRewards);
+				var pendingRewards = new List<ClaimableReward>();
+				pendingRewards.AddRange(_startQuestProgress.PendingRewards);
 
-				if (_pendingRewards.Count > 0)
+				if (pendingRewards.Count > 0)
 				{
 					AchievementPanel.ShowClaimReward(_starterQuestKind, success => 
 					{
 						if (success && this != null)
 						{
-							_pendingRewards.RemoveAt(0);
+							pendingRewards.RemoveAt(0);
 
 							if (_playerScreenRef != null)
 							{

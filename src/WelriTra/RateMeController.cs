@@ -45,7 +45,7 @@ namespace WelriTra {
 		{
 			// Entries in askForCampaigns are 1-based campaign numbers, e.g. 2 looks up index 1.
 			// Entries that resolve to null are dropped.
-			IEnumerable<Campaign> validCampaigns = askForCampaigns.Select (id2 => ServerConnection.Map.Campaigns.GetItemOrNull (id2 - 1))
+			IEnumerable<Campaign> validCampaigns = askForCampaigns.Select (campaignNumber => ServerConnection.Map.Campaigns.GetItemOrNull (campaignNumber - 1))
 				.Where (c => c != null);
 			
 			// A campaign's end level is the last level of its first star group.

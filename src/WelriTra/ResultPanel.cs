@@ -56,8 +56,7 @@ namespace WelriTra
 
 			_contentRoot.gameObject.SetActive(true);
 
-			string title = Localisation.GetFormattedText(victory ? _victoryMessage : _gameOverMessage);
-			_title.text = title;
+			_title.text = Localisation.GetFormattedText(victory ? _victoryMessage : _gameOverMessage);
 
 			// The gains section shows only when this level earned gold.
 			_gainsRoot.gameObject.SetActive(Game.Instance.LevelEarnedGold > 0);

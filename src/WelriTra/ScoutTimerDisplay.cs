@@ -49,8 +49,7 @@ namespace WelriTra {
 				// same scale.
 				var currentTimeSn = (int)( DateTime.UtcNow - ServerConnection.PlayerInfo.CreationTime ).TotalSeconds;
 				// Clamped at zero so a past due time reads as finished, never negative.
-				var secondsLeft = Mathf.Max( 0, nextScoutTimeSn - currentTimeSn );
-				return secondsLeft;
+				return Mathf.Max( 0, nextScoutTimeSn - currentTimeSn );
 			}
 			return 0;
 		}

@@ -108,7 +108,7 @@ namespace WelriTra {
 			_itemsList = new List<RectTransform>();
 			for( int col = 0; col < _numColumns + 1; ++col ) {
 				for( int row = 0; row < _numRows; ++row ) {
-					GameObject instantiatedItem = Instantiate( _itemPrefab ) as GameObject;
+					GameObject instantiatedItem = Instantiate( _itemPrefab );
 					RectTransform itemRT = instantiatedItem.transform as RectTransform;
 					itemRT.SetParent( transform, false );
 					itemRT.pivot = new Vector2( 0.5f, 0.5f );

@@ -87,9 +87,7 @@ namespace WelriTra
 
 				var staminaMax = ServerConnection.PlayerInfo.MaxStamina;
 				// Gives a fill from 0 to 1; this divides by zero if MaxStamina is 0.
-				var result = (float) ServerConnection.PlayerInfo.Stamina / (float) staminaMax;
-
-				_barImage.fillAmount = result;
+				_barImage.fillAmount = (float) ServerConnection.PlayerInfo.Stamina / (float) staminaMax;
 			}
 		}
 	}

@@ -72,7 +72,7 @@ namespace WelriTra
             }
         }
 
-        private void GiveRandomCard(int gold, System.Action<bool> callback = null, bool withGems = false)
+        private void GiveRandomCard(int price, System.Action<bool> callback = null, bool withGems = false)
         {
             PopupDisplayer.Instance.DisplayPopup(_summonPopup);
             _summonPopup.Clear();
@@ -124,7 +124,7 @@ namespace WelriTra
 
                         // Analytics are recorded for every server success, even when the card
                         // lookup or collection step failed locally.
-                        WelritraAnalytics.CardSummoned(playerCardLevel, gold);
+                        WelritraAnalytics.CardSummoned(playerCardLevel, price);
                     }
 
                     if (callback != null)
@@ -144,15 +144,15 @@ namespace WelriTra
             var button = panel.GetComponentInChildren<Button>();
             button.interactable = enabled;
             var graphics = panel.GetComponentsInChildren<Graphic>();
-            foreach (var obj in graphics)
+            foreach (var graphic in graphics)
             {
-                if (obj.transform != button.transform)
+                if (graphic.transform != button.transform)
                 {
-                    var color = obj.color;
+                    var color = graphic.color;
                     // Only the alpha is copied from the button's colour states, so each child
                     // graphic keeps its own tint while matching the enabled or disabled look.
                     color.a = (enabled ? button.colors.normalColor : button.colors.disabledColor).a;
-                    obj.color = color;
+                    graphic.color = color;
                 }
             }
         }
