@@ -68,8 +68,8 @@ namespace WelriTra.Tutorial {
                 // Only monuments with the Damage action are highlighted, using the first
                 // SpriteRenderer in each one's children.
                 case HighlightTarget.Spike:
-                    Monument[] monuments = FindObjectsOfType<Monument>();
-                    foreach (var m in monuments)
+                    Monument[] spikeMonuments = FindObjectsOfType<Monument>();
+                    foreach (var m in spikeMonuments)
                     {
                         if (m.ActionType == Monument.Action.Damage)
                         {
@@ -78,8 +78,8 @@ namespace WelriTra.Tutorial {
                     }
                     break;
                 case HighlightTarget.Hole:
-                    var monuments2 = FindObjectsOfType<Monument>();
-                    foreach (var m in monuments2)
+                    var holeMonuments = FindObjectsOfType<Monument>();
+                    foreach (var m in holeMonuments)
                     {
                         if (m.ActionType == Monument.Action.Hole)
                         {

@@ -198,8 +198,8 @@ namespace WelriTra.Tutorial {
                 // 1536x2048 screen gives 1.333, and the ratio 1.333 is clamped to 1.
                 var actualAspectRatio = (float) Screen.height / Screen.width;
                 var wantedAspectRatio = _referenceResolution.y / _referenceResolution.x;
-                var wantedpectedZoom = Mathf.Min(1, wantedAspectRatio / actualAspectRatio);
-                transform.localScale = Vector3.one * wantedpectedZoom;
+                var wantedZoom = Mathf.Min(1, wantedAspectRatio / actualAspectRatio);
+                transform.localScale = Vector3.one * wantedZoom;
             }
 
             // The "Play" scene always uses unit scale. Other scene names leave the scale as it
@@ -537,19 +537,19 @@ namespace WelriTra.Tutorial {
         /// team size.
         /// </summary>
         private void PutTutorialCardInTeam() {
-            var collecionOfCards = ServerConnection.PlayerCollection.CardsNotInTeam.Where(card => !card.IsBlockchainOwned).ToArray();
-            if (collecionOfCards.Length == 0) {
+            var freeCards = ServerConnection.PlayerCollection.CardsNotInTeam.Where(card => !card.IsBlockchainOwned).ToArray();
+            if (freeCards.Length == 0) {
                 Debug.LogWarning("No cards to put in player deck, not necessarilly a problem.");
                 return;
             }
             // Team size is all non-blockchain cards minus the free ones. Example: 3 cards with 1
             // free gives a team of 2 and slot 1. 4 cards with 1 free gives a team of 3 and slot 4.
             // Any other size only rewrites the deck.
-            var numberCardsCollection = ServerConnection.PlayerCollection.Cards.Where(card => !card.IsBlockchainOwned).Count() - collecionOfCards.Length;
-            if (numberCardsCollection == 2) {
-                ServerConnection.PlayerCollection.SetCardInTeam(collecionOfCards[0], 1);
-            } else if (numberCardsCollection == 3) {
-                ServerConnection.PlayerCollection.SetCardInTeam(collecionOfCards[0], 4);
+            var teamSize = ServerConnection.PlayerCollection.Cards.Where(card => !card.IsBlockchainOwned).Count() - freeCards.Length;
+            if (teamSize == 2) {
+                ServerConnection.PlayerCollection.SetCardInTeam(freeCards[0], 1);
+            } else if (teamSize == 3) {
+                ServerConnection.PlayerCollection.SetCardInTeam(freeCards[0], 4);
             }
             ServerConnection.WritePlayerDeck(ServerConnection.PlayerCollection.TeamCards.ToArray());
         }

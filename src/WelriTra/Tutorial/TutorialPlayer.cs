@@ -332,7 +332,7 @@ namespace WelriTra.Tutorial
                 }
 
                 // Fetched before the branch because both bubble types use it.
-                string _stepText = Localisation.GetFormattedText(step.TextKey);
+                string stepText = Localisation.GetFormattedText(step.TextKey);
 
                 if (step.HasCharacter)
                 {
@@ -360,12 +360,12 @@ namespace WelriTra.Tutorial
                         _speechBubbleText.transform.localPosition = txtPos;
                     }
                     
-                    _speechBubbleText.text = _stepText;
+                    _speechBubbleText.text = stepText;
                 }
                 else if (!string.IsNullOrEmpty(step.TextKey) && step.GetComponent<TutorialCardDetails>() == null)
                 {
                     _squareSpeechBubble.gameObject.SetActive(true);
-                    _squareSpeechBubble.GetComponentInChildren<Text>().text = _stepText;
+                    _squareSpeechBubble.GetComponentInChildren<Text>().text = stepText;
                 }
 
                 if (step.HasFinger)
@@ -507,9 +507,8 @@ namespace WelriTra.Tutorial
             if (startAlpha == endAlpha)
                 return null;
 
-            var fadeTween = FadeGroupTween.StartNewLazy(tween, this, _backgroundGroup,
+            return FadeGroupTween.StartNewLazy(tween, this, _backgroundGroup,
                 AnimationCurve.Linear(0, group.alpha, 1, endAlpha), duration, callback);
-            return fadeTween;
         }
 
         private FadeGroupTween AlphaAnim(CanvasGroup group, bool show, float duration, System.Action callback = null)
@@ -518,9 +517,8 @@ namespace WelriTra.Tutorial
             float startAlpha = group.alpha;
             if (startAlpha == endAlpha)
                 return null;
-            var fadeTween = FadeGroupTween.StartNew(this, _backgroundGroup,
+            return FadeGroupTween.StartNew(this, _backgroundGroup,
                 AnimationCurve.Linear(0, group.alpha, 1, endAlpha), duration, callback);
-            return fadeTween;
         }
 
         private void GreyOutButton(ButtonName name)

@@ -31,14 +31,14 @@ namespace WelriTra.Tutorial
             if (name == ButtonName.CollectQuest) return FindQuestClaimButton();
             if (name == ButtonName.ClaimAchiev)
             {
-                Selectable Claimbtn = FindAchievClaimButton();
+                Selectable claimButton = FindAchievClaimButton();
                 // A missing achievement button exits the tutorial, and null is still returned to
                 // the caller.
-                if (Claimbtn == null)
+                if (claimButton == null)
                 {
                     FindObjectOfType<TutorialManager>().TutorialErrorSafeExit("No achievement claim button available.", false);
                 }
-                return Claimbtn;
+                return claimButton;
             }
 
             if (Instance == null)
