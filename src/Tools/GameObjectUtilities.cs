@@ -18,15 +18,14 @@ namespace Tools
                 if (go && go.transform.parent == null)
                 {
                     // Objects without the method are skipped silently instead of raising an error.
-                    SendMessageOptions noReciever = SendMessageOptions.DontRequireReceiver;
-                    go.gameObject.BroadcastMessage(methodName, parameter, noReciever);
+                    go.gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
                 }
             }
         }
 
         public static GameObject InstantiateEffect(GameObject prefab, Vector2 position)
         {
-            var effect = (GameObject)GameObject.Instantiate(prefab);
+            var effect = GameObject.Instantiate(prefab);
             // The Vector2 becomes a Vector3 with z set to 0.
             effect.transform.position = position;
             return effect;

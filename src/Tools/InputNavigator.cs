@@ -35,8 +35,8 @@ namespace Tools
                 // first registered selectable.
                 if(next == null)
                 {
-                    var allS = Selectable.allSelectables;
-                    if(allS != null && allS.Count > 0)
+                    var selectables = Selectable.allSelectables;
+                    if(selectables != null && selectables.Count > 0)
                     {
                         next = Selectable.allSelectables[0];
                     }

@@ -124,9 +124,7 @@ namespace Tools
         return null;
       }
       
-      object jsonObj = MiniJSON.Json.Deserialize(jsonStr);
-
-      return jsonObj;
+      return MiniJSON.Json.Deserialize(jsonStr);
     }
 
     public static UnityEngine.Vector2 ReadVector2NoThrow(Dictionary<string, object> jsonDict, string keyName, UnityEngine.Vector2 defaultValue = new UnityEngine.Vector2())
@@ -524,7 +522,7 @@ namespace Tools
       }
       else if(wantedType == typeof(int))
       {
-        return (int)0;
+        return 0;
       }
       else if(wantedType == typeof(float))
       {
@@ -582,12 +580,12 @@ namespace Tools
         {
           // True for the plain attribute, false for JsonSerializableOptionalAttribute: plain
           // members are always written, optional ones skip default values below.
-          bool isOptionalAttribute = !(att is JsonSerializableOptionalAttribute);
+          bool isPlainAttribute = !(att is JsonSerializableOptionalAttribute);
 
           if(menberValue is UnityEngine.Vector2 || menberValue is UnityEngine.Vector3)
           {
             bool add;
-            if (isOptionalAttribute)
+            if (isPlainAttribute)
               add = true;
             else if (menberValue is UnityEngine.Vector2)
               add = (UnityEngine.Vector2)menberValue != UnityEngine.Vector2.zero;
@@ -609,7 +607,7 @@ namespace Tools
             bool isBool = menberValue is bool;
             // Optional members are skipped when false or when they print as "0", e.g. 0 or 0f;
             // 0.5f prints "0.5" and is kept. Strings are always written, even empty.
-            if (isOptionalAttribute
+            if (isPlainAttribute
               || (menberValue is string)
               || (isBool && (bool)menberValue) || (!isBool && menberValue.ToString() != "0"))
             {// Omit default values
@@ -621,14 +619,14 @@ namespace Tools
             System.Collections.IEnumerable enumerable = menberValue as System.Collections.IEnumerable;
 
             // Optional collections are written only when they yield at least one item.
-            bool hasValue = isOptionalAttribute;
+            bool hasValue = isPlainAttribute;
             if (!hasValue)
               hasValue = enumerable.GetEnumerator().MoveNext();
 
             if (hasValue)
               jsonDict.Add(jsonName, SerializeFlaggedProperties(enumerable));
           }
-          else if (isOptionalAttribute || (menberValue != null))
+          else if (isPlainAttribute || (menberValue != null))
           {
             jsonDict.Add(jsonName, SerializeFlaggedProperties(menberValue));
           }

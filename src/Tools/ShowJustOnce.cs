@@ -14,21 +14,21 @@ namespace Tools
 			// In the editor every instance is destroyed.
 			if (Other)
 			{
-				if (_showed || Application.isEditor)
-				{
-					Destroy(gameObject);
-				}
-
-				_showed = true;
-			}
-			else
-			{
 				if (_showedOther || Application.isEditor)
 				{
 					Destroy(gameObject);
 				}
 
 				_showedOther = true;
+			}
+			else
+			{
+				if (_showed || Application.isEditor)
+				{
+					Destroy(gameObject);
+				}
+
+				_showed = true;
 			}
 		}
 	}
