@@ -87,11 +87,11 @@ public class AdjustIntegration : MonoBehaviour {
 			"adjust_attribution_changed",
 			ServerConnection.ApiPath,
 			attributionData,
-			(obj) =>
+			(response) =>
 			{
 				Success();
 			},
-			(obj2) =>
+			(error) =>
 			{
 				Failure();
 			});
@@ -116,9 +116,9 @@ public class AdjustIntegration : MonoBehaviour {
 
 	private void SaveData(Dictionary<string, object> data)
 	{
-		string str = JsonSerialization.SerializeToJson(data);
+		string json = JsonSerialization.SerializeToJson(data);
 
-		PlayerPrefs.SetString("attributionData", str);
+		PlayerPrefs.SetString("attributionData", json);
 		// Written to disk at once so the data survives a crash before the next launch.
 		PlayerPrefs.Save();
 	}

@@ -41,11 +41,11 @@ public class AnimTransparencyEffect : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		Color _currColor = _startColor;
+		Color color = _startColor;
 		// A full fade cycle lasts 2 * _cycleDuration; with the default 1 it is two seconds. The
 		// sine is remapped from -1..1 to 0..1.
-		_currColor.a = Mathf.Lerp( _alphaMin, _startColor.a, Mathf.Sin( (Time.time - _startTime) * (1.0f / _cycleDuration) * Mathf.PI ) * 0.5f + 0.5f );
-		_targetImage.color = _currColor;
+		color.a = Mathf.Lerp( _alphaMin, _startColor.a, Mathf.Sin( (Time.time - _startTime) * (1.0f / _cycleDuration) * Mathf.PI ) * 0.5f + 0.5f );
+		_targetImage.color = color;
 
 	}
 }

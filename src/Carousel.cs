@@ -180,8 +180,7 @@ IEndDragHandler, IBeginDragHandler{
 
 	int GetSelectedIndex(){
 		// Negated and rounded, so -2.4 selects 2 and -2.6 selects 3.
-		var selectedIndex = -Mathf.RoundToInt (_position);
-		return selectedIndex;
+		return -Mathf.RoundToInt (_position);
 	}
 
 	void InitializeCarouselItem(int i, Transform item){

@@ -15,13 +15,13 @@ public class FadeGroupTween : TweenAnimation
 	{
 		// The start time and every later reading use the same debug multiplier, so elapsed time is
 		// consistent and animations speed up with the debug scale.
-		this._startTime = Time.unscaledTime * (float)WelriTra.DebugOptions.AnimationTimeScale;
+		this._startTime = Time.unscaledTime * WelriTra.DebugOptions.AnimationTimeScale;
 		base.Start();
 	}
 
 	protected override bool ShouldEnd()
 	{
-		return Time.unscaledTime * (float)WelriTra.DebugOptions.AnimationTimeScale - this._startTime >= this._duration;
+		return Time.unscaledTime * WelriTra.DebugOptions.AnimationTimeScale - this._startTime >= this._duration;
 	}
 
 	protected override void Finish()
@@ -34,8 +34,8 @@ public class FadeGroupTween : TweenAnimation
 
 	protected override void Evaluate(float deltaTime)
 	{
-		float num = Time.unscaledTime * (float)WelriTra.DebugOptions.AnimationTimeScale - this._startTime;
-		this._canvasGroup.alpha = this._opacityCurve.Evaluate(num / this._duration);
+		float elapsed = Time.unscaledTime * WelriTra.DebugOptions.AnimationTimeScale - this._startTime;
+		this._canvasGroup.alpha = this._opacityCurve.Evaluate(elapsed / this._duration);
 	}
 
 	public static FadeGroupTween StartNew(MonoBehaviour behaviour, CanvasGroup canvasGroup, AnimationCurve opacityCurve, float duration, Action callback = null)

@@ -43,11 +43,11 @@ public class FreeGemsAdPopup : DialogPopup, IShowEvent, IDisplayEvent
 			return false;
 		}
 		// The reward type selects localisation keys such as popup_free_gems_title.
-		string str = (type == RewardType.Stamina) ? "stamina" : "gems";
-		string formattedText = Localisation.GetFormattedText("popup_free_" + str + "_title");
-		string formattedText2 = Localisation.GetFormattedText("popup_free_" + str + "_message");
-		this._title.text = formattedText;
-		base.Message = formattedText2;
+		string rewardName = (type == RewardType.Stamina) ? "stamina" : "gems";
+		string title = Localisation.GetFormattedText("popup_free_" + rewardName + "_title");
+		string message = Localisation.GetFormattedText("popup_free_" + rewardName + "_message");
+		this._title.text = title;
+		base.Message = message;
 		Gain gain = shopOffer.gains.FirstOrDefault<Gain>();
 		Sprite sprite = (gain != null) ? GameSettings.CurrencyGuiData.GetSprite(gain.type) : null;
 		if (sprite != null)

@@ -90,7 +90,6 @@ public class FusionAnimation : MonoBehaviour, IShowEvent, IDisplayEvent
 			this._sharedMaterial.SetFloat("_HighlightAmount", amount);
 			yield return null;
 		}
-		yield break;
 	}
 
 	private IEnumerator HighlightOut()
@@ -102,7 +101,6 @@ public class FusionAnimation : MonoBehaviour, IShowEvent, IDisplayEvent
 			this._sharedMaterial.SetFloat("_HighlightAmount", amount);
 			yield return null;
 		}
-		yield break;
 	}
 
 	void IShowEvent.Show()

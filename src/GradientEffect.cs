@@ -30,31 +30,31 @@ public class GradientEffect : BaseMeshEffect
 		{
 			return;
 		}
-		List<UIVertex> list = new List<UIVertex>();
-		helper.GetUIVertexStream(list);
-		float num = list[0].position.y;
-		float num2 = list[0].position.y;
+		List<UIVertex> vertices = new List<UIVertex>();
+		helper.GetUIVertexStream(vertices);
+		float minY = vertices[0].position.y;
+		float maxY = vertices[0].position.y;
 		// Finds the lowest and highest y across all vertices.
-		for (int i = 1; i < list.Count; i++)
+		for (int i = 1; i < vertices.Count; i++)
 		{
-			float y = list[i].position.y;
-			if (y > num2)
+			float y = vertices[i].position.y;
+			if (y > maxY)
 			{
-				num2 = y;
+				maxY = y;
 			}
-			else if (y < num)
+			else if (y < minY)
 			{
-				num = y;
+				minY = y;
 			}
 		}
 		// This is zero for a flat mesh, which makes the lerp factor NaN or infinite.
-		float num3 = num2 - num;
-		UIVertex uivertex = default(UIVertex);
+		float height = maxY - minY;
+		UIVertex vertex = default(UIVertex);
 		for (int j = 0; j < helper.currentVertCount; j++)
 		{
-			helper.PopulateUIVertex(ref uivertex, j);
-			uivertex.color = Color32.Lerp(this.OverrideAlpha(this.bottomColor), this.OverrideAlpha(this.topColor), (uivertex.position.y - num) / num3);
-			helper.SetUIVertex(uivertex, j);
+			helper.PopulateUIVertex(ref vertex, j);
+			vertex.color = Color32.Lerp(this.OverrideAlpha(this.bottomColor), this.OverrideAlpha(this.topColor), (vertex.position.y - minY) / height);
+			helper.SetUIVertex(vertex, j);
 		}
 	}
 

@@ -16,8 +16,6 @@ public class LeaderboardPage : MonoBehaviour, IShowFinishedEvent, IHideStartedEv
 	/// </summary>
 	private Vector4 CalculateMargins() {
 		var mainScreen = _webviewRect.root.GetComponent<RectTransform>();
-		int screenHeight = Screen.height;
-		float scaler = mainScreen.rect.height;
 		Vector3[] mainScreenCorners = new Vector3[4];
 		mainScreen.GetWorldCorners(mainScreenCorners);
 		Vector3[] webviewCorners = new Vector3[4];

@@ -45,7 +45,7 @@ public class LoadtimeDiagnostic
 			_stopwatch.Stop();
 
 			// print in console:
-			LogHandler.LogCustom($"Loaded scene \"{scene.name}\" in {(double)_stopwatch.ElapsedMilliseconds * 0.001} seconds.", LogHandler.CustomLogType.SceneLoadTime);
+			LogHandler.LogCustom($"Loaded scene \"{scene.name}\" in {_stopwatch.ElapsedMilliseconds * 0.001} seconds.", LogHandler.CustomLogType.SceneLoadTime);
 		}
 	}
 

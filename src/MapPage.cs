@@ -79,16 +79,16 @@ public class MapPage : MonoBehaviour, IShowEvent, IShowFinishedEvent, IHideStart
 
         float currentValue = GetComponentInChildren<ScrollRect>().verticalNormalizedPosition;
         // Moves 10% of the remaining gap each frame, so the slide eases out.
-        float toReturn = Mathf.Lerp(currentValue, _targetNormalizedScrollPos, 0.1f);
+        float newPosition = Mathf.Lerp(currentValue, _targetNormalizedScrollPos, 0.1f);
         // Ends once within 0.001 of the target, from either side.
-        if(Mathf.Abs(_targetNormalizedScrollPos - toReturn) < .001f)
+        if(Mathf.Abs(_targetNormalizedScrollPos - newPosition) < .001f)
         {
-            toReturn = _targetNormalizedScrollPos;
+            newPosition = _targetNormalizedScrollPos;
             _startSlide = false;
             _targetNormalizedScrollPos = 0f;
         }
 
-        GetComponentInChildren<ScrollRect>().verticalNormalizedPosition = toReturn;
+        GetComponentInChildren<ScrollRect>().verticalNormalizedPosition = newPosition;
     }
 
     void IShowEvent.Show()

@@ -52,13 +52,13 @@ public class PanelSlider : MonoBehaviour
 
         for (int i = 0; i < _panels.Length; i++)
         {
-            RectTransform tt = _panels[i];
+            RectTransform panel = _panels[i];
             int index = i - panelIndex;
             // Each panel sits one slider width per index from the selected one, e.g. width 400,
             // panel 2 while showing 0 goes to x=800.
             Vector2 v = new Vector2(_width * index, 0);
-            currentTweens[i] = SmoothDampTween.StartNew(this, tt, v, 0.14f, System.Single.PositiveInfinity, true);
-            TweenAlpha(tt, i, panelIndex);
+            currentTweens[i] = SmoothDampTween.StartNew(this, panel, v, 0.14f, System.Single.PositiveInfinity, true);
+            TweenAlpha(panel, i, panelIndex);
         }
 	}
 

@@ -88,8 +88,7 @@ public class PopupDisplayer : MonoBehaviour
         {
             if (_popupsStack.Count > 0)
             {
-                Popup popup = _popupsStack.Peek();
-                return popup;
+                return _popupsStack.Peek();
             }
             return null;
         }
@@ -173,8 +172,8 @@ public class PopupDisplayer : MonoBehaviour
     /// </summary>
     bool CanDispalyAchievementOrQuest()
     {
-        bool isPopup = _popupsStack.Where(popup => !(popup is CampaignPanel) && !popup.closed).Count() > 0;
-        return (!isPopup && SceneManager.GetActiveScene().name == "Main");
+        bool hasBlockingPopup = _popupsStack.Where(popup => !(popup is CampaignPanel) && !popup.closed).Count() > 0;
+        return (!hasBlockingPopup && SceneManager.GetActiveScene().name == "Main");
     }
 
     /// <summary>
@@ -271,8 +270,7 @@ public class PopupDisplayer : MonoBehaviour
                     }
                     else if (_starterQuestPopupRequestQueue.FirstOrDefault(r => r.Kind == kind) == null)
                     {
-                        StarterQuestPopupRequest starterQuestPopupCallStack = new StarterQuestPopupRequest(achievStatus, progress, kind);
-                        _starterQuestPopupRequestQueue.Enqueue(starterQuestPopupCallStack);
+                        _starterQuestPopupRequestQueue.Enqueue(new StarterQuestPopupRequest(achievStatus, progress, kind));
                     }
                 }
             }
@@ -422,7 +420,7 @@ public class PopupDisplayer : MonoBehaviour
     /// </summary>
     public Popup DisplayNewPopup(Popup popupPrototype)
     {
-        Popup popup = (Popup)Instantiate(popupPrototype);
+        Popup popup = Instantiate(popupPrototype);
         popup.OnCloseCallback.AddListener(() =>
         {
             this.ExecuteAfterDelay(() =>

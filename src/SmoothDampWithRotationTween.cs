@@ -41,8 +41,7 @@ public class SmoothDampWithRotationTween : SmoothDampTween
         // Rotation progress equals distance covered, e.g. 100 total and 25 left gives 0.75; zero
         // total distance divides by zero.
         float lerpAmount = 1f - dist / _totalDistance;
-        Quaternion newRot = Quaternion.Lerp(_startRotation, _targetRotation, lerpAmount);
-        _transform.rotation = newRot;
+        _transform.rotation = Quaternion.Lerp(_startRotation, _targetRotation, lerpAmount);
     }
 
     private float DistanceToTarget()

@@ -31,9 +31,7 @@ public static class StringExtensions
 	
 	public static string Replace(this string s, char[] separators, string newVal)
 	{
-		string[] temp;
 		// Runs of separators collapse and edge ones drop: "a,,b," with ',' and "-" gives "a-b".
-		temp = s.Split(separators, StringSplitOptions.RemoveEmptyEntries);
-		return String.Join(newVal, temp);
+		return String.Join(newVal, s.Split(separators, StringSplitOptions.RemoveEmptyEntries));
 	}
 }

@@ -92,8 +92,7 @@ public class SummonPopup : Popup,
     public void ShowMultipleCards(IEnumerable<WelriTra.Data.PlayerCardLevel> cardLevels)
     {
         Clear();
-        var enumerator = cardLevels.GetEnumerator();
-        ShowNextCard(enumerator);
+        ShowNextCard(cardLevels.GetEnumerator());
     }
     
     /// <summary>
@@ -168,7 +167,7 @@ public class SummonPopup : Popup,
             Vector3 pos = GetQeuePosition(_cardPool.Count - 1 - i);
             // Any running summon or queue tween is finished before a new one is assigned, so two
             // tweens never drive the same card.
-            TweenAnimationExtention.SafeWrapToEnd(_cardPool[i].tween);
+            _cardPool[i].tween.SafeWrapToEnd();
             _cardPool[i].tween = SmoothDampWithRotationTween.StartNew(this, _cardPool[i].card, pos,
                 _tweenToQueueSmooth, _cardQuedPosTransform.rotation, float.PositiveInfinity, realTime: true, 
                 callback: () => {});
@@ -197,8 +196,7 @@ public class SummonPopup : Popup,
 
     private Vector3 GetQeuePosition(int offset)
     {
-        Vector3 offsetPos = _cardQuedPosTransform.localPosition + (new Vector3(_offsetDistance, 0f, 0f) * offset);
-        return offsetPos;
+        return _cardQuedPosTransform.localPosition + (new Vector3(_offsetDistance, 0f, 0f) * offset);
     }
 
     private void PlayRarityFX(WelriTra.Data.CardRarity rarity, Action finished)
@@ -266,8 +264,7 @@ public class SummonPopup : Popup,
             return null;
         }
 
-        var clip = _rarityFxSounds[(int)rarity];
-        return clip;
+        return _rarityFxSounds[index];
     }
 
     void IShowEvent.Show()
