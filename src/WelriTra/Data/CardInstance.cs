@@ -13,7 +13,7 @@ namespace WelriTra.Data {
       }
 
       public CardInstance(int unid, int level, float x, float y) {
-         // The range of every card, not the card's own level count.
+         // Checked against the range every card shares, not the card's own level count.
          if(level < Card.MinLevel || level > Card.MaxLevel) {
             throw new ArgumentException("level");
          }

@@ -405,8 +405,8 @@ namespace WelriTra.Data
         {
             var spellCasts = new List<SpellCast>();
 
-            // The infinity level uses the infinite strength duration; Game.Instance can be null outside a
-            // running game.
+            // The infinity level uses the infinite strength duration; Game.Instance can be null
+            // outside a running game.
             var duration = Game.Instance != null && Game.Instance.Level.Id == Level.IdForInfinityLevel ? GameSettings.GameConstants.StrenghtSpellDurationInfinity : GameSettings.GameConstants.StrenghtSpellDuration;
             spellCasts.AddRange(GetAlliedRecipients(spellTransf, invoker, allies).Select(r => new SpellCast
             {
